@@ -1,0 +1,16 @@
+using ConnectedDevice.NET.Communication.Protocol;
+using TalmeLia.Communication.Protocol.Messages.Server.V1.Sensors;
+using System.Text;
+
+namespace TalmeLia.Communication.Protocol.Messages.Client.V1 {
+    internal class GetSensorsMessage : ClientMessage {
+
+        /// <summary>
+        /// Single-byte "J" that asks for the sensors.
+        /// </summary>
+        public GetSensorsMessage() : base() {
+            this.Data = Encoding.ASCII.GetBytes("J");
+        }
+
+    }
+}

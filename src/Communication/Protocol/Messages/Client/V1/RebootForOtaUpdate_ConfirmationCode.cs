@@ -1,0 +1,16 @@
+using ConnectedDevice.NET.Communication.Protocol;
+using TalmeLia.Communication.Protocol.Messages.Server.V1.Diagnostics;
+using System.Text;
+
+namespace TalmeLia.Communication.Protocol.Messages.Client.V1 {
+    internal class RebootForOtaUpdate_ConfirmationCode : ClientMessage {
+
+        /// <summary>
+        /// Fixed confirmation code, sent after the reboot start message.
+        /// </summary>
+        public RebootForOtaUpdate_ConfirmationCode() : base() {
+            Data = Encoding.ASCII.GetBytes("42");
+        }
+
+    }
+}

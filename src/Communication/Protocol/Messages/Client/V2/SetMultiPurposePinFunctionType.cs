@@ -1,0 +1,17 @@
+using ConnectedDevice.NET.Communication.Protocol;
+using TalmeLia.Models.SparkDevice;
+using System.Text;
+
+namespace TalmeLia.Communication.Protocol.Messages.Client.V2
+{
+    public class SetMultiPurposePinFunctionType : ClientMessage
+    {
+        public SetMultiPurposePinFunctionType(MultiPurposePinFunctionType t) : base()
+        {
+            // The enum's integer value is sent, so renumbering the enum changes what goes on the
+            // wire.
+            string at = ((int)t).ToString();
+            Data = Encoding.ASCII.GetBytes("y;" + at);
+        }
+    }
+}

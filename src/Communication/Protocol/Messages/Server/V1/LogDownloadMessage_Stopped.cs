@@ -1,0 +1,11 @@
+using ConnectedDevice.NET.Communication.Protocol;
+
+namespace TalmeLia.Communication.Protocol.Messages.Server.V1
+{
+    /// <summary>
+    /// Carries no fields. The type alone signals that the download has stopped.
+    /// </summary>
+    public class LogDownloadMessage_Stopped() : ServerMessage()
+    {
+    }
+}

@@ -1,0 +1,246 @@
+using System.Collections.Concurrent;
+
+using ConnectedDevice.NET.Communication.Protocol;
+
+using TalmeLia.Communication.Protocol.Exceptions;
+using TalmeLia.Communication.Protocol.Messages.Client.V1;
+using TalmeLia.Communication.Protocol.Messages.Client.V2;
+using TalmeLia.Communication.Protocol.Messages.Server.V1;
+using TalmeLia.Models;
+using TalmeLia.Models.Maps;
+using TalmeLia.Models.State;
+
+
+namespace TalmeLia.Communication.Protocol.Processor.V1
+{
+    /// <summary>
+    /// Base class for reading one stored map from the device. It uses the long timeout, and the
+    /// second base argument is false.
+    /// </summary>
+    public abstract class ShowMapCommandProcessor : CommandProcessor<ShowMapCommandProcessor.ShowMapCommandResultData>
+    {
+        public class ShowMapCommandResultData : CommandResultData
+        {
+            public IDeviceMap? Map;
+        }
+
+        protected uint mapId;
+        /// <summary>
+        /// Set only when a map is returned, including on a map error, so callers can always read
+        /// result.Map.
+        /// </summary>
+        protected ShowMapCommandResultData result;
+
+        public ShowMapCommandProcessor(uint mapId) : base(COMMAND_TIMEOUT_LONG, false)
+        {
+            this.mapId = mapId;
+        }
+    }
+
+    /// <summary>
+    /// Reads a timing map point by point into the device state and completes when the timing
+    /// settings message arrives.
+    /// </summary>
+    public class ShowTimingMapCommandProcessor : ShowMapCommandProcessor
+    {
+
+        public ShowTimingMapCommandProcessor(uint mapId) : base(mapId)
+        {
+        }
+
+        protected override void Process()
+        {
+            ClientMessage? m;
+            // Version 1 sends a bare start and then answers the id request; later versions send
+            // the full map id straight away.
+            if (AppState.ConnectedDevice.GetApiVersion() == 1)
+            {
+                m = new ShowMapMessage_Start();
+            }
+            else
+            {
+                m = new ShowMapMessage(TalmeLia.Communication.Protocol.Messages.Client.V2.ClientApi.MapIdToFullId(MapType.MAP_TIMING, mapId));
+            }
+            ClientApi.Send(m);
+        }
+
+        protected override void OnMessageReceived(SparkDevice dev, ServerMessage m)
+        {
+            DeviceState ds = dev.State;
+
+            if (m is ShowMapMessage_IdRequest)
+            {
+                ClientApi.Send(
+                    new ShowMapMessage_MapId(TalmeLia.Communication.Protocol.Messages.Client.V2.ClientApi.MapIdToFullId(MapType.MAP_TIMING, mapId))
+                );
+            }
+            else if (m is ShowMapMessage_TimingPoint)
+            {
+                ShowMapMessage_TimingPoint m2 = (ShowMapMessage_TimingPoint)m;
+
+                // Points are treated as 1-based: the map counts as complete when PointId equals
+                // the point count.
+                uint mapPointsCount = dev.GetMapPointsCount(MapType.MAP_TIMING);
+
+                ConcurrentDictionary<uint, DeviceTimingMap> maps = ds.StoredTimingMaps;
+                try
+                {
+                    // The first point creates the map entry; later points fill in the same entry.
+                    if (!maps.ContainsKey(m2.MapId))
+                    {
+                        maps.TryAdd(m2.MapId, new DeviceTimingMap(m2.MapId, dev.GetMapPointsCount(MapType.MAP_TIMING), dev.State.StaticTimingAngle));
+                    }
+
+                    maps[m2.MapId].SetPoint(m2.PointId, new object[] { m2.RPM, m2.Timing });
+                    if (m2.PointId == mapPointsCount)
+                    {
+                        // Clearing the refresh flag on the last point marks the cached map as up
+                        // to date.
+                        maps[m2.MapId].RequestRefresh = false;
+                    }
+                }
+                catch (IndexOutOfRangeException)
+                {
+                    // Only an IndexOutOfRangeException from SetPoint is converted into a protocol
+                    // error; any other failure propagates unchanged.
+                    throw new ProtocolException("Received invalid point " + m2.PointId);
+                }
+
+                // Progress is PointId divided by the point count, for example point 20 of 40 gives
+                // 0.5.
+                SendProgress((double)m2.PointId / (double)mapPointsCount);
+            }
+            else if (m is ShowMapMessage_TimingSettings)
+            {
+                ShowMapMessage_TimingSettings m2 = (ShowMapMessage_TimingSettings)m;
+                ConcurrentDictionary<uint, DeviceTimingMap> maps = ds.StoredTimingMaps;
+
+                // A settings message for a map that sent no points is treated as a protocol error.
+                if (!maps.ContainsKey(m2.MapId))
+                {
+                    throw new ProtocolException("Received invalid map ID " + m2.MapId);
+                }
+
+                // The timing map completes here, once the limiter RPM is applied, not at the last
+                // point.
+                maps[m2.MapId].RpmLimit = m2.LimiterRpm;
+
+                result = new ShowMapCommandResultData();
+                result.Map = maps[m2.MapId];
+                SendResultAndComplete(result, null);
+
+            }
+            else if (m is ShowMapMessage_Error)
+            {
+                ShowMapMessage_Error m2 = (ShowMapMessage_Error)m;
+
+                ConcurrentDictionary<uint, DeviceTimingMap> maps = ds.StoredTimingMaps;
+                // An error replaces any cached map with an empty one, so partly received points
+                // are discarded.
+                maps[m2.MapId] = new DeviceTimingMap(m2.MapId, dev.GetMapPointsCount(MapType.MAP_TIMING), dev.State.StaticTimingAngle);
+                result = new ShowMapCommandResultData();
+
+                // Refresh is cleared so that the empty map is not requested again automatically.
+                maps[m2.MapId].RequestRefresh = false;
+                result.Map = maps[m2.MapId];
+
+                // Returns the empty map together with the error, so callers get both.
+                SendResultAndComplete(result, new MapErrorException());
+            }
+        }
+    }
+
+    /// <summary>
+    /// Reads a power valve map; unlike timing, it completes on the last point, because no settings
+    /// message follows.
+    /// </summary>
+    public class ShowPowervalveMapCommandProcessor : ShowMapCommandProcessor
+    {
+
+        public ShowPowervalveMapCommandProcessor(uint mapId) : base(mapId)
+        {
+        }
+
+        protected override void Process()
+        {
+            ClientMessage? m = null;
+            if (AppState.ConnectedDevice.GetApiVersion() == 1)
+            {
+                m = new ShowMapMessage_Start();
+            }
+            else
+            {
+                m = new ShowMapMessage(TalmeLia.Communication.Protocol.Messages.Client.V2.ClientApi.MapIdToFullId(MapType.MAP_POWERVALVE, mapId));
+            }
+            ClientApi.Send(m);
+        }
+
+        protected override void OnMessageReceived(SparkDevice dev, ServerMessage m)
+        {
+            DeviceState ds = dev.State;
+            if (m is ShowMapMessage_IdRequest)
+            {
+                ClientApi.Send(
+                    new ShowMapMessage_MapId(TalmeLia.Communication.Protocol.Messages.Client.V2.ClientApi.MapIdToFullId(MapType.MAP_POWERVALVE, mapId))
+                );
+            }
+            else if (m is ShowMapMessage_PowervalvePoint)
+            {
+                ShowMapMessage_PowervalvePoint m2 = (ShowMapMessage_PowervalvePoint)m;
+
+                uint mapPointsCount = dev.GetMapPointsCount(MapType.MAP_POWERVALVE);
+
+                ConcurrentDictionary<uint, DevicePowervalveMap> maps = ds.StoredPowervalveMaps;
+                try
+                {
+                    if (!maps.ContainsKey(m2.MapId))
+                    {
+                        maps.TryAdd(m2.MapId, new DevicePowervalveMap(m2.MapId, dev.GetMapPointsCount(MapType.MAP_POWERVALVE)));
+                    }
+
+                    maps[m2.MapId].SetPoint(m2.PointId, new object[] { m2.RPM, m2.Aperture });
+
+                    if (m2.PointId == mapPointsCount)
+                    {
+                        maps[m2.MapId].RequestRefresh = false;
+                    }
+                }
+                catch (IndexOutOfRangeException e)
+                {
+                    throw new ProtocolException("Received invalid point " + m2.PointId, e);
+                }
+
+                SendProgress((double)m2.PointId / (double)mapPointsCount);
+
+                // This completes only on exactly the last PointId; if that point never arrives,
+                // the command ends by timeout.
+                if (m2.PointId == mapPointsCount)
+                {
+                    result = new ShowMapCommandResultData();
+
+                    result.Map = maps[m2.MapId];
+
+                    SendResultAndComplete(result, null);
+                }
+            }
+            else if (m is ShowMapMessage_Error)
+            {
+                ShowMapMessage_Error m2 = (ShowMapMessage_Error)m;
+
+                ConcurrentDictionary<uint, DevicePowervalveMap> maps = ds.StoredPowervalveMaps;
+                // Unlike the timing variant, an error keeps an existing cached map and creates an
+                // empty one only when none is cached.
+                if (!maps.ContainsKey(m2.MapId))
+                {
+                    maps.TryAdd(m2.MapId, new DevicePowervalveMap(m2.MapId, dev.GetMapPointsCount(MapType.MAP_POWERVALVE)));
+                }
+
+                result = new ShowMapCommandResultData();
+
+                result.Map = maps[m2.MapId];
+
+                SendResultAndComplete(result, new MapErrorException());
+            }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using SparkLibrary.NET.Communication;
+
+namespace TalmeLia.Models.State;
+
+public class RevLimiterConfiguration {
+
+    public RevLimiterConfiguration() {}
+
+    public RevLimiterState State { get; set; } 
+
+    /// <summary>
+    /// Engine speed in revolutions per minute at which the limiter cuts in.
+    /// </summary>
+    public uint RPM { get; set; }
+}
