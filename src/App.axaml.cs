@@ -10,7 +10,6 @@ using TalmeLia.Models;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using Avalonia.Controls;
-using TalmeLia.Strings;
 using LiteDB;
 using TalmeLia.l18n;
 using Avalonia.Threading;

@@ -12,7 +12,6 @@ using TalmeLia.Models;
 using System.Collections.Generic;
 using System.Globalization;
 using TalmeLia.Data;
-using TalmeLia.Strings;
 using Microsoft.Extensions.Logging;
 using System.Security.Cryptography;
 using Avalonia.Threading;

@@ -8,6 +8,7 @@ namespace TalmeLia
         /// </summary>
         public enum InterfaceType
         {
+            NONE = -1,
             SIMULATED = 0,
             BLUETOOTH_LE = 1,
             BLUETOOTH_LE_OTA = 2,

@@ -51,7 +51,7 @@ public class FirmwareUpdaterSAMDBle : FirmwareUpdaterBase
     {
         // Flashing starts only on the reconnect after the reboot; other connection changes are
         // ignored.
-        if (e.NewState == ConnectionState.Connected && upgradeState == UpgradeState.WAIT_CONNECT_FOR_WRITE)
+        if (e.NewState == ConnectionState.CONNECTED && upgradeState == UpgradeState.WAIT_CONNECT_FOR_WRITE)
         {
             await NegotiateMtu();
             StartEraseAndWrite();

@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Media;
 using Avalonia.Threading;
-using TalmeLia.Mobile;
 using System.Diagnostics;
 using System.Drawing;
 using System.Net.Http.Headers;

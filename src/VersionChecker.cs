@@ -79,7 +79,7 @@ namespace TalmeLia
 				}
 
 				else if (
-					modelType == SparkDevice.SparkModelType.NONE ||
+					modelType == SparkDevice.SparkModelType.DEVELOPMENT ||
 					modelType == SparkDevice.SparkModelType.TALMELIA_ELRETO_LEGACY ||
 					modelType == SparkDevice.SparkModelType.TALMELIA_ELRETO_IGNITION ||
 					modelType == SparkDevice.SparkModelType.TALMELIA_ELRETO_ECU ||

@@ -133,7 +133,7 @@ public class BaseSparkDb
         Logging.LogDebug($"[DATA] Setting {device.Serial} as last known device...");
         
         var collection = db.GetCollection<KnownDevice>();
-        var existingItems = collection.FindAll();
+        var existingItems = collection.FindAll().ToList();
 
         foreach (var item in existingItems)
         {

@@ -1,7 +1,6 @@
 using TalmeLia.Licensing;
 using TalmeLia.Models.Maps;
 using TalmeLia.Models.State;
-using TalmeLia.Utils;
 
 namespace TalmeLia.Models;
 

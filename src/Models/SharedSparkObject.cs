@@ -34,6 +34,6 @@ public class SharedSparkObject
         SourcePlatform = SparkObjectSourcePlatform.SW_DESKTOP;
         // The executing assembly's version is packed into a uint so readers can compare writer
         // builds numerically.
-        SourceVersion = Utils.Utils.VersionToUInt32(Assembly.GetExecutingAssembly().GetName().Version!);
+        SourceVersion = Utils.VersionToUInt32(Assembly.GetExecutingAssembly().GetName().Version!);
     }
 }

@@ -147,7 +147,9 @@ namespace TalmeLia.Models
             [Description("TR")]
             NTC_INPUT_TR = 0,
             [Description("Beta")]
-            NTC_INPUT_BETA = 1
+            NTC_INPUT_BETA = 1,
+            [Description("Voltage")]
+            NTC_INPUT_VOLTAGE = 2
         }
         
         public SparkModelType ModelType { get; set; }

@@ -12,8 +12,6 @@ using LiveChartsCore.SkiaSharpView.Drawing.Geometries;
 using LiveChartsCore.SkiaSharpView.Painting;
 using SkiaSharp;
 using TalmeLia.Models.Maps;
-using TalmeLia.Models.Sensor;
-using TalmeLia.Models.Sensors;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -9,6 +9,7 @@ using LiveChartsCore.SkiaSharpView.Painting;
 using SkiaSharp;
 using TalmeLia.l18n;
 using TalmeLia.Models.Maps;
+using LiveChartsCore.Kernel;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

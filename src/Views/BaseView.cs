@@ -4,17 +4,9 @@ using Avalonia.Interactivity;
 using TalmeLia.Communication.Protocol;
 using TalmeLia.Communication.Protocol.Processor;
 using TalmeLia.l18n;
-using TalmeLia.Mobile;
-using TalmeLiaDesktop.Views.Drawers;
 using SparkLibrary.NET;
 using SparkLibrary.NET.Dialogs;
 using SparkLibrary.NET.Dialogs.Presets;
-using SparkLibrary.NET.Helpers;
-using SparkLibrary.NET.Widgets;
-using SparkLibrary.NET.Widgets.Drawer;
-using SparkLibrary.NET.Widgets.Tabs;
-using static SparkLibrary.NET.DebugLogStorage;
-using SWC = SparkLibrary.NET.Widgets.Card;
 
 namespace TalmeLia.Views
 {

@@ -1,6 +1,6 @@
 using Avalonia.Interactivity;
 using ConnectedDevice.NET;
-using Defines;
+using static TalmeLia.Defines;
 using TalmeLia.Communication.Protocol;
 using TalmeLia.Data.Entities;
 using TalmeLia.Models;
@@ -53,7 +53,7 @@ namespace TalmeLia.Views
 
         public override string GetDisplayName()
         {
-            return Resources.Device;
+            return l18n.Resources.Device;
         }
 
         public override void OnEntered()
@@ -117,7 +117,7 @@ namespace TalmeLia.Views
 
             if (result.Type == DialogResult.ResultType.OK)
             {
-                AppState.MainView.ShowSnackMessage(Resources.DeviceConnected, MainView.SnackBarType.Good);
+                AppState.MainView.ShowSnackMessage(l18n.Resources.DeviceConnected, MainView.SnackBarType.Good);
             }
         }
 
@@ -242,7 +242,7 @@ namespace TalmeLia.Views
                 // self-test.
                 ButtonSelfTest.IsVisible = App.SupportsDeviceSelfTest() && device.SupportsBist();
                 ButtonSetPin.IsVisible = device.SupportsLockPin();
-                ButtonSetPin.Content = device.HasPinSet ? Resources.RemovePin : Resources.SetPin;
+                ButtonSetPin.Content = device.HasPinSet ? l18n.Resources.RemovePin : l18n.Resources.SetPin;
 
                 var localDeviceInfo = App.LOCAL_DB.GetKnownDevice(device.Serial);
 
@@ -250,7 +250,7 @@ namespace TalmeLia.Views
                 // button unchanged.
                 if (localDeviceInfo?.LastFirmwareCheckResult_IsNewVersion ?? false)
                 {
-                    ButtonUpgradeFw.Content = Resources.NewVersionAvailable;
+                    ButtonUpgradeFw.Content = l18n.Resources.NewVersionAvailable;
                     ButtonUpgradeFw.Classes.Add("Warning");
                 }
             }
@@ -282,11 +282,11 @@ namespace TalmeLia.Views
                 // The type check guards the casts against null or other result data.
                 if (result.Data is SetPinDialog.SetPinResult && (SetPinDialog.SetPinResult) result.Data == SetPinDialog.SetPinResult.PIN_SET)
                 {
-                    AppState.MainView.ShowSnackMessage(Resources.PinHasBeenSet);
+                    AppState.MainView.ShowSnackMessage(l18n.Resources.PinHasBeenSet);
                 }
                 else if (result.Data is SetPinDialog.SetPinResult && (SetPinDialog.SetPinResult)result.Data == SetPinDialog.SetPinResult.PIN_REMOVED)
                 {
-                    AppState.MainView.ShowSnackMessage(Resources.PinHasBeenRemoved);
+                    AppState.MainView.ShowSnackMessage(l18n.Resources.PinHasBeenRemoved);
                 }
 
                 // Refreshes so the button text switches between set and remove.
@@ -312,14 +312,14 @@ namespace TalmeLia.Views
                 }
                 else
                 {
-                    AppState.MainView.OpenDialog(new MessageDialog(AppState.MainView, Resources.ThisFeatureIsCurrentlySupportedOnDesktop, MessageDialog.DialogIcon.Warn));
+                    AppState.MainView.OpenDialog(new MessageDialog(AppState.MainView, l18n.Resources.ThisFeatureIsCurrentlySupportedOnDesktop, MessageDialog.DialogIcon.Warn));
                 }
             }
             else if (Utils.IsRunningOnDesktop())
             {
                 if (AppState.CurrentCommunicatorInterface != InterfaceType.NONE && AppState.CurrentCommunicatorInterface != InterfaceType.USB)
                 {
-                    AppState.MainView.OpenDialog(new MessageDialog(AppState.MainView, Resources.PleaseConnectTheDeviceToUsbToContinue, MessageDialog.DialogIcon.Warn));
+                    AppState.MainView.OpenDialog(new MessageDialog(AppState.MainView, l18n.Resources.PleaseConnectTheDeviceToUsbToContinue, MessageDialog.DialogIcon.Warn));
                     return;
                 }
 

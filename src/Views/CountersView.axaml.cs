@@ -9,12 +9,9 @@ using Humanizer;
 using Material.Icons.Avalonia;
 using TalmeLia.Communication.Protocol.Processor;
 using TalmeLia.Communication.Protocol.Processor.V1;
-using TalmeLia.Helpers;
 using TalmeLia.l18n;
-using SparkLibrary.NET.AxamlHelpers;
 using SparkLibrary.NET.Dialogs;
 using SparkLibrary.NET.Dialogs.Presets;
-using AppState = TalmeLia.Models.State.AppState;
 
 namespace TalmeLia.Views;
 
@@ -89,8 +86,8 @@ public partial class CountersView : BaseView {
         DialogResult result = await AppState.MainView.OpenDialog(
                                   new MessageDialog(AppState.MainView,
                                                     resetRuntime
-                                                        ? Resources.DoYouReallyWantToResetCountersAndRuntime
-                                                        : Resources.DoYouReallyWantToResetCounters,
+                                                        ? l18n.Resources.DoYouReallyWantToResetCountersAndRuntime
+                                                        : l18n.Resources.DoYouReallyWantToResetCounters,
                                                     MessageDialog.DialogIcon.Question,
                                                     MessageDialog.DialogButtonType.Cancel,
                                                     MessageDialog.DialogButtonType.Yes
@@ -115,5 +112,5 @@ public partial class CountersView : BaseView {
                                 );
     }
 
-    public override string GetDisplayName() => Resources.Counters;
+    public override string GetDisplayName() => l18n.Resources.Counters;
 }

@@ -40,8 +40,8 @@ namespace TalmeLia.Views {
 	public partial class MainView : DialogHostControl, INavigableView {
 		/*Private Fields*/
 
-		private VersionChecker.NewVersionResult AppVersionCheckResult = null;
-		private VersionChecker.NewVersionResult FirmwareVersionCheckResult = null;
+		private VersionChecker.NewVersionResult AppVersionCheckResult;
+		private VersionChecker.NewVersionResult FirmwareVersionCheckResult;
 		private int AppVersionTaps = 0;
 
 		/// <summary>
@@ -49,6 +49,16 @@ namespace TalmeLia.Views {
 		/// type, because Navigate removes older entries of the same type.
 		/// </summary>
 		private readonly List<BaseView> NavigationStack = [];
+
+		public MainView() {
+			InitializeComponent();
+
+			// Removed again in OnUnloaded.
+			AppState.DeviceConnected += AppState_DeviceConnected;
+			AppState.DeviceDisconnected += AppState_DeviceDisconnected;
+			AppState.PinRequested += AppState_PinRequested;
+			KeyDown += MainView_KeyDown;
+		}
 
 		/*Public Methods*/
 
@@ -110,7 +120,7 @@ namespace TalmeLia.Views {
 				App.PLATFORM_SPECIFICS.CheckStartupRequirements();
 			}
 			catch (UserNotInLinuxGroupException) {
-				await OpenDialog(new MessageDialog(this, Resources.UserIsNotInRequiredGroup, MessageDialog.DialogIcon.Error));
+				await OpenDialog(new MessageDialog(this, l18n.Resources.UserIsNotInRequiredGroup, MessageDialog.DialogIcon.Error));
 				// The app exits only after the user dismisses the message.
 				Environment.Exit(0);
 				return;
@@ -234,8 +244,8 @@ namespace TalmeLia.Views {
 				MenuItemQuickShift.IsVisible = dev.SupportsQuickShift();
 				MenuItemMapSwitchLaunchCtrl.IsVisible = dev.SupportsMapSwitch() || dev.SupportsLaunchControl();
 				// When only launch control is supported, the text keeps its current value.
-				if (dev.SupportsMapSwitch() && dev.SupportsLaunchControl()) MenuItemMapSwitchLaunchCtrl.Text = Resources.MapSwitchAndLaunchControl;
-				else if (dev.SupportsMapSwitch()) MenuItemMapSwitchLaunchCtrl.Text = Resources.MapSwitch;
+				if (dev.SupportsMapSwitch() && dev.SupportsLaunchControl()) MenuItemMapSwitchLaunchCtrl.Text = l18n.Resources.MapSwitchAndLaunchControl;
+				else if (dev.SupportsMapSwitch()) MenuItemMapSwitchLaunchCtrl.Text = l18n.Resources.MapSwitch;
 				MenuItemPowervalve.IsVisible = dev.SupportsPowervalve();
 				MenuItemPowerjet.IsVisible = dev.SupportsPowerjet();
 				MenuItemEngineTemperature.IsVisible = dev.SupportsSensors();
@@ -524,7 +534,7 @@ namespace TalmeLia.Views {
 				if (e.Error is TimeoutException) {
 					Dispatcher.UIThread.InvokeAsync(() => {
 						HideLoadingDialog();
-						OpenDialog(new MessageDialog(this, Resources.AProblemOccurredPleaseTryAgain, MessageDialog.DialogIcon.Error));
+						OpenDialog(new MessageDialog(this, l18n.Resources.AProblemOccurredPleaseTryAgain, MessageDialog.DialogIcon.Error));
 					});
 					return true;
 				}
@@ -533,12 +543,12 @@ namespace TalmeLia.Views {
 				if (e.Error is ArgumentOutOfRangeLimitException argEx) {
 					Dispatcher.UIThread.InvokeAsync(() => {
 						HideLoadingDialog();
-						string errMsg = Resources.InvalidValue;
+						string errMsg = l18n.Resources.InvalidValue;
 						// The message depends on which bounds are present. With neither bound, the
 						// generic InvalidValue text is kept.
-						if (argEx.ExpectedMin != null && argEx.ExpectedMax == null) errMsg = string.Format(Resources.PleaseTypeAValueEqualOrLargerThan_Value, argEx.ExpectedMin.ToString());
-						else if (argEx.ExpectedMin == null && argEx.ExpectedMax != null) errMsg = string.Format(Resources.PleaseTypeAValueNotLargerThan_Value, argEx.ExpectedMax.ToString());
-						else if (argEx.ExpectedMin != null && argEx.ExpectedMax != null) errMsg = string.Format(Resources.PleaseTypeAValueBetween_Min_And_Max, argEx.ExpectedMin.ToString(), argEx.ExpectedMax.ToString());
+						if (argEx.ExpectedMin != null && argEx.ExpectedMax == null) errMsg = string.Format(l18n.Resources.PleaseTypeAValueEqualOrLargerThan_Value, argEx.ExpectedMin.ToString());
+						else if (argEx.ExpectedMin == null && argEx.ExpectedMax != null) errMsg = string.Format(l18n.Resources.PleaseTypeAValueNotLargerThan_Value, argEx.ExpectedMax.ToString());
+						else if (argEx.ExpectedMin != null && argEx.ExpectedMax != null) errMsg = string.Format(l18n.Resources.PleaseTypeAValueBetween_Min_And_Max, argEx.ExpectedMin.ToString(), argEx.ExpectedMax.ToString());
 						OpenDialog(new MessageDialog(this, errMsg, MessageDialog.DialogIcon.Error));
 					});
 					return true;
@@ -557,7 +567,7 @@ namespace TalmeLia.Views {
 					Dispatcher.UIThread.InvokeAsync(async () => {
 						HideLoadingDialog();
 						Analytics.LogError(e.Error);
-						await OpenDialog(new MessageDialog(this, Resources.ThereWasAnErrorCommunicating, MessageDialog.DialogIcon.Error));
+						await OpenDialog(new MessageDialog(this, l18n.Resources.ThereWasAnErrorCommunicating, MessageDialog.DialogIcon.Error));
 					});
 					return true;
 				}

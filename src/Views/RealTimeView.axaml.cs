@@ -225,7 +225,7 @@ public partial class RealTimeView : BaseView
                 var pvMap = device.State.GetCurrentMap(MapType.MAP_POWERVALVE);
                 // The map id is shown only when the activation type is Map and a cached
                 // power-valve map with a non-zero id exists. Otherwise only the type is shown.
-                if (device.GetPowerValveActivationType(pvType) == PowerValveActivationType.Map && pvMap is not null && pvMap.Id != 0)
+                if (device.GetPowerValveActivationType(pvType) == SparkDevice.PowerValveActivationType.POWERVALVE_ACTIVATION_MAP && pvMap is not null && pvMap.Id != 0)
                 {
                     TextInfoPowerValve.Text = string.Format(l18n.Resources.PowerValveIsOnWithTypeMapId, Utils.GetEnumDescription(pvType), pvMap.Id);
                 }

@@ -10,10 +10,8 @@ using TalmeLia.Communication.Protocol.Messages.Server.TalmeLiaOne.V2;
 using TalmeLia.Communication.Protocol.Messages.Server.V2;
 using TalmeLia.Communication.Protocol.Messages.Server.V1.SelfTest;
 using TalmeLia.Models;
-using TalmeLia.Models.Infos;
 using TalmeLia.Models.Maps;
 using TalmeLia.Models.State;
-using TalmeLia.Models.ThresholdLimits;
 
 using SparkLibrary.NET;
 
@@ -411,13 +409,13 @@ namespace TalmeLia.Communication.Protocol
                         switch (msgParams[0])
                         {
                             case "0":
-                                msg = new CreateMapMessage_IdRequest(msgParams);
+                                msg = new Messages.Server.V1.CreateMapMessage_IdRequest(msgParams);
                                 break;
                             case "1":
                                 msg = new CreateMapMessage_FixedAdvanceRequest(msgParams);
                                 break;
                             case "2":
-                                msg = new CreateMapMessage_FixedAdvance(msgParams);
+                                msg = new Messages.Server.V1.CreateMapMessage_FixedAdvance(msgParams);
                                 break;
                             case "3":
                                 // The axis selector is the fourth parameter, so at least four are
@@ -531,6 +529,18 @@ namespace TalmeLia.Communication.Protocol
                                 break;
                             case "2":
                                 msg = new LoadMapMessage_Error(msgParams);
+                                break;
+                        }
+                        break;
+                    case "10":
+                        if (msgParams.Length == 0)
+                        {
+                            throw new ProtocolException("Invalid inner data (no parameters for TurnOffEngine)");
+                        }
+                        switch (msgParams[0])
+                        {
+                            case "1":
+                                msg = new TurnOffEngineMessage_Done();
                                 break;
                         }
                         break;

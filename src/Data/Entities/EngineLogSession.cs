@@ -7,7 +7,7 @@ namespace TalmeLia.Data.Entities;
 /// Header of a recorded engine log, holding a snapshot of the device details taken when recording
 /// started.
 /// </summary>
-public class EngineLogSession
+public partial class EngineLogSession
 {
     #region Constructors
     

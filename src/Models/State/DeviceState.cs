@@ -4,8 +4,6 @@ using System;
 using TalmeLia.Models.Maps;
 using System.Collections.Generic;
 
-using PlatformSpecifics;
-using TalmeLia.Communication.Protocol.ProtocolMessages;
 using System.Collections.Concurrent;
 using TalmeLia.Communication.Protocol.Messages.Server.V1;
 

@@ -1,4 +1,3 @@
-using SparkLibrary.NET.Communication;
 
 namespace TalmeLia.Models.State;
 

@@ -18,7 +18,7 @@ public partial class WaterPumpConfigurationView : BaseView
 
     public override string GetDisplayName()
     {
-        return Resources.WaterPump;
+        return l18n.Resources.WaterPump;
     }
 
     public override void OnEntered()
@@ -100,7 +100,7 @@ public partial class WaterPumpConfigurationView : BaseView
         {
             IsChanged = false;
             AppState.MainView?.HideLoadingDialog();
-            AppState.MainView!.ShowSnackMessage(Resources.TheConfigurationHasBeenApplied);
+            AppState.MainView!.ShowSnackMessage(l18n.Resources.TheConfigurationHasBeenApplied);
         });
     }
 
@@ -108,7 +108,7 @@ public partial class WaterPumpConfigurationView : BaseView
     {
         public SparkDevice.WaterPumpActivationMode Mode;
 
-        public string DisplayName => Resources.ResourceManager.GetString(Utils.GetEnumDescription(Mode))!;
+        public string DisplayName => l18n.Resources.ResourceManager.GetString(Utils.GetEnumDescription(Mode))!;
 
         public ActivationModeItem(SparkDevice.WaterPumpActivationMode mode)
         {
@@ -117,7 +117,7 @@ public partial class WaterPumpConfigurationView : BaseView
 
         public override string ToString()
         {
-            return Resources.ResourceManager.GetString(Utils.GetEnumDescription(Mode))!;
+            return l18n.Resources.ResourceManager.GetString(Utils.GetEnumDescription(Mode))!;
         }
     }
 

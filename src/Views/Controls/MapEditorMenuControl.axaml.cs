@@ -9,7 +9,7 @@ using Avalonia.Input;
 
 namespace TalmeLia.Views.Controls;
 
-public class MapEditorMenuControl : UserControl
+public partial class MapEditorMenuControl : UserControl
 {
 
     // --- ComboBox properties ---
@@ -67,11 +67,6 @@ public class MapEditorMenuControl : UserControl
     {
         // Loads the XAML; the named controls exist only after this.
         InitializeComponent();
-    }
-
-    private void InitializeComponent()
-    {
-        AvaloniaXamlLoader.Load(this);
     }
 
     // --- Expose controls ---

@@ -6,10 +6,7 @@ using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Input;
 using Material.Icons;
 using Material.Icons.Avalonia;
-using Material.Styles.Utilities;
 using TalmeLia.Models;
-using TalmeLia.Models.Datalogger;
-using TalmeLia.Services;
 using TalmeLia.ViewModels;
 
 namespace TalmeLia.Views.Datalogger

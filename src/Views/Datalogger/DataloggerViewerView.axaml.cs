@@ -18,7 +18,7 @@ using SkiaSharp;
 using TalmeLia.Communication.Protocol.Processor;
 using TalmeLia.Communication.Protocol.Processor.V1;
 using TalmeLia.Data.Entities;
-using TalmeLia.Models.SparkDevice;
+using static TalmeLia.Models.SparkDevice;
 using TalmeLia.Properties;
 using SparkLibrary.NET.Dialogs;
 using SparkLibrary.NET.Dialogs.Presets;
@@ -639,7 +639,7 @@ namespace TalmeLia.Views.Datalogger
             => field switch
             {
                 DataloggerField.Rpm => log.RPM,
-                DataloggerField.TimingAdvance => log.TimingAngle,
+                DataloggerField.TimingAdvance => (double?)log.TimingAngle,
                 DataloggerField.BoardVin => log.BoardVin,
                 DataloggerField.Tps => (double?)log.SensorTps,
                 DataloggerField.DcMotorPosition => (double?)log.DcMotorPosition,

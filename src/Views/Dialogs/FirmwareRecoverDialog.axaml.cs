@@ -7,7 +7,6 @@ using Avalonia.Threading;
 using DialogHostAvalonia;
 using TalmeLia.l18n;
 using TalmeLia.Models;
-using TalmeLia.Views.Dialogs.DeviceChooser;
 using SparkLibrary.NET;
 using SparkLibrary.NET.Dialogs;
 using SparkLibrary.NET.Dialogs.Presets;
@@ -139,7 +138,7 @@ public partial class FirmwareRecoverDialog : FirmwareUpgradeDialog
             }
             else
             {
-                await OpenDialog(new MessageDialog(this, Resources.NoRecoverableDevicesFound));
+                await OpenDialog(new MessageDialog(this, l18n.Resources.NoRecoverableDevicesFound));
                 Close();
             }
         } );
@@ -159,7 +158,7 @@ public partial class FirmwareRecoverDialog : FirmwareUpgradeDialog
         {
             string friendlyMsg = checkResult.Error.Message;
             // A network failure gets a friendly hint. Any other error shows its own message as is.
-            if (checkResult.Error is System.Net.Http.HttpRequestException) friendlyMsg = Resources.PleaseCheckYourInternetConnection;
+            if (checkResult.Error is System.Net.Http.HttpRequestException) friendlyMsg = l18n.Resources.PleaseCheckYourInternetConnection;
             await OpenDialog(new MessageDialog(this, friendlyMsg, MessageDialog.DialogIcon.Error));
             abortUpdate = false;
         }
@@ -171,7 +170,7 @@ public partial class FirmwareRecoverDialog : FirmwareUpgradeDialog
             FirmwareFileData = await DownloadFromRepo(checkResult.LatestVersionLink);
             if (FirmwareFileData == null)
             {
-                await OpenDialog(new MessageDialog(this, Resources.CantDownloadFirmwarePleaseRetry));
+                await OpenDialog(new MessageDialog(this, l18n.Resources.CantDownloadFirmwarePleaseRetry));
                 return false;
             }
             else
@@ -219,7 +218,7 @@ public partial class FirmwareRecoverDialog : FirmwareUpgradeDialog
                     { "FirmwareSourceType", SourceType},
                 });
                     
-                await OpenDialog(new MessageDialog(this, Resources.YourTalmeLiaHasBeenRestored, MessageDialog.DialogIcon.Success));
+                await OpenDialog(new MessageDialog(this, l18n.Resources.YourTalmeLiaHasBeenRestored, MessageDialog.DialogIcon.Success));
                 Close(new DialogResult(DialogResult.ResultType.OK, true));
             }
             else
@@ -233,7 +232,7 @@ public partial class FirmwareRecoverDialog : FirmwareUpgradeDialog
                 });
                     
                 // Show error
-                string msg = String.Format(Resources.AProblemOccurredWithInfo, e.Error.Message);
+                string msg = String.Format(l18n.Resources.AProblemOccurredWithInfo, e.Error.Message);
                 await OpenDialog(new MessageDialog(this, msg, MessageDialog.DialogIcon.Error));
                 Close(new DialogResult(DialogResult.ResultType.OK, false));
             }
@@ -271,7 +270,7 @@ public partial class FirmwareRecoverDialog : FirmwareUpgradeDialog
             get
             {
                 // 0 is the "Unknown" entry added in OnOpened, not a real revision.
-                if (Revision == 0) return Resources.Unknown;
+                if (Revision == 0) return l18n.Resources.Unknown;
                 return Revision.ToString();
             }
         }

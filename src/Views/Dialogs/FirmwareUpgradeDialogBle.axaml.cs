@@ -14,23 +14,17 @@ using Material.Icons;
 using SparkLibrary.NET;
 using SparkLibrary.NET.Dialogs.Presets;
 using System.Text.Json;
-using ConnectedDevice.NET.Ble.Scanner;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using Avalonia.Media.Imaging;
-using Plugin.BLE.Abstractions.Contracts;
 using Material.Styles.Models;
 using Microsoft.Extensions.Logging;
-using TalmeLia.Logging;
 using TalmeLia.Views.Controls;
 using TalmeLia.Views.Dialogs;
 using System.Diagnostics.CodeAnalysis;
-using Plugin.BLE.Abstractions;
 using TalmeLia.ViewModels;
-using TalmeLia.Models.Spark;
 using TalmeLia.Communication.Protocol.Exceptions;
 using System.IO.Compression;
 using System.ComponentModel.Design.Serialization;
-using TalmeLia.Usb.Models;
 
 namespace TalmeLia.Views.Dialogs;
 
@@ -82,11 +76,11 @@ public partial class FirmwareUpgradeDialogBle : FirmwareUpgradeDialog
             {
                 if (ex.ErrorType == SparkDevice.OtaRebootErrorType.WRONG_USB_SOURCE)
                 {
-                    await OpenDialog(new MessageDialog(this, Resources.PleaseConnectYourUnitToAnUsbChargerNotPc, MessageDialog.DialogIcon.WARNING));
+                    await OpenDialog(new MessageDialog(this, l18n.Resources.PleaseConnectYourUnitToAnUsbChargerNotPc, MessageDialog.DialogIcon.WARNING));
                 }
                 else
                 {
-                    await OpenDialog(new MessageDialog(this, Resources.AnErrorOccurred, MessageDialog.DialogIcon.WARNING));
+                    await OpenDialog(new MessageDialog(this, l18n.Resources.AnErrorOccurred, MessageDialog.DialogIcon.WARNING));
                 }
                 // Closes as cancelled only after the user dismisses the message.
                 Close(new DialogResult(DialogResult.ResultType.CANCEL, true));

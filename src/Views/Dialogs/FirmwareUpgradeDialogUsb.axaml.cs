@@ -2,7 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using TalmeLia.Models;
 using TalmeLia.ViewModels;
-using TalmeLia.Views.Utils;
 using SparkLibrary.NET.Dialogs;
 using System;
 using System.Collections.Generic;

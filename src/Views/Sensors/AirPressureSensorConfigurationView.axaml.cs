@@ -18,7 +18,7 @@ public partial class AirPressureSensorConfigurationView : BaseView
 
     public override string GetDisplayName()
     {
-        return Resources.AirPressureSensor;
+        return l18n.Resources.AirPressureSensor;
     }
 
     public override void OnEntered()
@@ -93,7 +93,7 @@ public partial class AirPressureSensorConfigurationView : BaseView
             IsChanged = false;
 
             AppState.MainView?.HideLoadingDialog();
-            AppState.MainView!.ShowSnackMessage(Resources.TheConfigurationHasBeenApplied);
+            AppState.MainView!.ShowSnackMessage(l18n.Resources.TheConfigurationHasBeenApplied);
         });
     }
 }

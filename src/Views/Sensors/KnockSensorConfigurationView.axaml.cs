@@ -3,7 +3,6 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Input;
 using Avalonia.Markup.Xaml;
 using Avalonia.Threading;
-using TalmeLia.Communication.Protocol.Message.V1.Incoming.Response;
 using TalmeLia.Communication.Protocol.Processor;
 using TalmeLia.Communication.Protocol.Processor.V1;
 

@@ -16,7 +16,7 @@ public partial class ThermocoupleSensorConfigurationView : BaseView
         InitializeComponent();
     }
 
-    public override string GetDisplayName() => Resources.ExhaustGasTemperatureSensor;
+    public override string GetDisplayName() => l18n.Resources.ExhaustGasTemperatureSensor;
 
     public override void OnEntered()
     {
@@ -69,7 +69,7 @@ public partial class ThermocoupleSensorConfigurationView : BaseView
         {
             IsChanged = false;
             AppState.MainView?.HideLoadingDialog();
-            AppState.MainView.ShowSnackMessage(Resources.TheConfigurationHasBeenApplied);
+            AppState.MainView.ShowSnackMessage(l18n.Resources.TheConfigurationHasBeenApplied);
         });
     }
 }

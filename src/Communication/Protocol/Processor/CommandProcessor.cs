@@ -192,6 +192,7 @@ namespace TalmeLia.Communication.Protocol.Processor
                 {
                     timeoutTimer?.Stop();
                 }
+                OnPinRequestMessage((PinLockMessage_PinRequest)e.Message);
             }
             else if (e.Message is PinLockMessage_PinWrong)
             {
@@ -219,14 +220,14 @@ namespace TalmeLia.Communication.Protocol.Processor
         /// Single exit path: stops the timer and detaches handlers before raising CommandCompleted,
         /// so listeners do not get further messages.
         /// </summary>
-        protected void SendResultAndComplete(T result, Exception e = null)
+        protected void SendResultAndComplete(T result = null, Exception exception = null)
         {
             if (USE_TIMER)
             {
                 timeoutTimer?.Stop();
             }
             UnsubscribeFromMessages();
-            CommandCompleted?.Invoke(this, new CommandCompletedEventArgs() { Sender = this, Result = result, Error = e});
+            CommandCompleted?.Invoke(this, new CommandCompletedEventArgs() { Sender = this, Result = result, Error = exception});
         }
 
         protected virtual void UnsubscribeFromMessages()

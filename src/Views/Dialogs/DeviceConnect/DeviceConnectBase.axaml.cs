@@ -51,7 +51,7 @@ public partial class DeviceConnectBase : DialogControl
         // Subscribed before the early Close calls; OnClosing unsubscribes, and the flag turns
         // repeated calls into no-ops.
         SubscribeEvents();
-        if (AppState.CurrentCommunicator.GetConnectionState() == ConnectionState.Connected)
+        if (AppState.CurrentCommunicator.GetConnectionState() == ConnectionState.CONNECTED)
         {
             SparkLibrary.NET.Logging.LogWarning("Connection Dialog has been opened but a connection is already active. Closing...");
             Close();

@@ -94,7 +94,7 @@ namespace TalmeLia.Views.Dialogs.DeviceConnect
                 {
                     if (e.Error is AdapterDisabledException)
                     {
-                        await OpenDialog(new MessageDialog(this, Resources.PleaseTurnOnBluetoothToContinue));
+                        await OpenDialog(new MessageDialog(this, l18n.Resources.PleaseTurnOnBluetoothToContinue));
                     }
                     else if (e.Error is MissingPermissionException)
                     {
@@ -102,7 +102,7 @@ namespace TalmeLia.Views.Dialogs.DeviceConnect
                     }
                     else
                     {
-                        await OpenDialog(new MessageDialog(this, Resources.AnErrorOccurred));
+                        await OpenDialog(new MessageDialog(this, l18n.Resources.AnErrorOccurred));
                         // The error is logged only after the message dialog is closed.
                         Analytics.LogError(e.Error);
                     }
@@ -111,7 +111,7 @@ namespace TalmeLia.Views.Dialogs.DeviceConnect
                 {
                     if (FoundDevices.Count == 0)
                     {
-                        await OpenDialog(new MessageDialog(this, Resources.NoDevicesFoundAround));
+                        await OpenDialog(new MessageDialog(this, l18n.Resources.NoDevicesFoundAround));
                     }
                     else if (FoundDevices.Count == 1 && AutoConnect == true)
                     {

@@ -5,8 +5,6 @@ using System;
 using System.Linq;
 
 using TalmeLia.Models;
-using TalmeLia.Utilities;
-using TalmeLia.Dialogs;
 using TalmeLia.ViewModels;
 using TalmeLia.l18n;
 
@@ -110,7 +108,7 @@ public partial class DeviceConnectUsb : DeviceConnectContent
             // restarts at step 1.
             if (e.Error != null)
             {
-                await OpenDialog(new SparkLibrary.NET.Dialogs.Presets.MessageDialog(this, Resources.ConnectionFailed, SparkLibrary.NET.Dialogs.Presets.MessageDialog.DialogIcon.Error));
+                await OpenDialog(new SparkLibrary.NET.Dialogs.Presets.MessageDialog(this, l18n.Resources.ConnectionFailed, SparkLibrary.NET.Dialogs.Presets.MessageDialog.DialogIcon.Error));
                 StartStep1_WaitPlug();
             }
         });

@@ -8,7 +8,6 @@ using TalmeLia.Communication.Protocol;
 using TalmeLia.Communication.Protocol.Messages.Client.V1;
 using TalmeLia.Communication.Protocol.Messages.Server.V1;
 using SparkLibrary.NET.Dialogs;
-using SparkLibrary.NET.Utilities;
 using System.Windows.Input;
 using static TalmeLia.AppState;
 using static SparkLibrary.NET.Dialogs.DialogResult;

@@ -6,7 +6,6 @@ using TalmeLia.Communication.Protocol.Processor.V1;
 using TalmeLia.Communication.Protocol;
 using TalmeLia.l18n;
 using TalmeLia.Models;
-using TalmeLia.Repositories;
 using TalmeLia.ViewModels;
 using SparkLibrary.NET.Dialogs;
 using System.Text.RegularExpressions;
@@ -126,7 +125,7 @@ public partial class SetPinDialog : DialogControl
                 // non-ASCII Unicode digits.
                 if (string.IsNullOrWhiteSpace(value) || !Regex.IsMatch(value, @"^\d{4,8}$"))
                 {
-                    throw new DataValidationException(Resources.PinNotValid);
+                    throw new DataValidationException(l18n.Resources.PinNotValid);
                 }
 
                 _validPinLength = value;

@@ -1,7 +1,6 @@
 using Avalonia.Interactivity;
 using TalmeLia.Models;
 using TalmeLia.Models.Maps;
-using TalmeLia.Services;
 using SparkLibrary.NET.Dialogs;
 
 namespace TalmeLia.Views.Dialogs.Maps;

@@ -8,7 +8,6 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Styling;
-using Material.Styles.Assists;
 using SparkLibrary.NET.Dialogs;
 using TalmeLia.ViewModels;
 using TalmeLia.l18n;

@@ -15,11 +15,7 @@ using TalmeLia.Models.SystemLogReport;
 using TalmeLia.ViewModels;
 using SparkLibrary.NET.Dialogs.Presets;
 using SparkLibrary.NET;
-using SparkLibrary.NET.Collections;
-using SparkLibrary.NET.Converters;
 using SparkLibrary.NET.Dialogs;
-using SparkLibrary.NET.Sparks.Command;
-using SparkLibrary.NET.Sparks.Packet;
 using System;
 using System.Buffers.Binary;
 using System.Collections.Concurrent;
@@ -195,7 +191,7 @@ namespace TalmeLia.Views.Dialogs.SelfTest
                 // it; the success path closes the dialog.
                 ButtonSendResults.IsEnabled = false;
 
-                SystemLogReport rep = new SystemLogReport(ReportDate);
+                SystemLogReport rep = new SystemLogReport(ReportDate, null, null, ReferenceContact);
                 rep.SetDeviceInfo(AppState.ConnectedDevice);
                 rep.SetDiagnosticsData(TestResults.Diagnostics.FlashFails, TestResults.Diagnostics.FlashRestores, TestResults.Diagnostics.LastSwitchoffRpm);
 

@@ -4,9 +4,6 @@ using System.Threading.Tasks;
 using Avalonia.Controls;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
-using Spark;
-using Spark.Converters;
-using Spark.Services;
 using TalmeLia.l18n;
 
 namespace TalmeLia.Views.Maps.Powervalve

@@ -138,7 +138,7 @@ internal class PowervalveMapOfflineEditorControl : PowervalveMapEditorControl
 
         MenuItemSave = new MenuItem
         {
-            Header = Resources.SaveMap,
+            Header = l18n.Resources.SaveMap,
             Icon = new MaterialIcon() { Kind = MaterialIconKind.Floppy }
         };
 
@@ -147,7 +147,7 @@ internal class PowervalveMapOfflineEditorControl : PowervalveMapEditorControl
 
         MenuItem menuItemRestore = new MenuItem
         {
-            Header = Resources.RestoreMap,
+            Header = l18n.Resources.RestoreMap,
             Icon = new MaterialIcon() { Kind = MaterialIconKind.Restore }
         };
 
@@ -156,7 +156,7 @@ internal class PowervalveMapOfflineEditorControl : PowervalveMapEditorControl
 
         MenuItem menuItemCopy = new MenuItem
         {
-            Header = Resources.Copy,
+            Header = l18n.Resources.Copy,
             Icon = new MaterialIcon() { Kind = MaterialIconKind.ContentCopy }
         };
 
@@ -169,7 +169,7 @@ internal class PowervalveMapOfflineEditorControl : PowervalveMapEditorControl
 
         MenuItemPaste = new MenuItem
         {
-            Header = Resources.Paste,
+            Header = l18n.Resources.Paste,
             Icon = new MaterialIcon() { Kind = MaterialIconKind.ContentPaste }
         };
 
@@ -181,7 +181,7 @@ internal class PowervalveMapOfflineEditorControl : PowervalveMapEditorControl
 
         MenuItem menuItemDelete = new MenuItem
         {
-            Header = Resources.DeleteMap,
+            Header = l18n.Resources.DeleteMap,
             Icon = new MaterialIcon() { Kind = MaterialIconKind.Delete }
         };
 
@@ -206,7 +206,7 @@ internal class PowervalveMapOfflineEditorControl : PowervalveMapEditorControl
         Dispatcher.UIThread.Post(() =>
         {
             AppState.MainView?.HideLoadingDialog();
-            AppState.MainView.ShowSnackMessage(Resources.TheMapHasBeenSaved);
+            AppState.MainView.ShowSnackMessage(l18n.Resources.TheMapHasBeenSaved);
         });
     }
 
@@ -219,7 +219,7 @@ internal class PowervalveMapOfflineEditorControl : PowervalveMapEditorControl
     {
         DialogResult dialogResult = await AppState.MainView.OpenDialog(new MessageDialog(
             AppState.MainView,
-            Resources.DoYouReallyWantToDeleteMap,
+            l18n.Resources.DoYouReallyWantToDeleteMap,
             MessageDialog.DialogIcon.Question,
             MessageDialog.DialogButtonType.Yes,
             MessageDialog.DialogButtonType.Cancel
@@ -248,13 +248,13 @@ internal class PowervalveMapOfflineEditorControl : PowervalveMapEditorControl
 
         panel.Children.Add(new TextBlock
         {
-            Text = Resources.PleaseSelectAMapOrCreate,
+            Text = l18n.Resources.PleaseSelectAMapOrCreate,
             HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Center,
         });
 
         Button buttonCreate = new Button()
         {
-            Content = Resources.CreateMap,
+            Content = l18n.Resources.CreateMap,
             HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Center,
         };
         buttonCreate.Click += ButtonCreate_Click;
@@ -280,7 +280,7 @@ internal class PowervalveMapOfflineEditorControl : PowervalveMapEditorControl
 
         App.LOCAL_DB.UpdatePowervalveMap(editedMap.Id, editedMap.RPM, editedMap.AperturePercent);
 
-        AppState.MainView.ShowSnackMessage(Resources.TheMapHasBeenSaved);
+        AppState.MainView.ShowSnackMessage(l18n.Resources.TheMapHasBeenSaved);
         SetChanged(false);
     }
 
@@ -312,7 +312,7 @@ internal class PowervalveMapOfflineEditorControl : PowervalveMapEditorControl
 
         public override string ToString()
         {
-            return $"{Resources.AddNewMap}...";
+            return $"{l18n.Resources.AddNewMap}...";
         }
     }
 }

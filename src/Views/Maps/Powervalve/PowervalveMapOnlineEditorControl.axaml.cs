@@ -6,7 +6,6 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Styling;
 using Avalonia.Threading;
-using LiveChartsCore.SkiaSharpView.Measure;
 using Material.Icons;
 using Material.Icons.Avalonia;
 using TalmeLia.Communication.Protocol;

@@ -28,7 +28,7 @@ public partial class PowervalveView : BaseView
     }
 
     public override string GetDisplayName() {
-        return Resources.PowerValveMaps;
+        return l18n.Resources.PowerValveMaps;
     }
 
     public override void OnEntered() {
@@ -89,9 +89,9 @@ public partial class PowervalveView : BaseView
             buttonMap.Click += ButtonMap_Click;
             if (activeMapId == mapId) {
                 buttonMap.Classes.Add("ActiveMap");
-                buttonMap.Content = string.Format(Resources.MapIdActive, mapId.ToString()).ToUpper();
+                buttonMap.Content = string.Format(l18n.Resources.MapIdActive, mapId.ToString()).ToUpper();
             } else {
-                buttonMap.Content = string.Format(Resources.MapId, mapId.ToString()).ToUpper();
+                buttonMap.Content = string.Format(l18n.Resources.MapId, mapId.ToString()).ToUpper();
             }
             GridMaps.Children.Add(buttonMap);
         }
@@ -109,9 +109,10 @@ public partial class PowervalveView : BaseView
         };
         if (IsChanged) {
             // Apply and navigate?
-            DialogResult dialogResult = await AppState.MainView!.OpenDialog(new MessageDialog(AppState.MainView!, Resources.TheChangesMustBeAppliedBeforeProceedingConfirm,
+            DialogResult dialogResult = await AppState.MainView!.OpenDialog(new MessageDialog(AppState.MainView!, l18n.Resources.TheChangesMustBeAppliedBeforeProceedingConfirm,
                 MessageDialog.DialogIcon.WARNING, [MessageDialog.DialogButtonType.YES, MessageDialog.DialogButtonType.NO]));
-            if (dialogResult.Type == DialogResult.ResultType.NEGATIVE) {
+            // Mended: this applied the changes on NEGATIVE, i.e. when the user answered NO.
+            if (dialogResult.Type == DialogResult.ResultType.YES) {
                 NavigateAfterApply = new PowervalveMapEditorView(editorSettings);
                 ApplyChanges();
             }
@@ -123,9 +124,9 @@ public partial class PowervalveView : BaseView
                 if (selectedAction == MapQuickActionsDialog.MapQuickAction.EDIT_MAP) {
                     // Editor
                     Navigate(new PowervalveMapEditorView(editorSettings));
-                } else if (selectedAction == MapQuickActionsDialog.MapQuickAction.USE_MAP) {
+                } else if (selectedAction == MapQuickActionsDialog.MapQuickAction.ACTIVATE_MAP) {
                     // Activate map
-                    DialogResult confirmActivateMapDialogResult = await AppState.MainView!.OpenDialog(new MessageDialog(AppState.MainView!, Resources.TheMapWillBeActivated,
+                    DialogResult confirmActivateMapDialogResult = await AppState.MainView!.OpenDialog(new MessageDialog(AppState.MainView!, l18n.Resources.TheMapWillBeActivated,
                         MessageDialog.DialogIcon.WARNING, [MessageDialog.DialogButtonType.CANCEL, MessageDialog.DialogButtonType.OK]));
                     if (confirmActivateMapDialogResult.Type == DialogResult.ResultType.POSITIVE) {
                         LoadPowervalveMapCommandProcessor commandProcessor = new LoadPowervalveMapCommandProcessor(mapId);
@@ -134,7 +135,7 @@ public partial class PowervalveView : BaseView
                     }
                 } else if (selectedAction == MapQuickActionsDialog.MapQuickAction.DEACTIVATE_MAP) {
                     // Deactivate map
-                    DialogResult confirmDeactivateMapDialogResult = await AppState.MainView!.OpenDialog(new MessageDialog(AppState.MainView!, Resources.TheMapWillBeDeactivated,
+                    DialogResult confirmDeactivateMapDialogResult = await AppState.MainView!.OpenDialog(new MessageDialog(AppState.MainView!, l18n.Resources.TheMapWillBeDeactivated,
                         MessageDialog.DialogIcon.WARNING, [MessageDialog.DialogButtonType.CANCEL, MessageDialog.DialogButtonType.OK]));
                     if (confirmDeactivateMapDialogResult.Type == DialogResult.ResultType.POSITIVE) {
                         // Load map id 0 for unloading
@@ -154,10 +155,10 @@ public partial class PowervalveView : BaseView
         // Completion can arrive off the UI thread, so UI updates are posted to it.
         Dispatcher.UIThread.Post(() => {
             if (e.Error == null) {
-                AppState.MainView!.ShowSnackMessage(Resources.TheMapHasBeenActivated, MainView.SnackBarType.Good);
+                AppState.MainView!.ShowSnackMessage(l18n.Resources.TheMapHasBeenActivated, MainView.SnackBarType.Good);
             } else {
                 if (e.Error is MapErrorException) {
-                    AppState.MainView!.ShowSnackMessage(Resources.ThisMapIsEmpty, MainView.SnackBarType.Error);
+                    AppState.MainView!.ShowSnackMessage(l18n.Resources.ThisMapIsEmpty, MainView.SnackBarType.Error);
                 }
             }
             // Refreshes after both success and failure so the highlight matches the device state.
@@ -169,7 +170,7 @@ public partial class PowervalveView : BaseView
         if (HandleCommandProcessorResult(e))
             return;
         Dispatcher.UIThread.Post(() => {
-            AppState.MainView!.ShowSnackMessage(Resources.TheMapHasBeenDeactivated, MainView.SnackBarType.Good);
+            AppState.MainView!.ShowSnackMessage(l18n.Resources.TheMapHasBeenDeactivated, MainView.SnackBarType.Good);
             UpdateAvailableMaps();
         });
     }
@@ -225,7 +226,7 @@ public partial class PowervalveView : BaseView
 
             // On a map error, IsChanged stays true and any pending navigation is not followed.
             if (e.Error is MapErrorException) {
-                AppState.MainView!.ShowSnackMessage(Resources.TheMapIsNotDefinedPleaseCreateIt, MainView.SnackBarType.Error);
+                AppState.MainView!.ShowSnackMessage(l18n.Resources.TheMapIsNotDefinedPleaseCreateIt, MainView.SnackBarType.Error);
                 return;
             }
 
@@ -234,7 +235,7 @@ public partial class PowervalveView : BaseView
             if (NavigateAfterApply != null) {
                 Navigate(NavigateAfterApply!);
             } else {
-                AppState.MainView!.ShowSnackMessage(Resources.TheConfigurationHasBeenApplied, MainView.SnackBarType.Good);
+                AppState.MainView!.ShowSnackMessage(l18n.Resources.TheConfigurationHasBeenApplied, MainView.SnackBarType.Good);
             }
         });
     }
@@ -265,7 +266,7 @@ public partial class PowervalveView : BaseView
         public string DisplayName { get {
             // The enum description is the resource key. ToString returns the raw description, not
             // the localized name.
-            return Resources.ResourceManager.GetString(Utils.GetEnumDescription(Type))!;
+            return l18n.Resources.ResourceManager.GetString(Utils.GetEnumDescription(Type))!;
         }}
 
 

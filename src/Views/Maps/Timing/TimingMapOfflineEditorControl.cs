@@ -4,10 +4,8 @@ using Avalonia.Media;
 using Avalonia.Styling;
 using Material.Icons;
 using Material.Icons.Avalonia;
-using TalmeLia.Data.DataModel.Timing;
 using TalmeLia.Data.Entities;
 using TalmeLia.Properties;
-using TalmeLia.Views.Dialogs.Charts;
 using TalmeLia.Views.Dialogs.Maps;
 using SparkLibrary.NET.Dialogs.Presets;
 using SparkLibrary.NET.Dialogs;
@@ -129,7 +127,7 @@ namespace TalmeLia.Views.Maps.Timing
             MenuItemSave = new MenuItem()
             {
                 Header = l.SaveMap,
-                Icon = new MaterialIcon() { Kind = MaterialIconKind.SaveLock }
+                Icon = new MaterialIcon() { Kind = MaterialIconKind.ContentSave }
             };
             MenuItemSave.Click += MenuItemSave_Click;
             items.Add(MenuItemSave);
@@ -137,7 +135,7 @@ namespace TalmeLia.Views.Maps.Timing
             var MenuItemRestore = new MenuItem()
             {
                 Header = l.RestoreMap,
-                Icon = new MaterialIcon() { Kind = MaterialIconKind.PencilCancel }
+                Icon = new MaterialIcon() { Kind = MaterialIconKind.PencilOff }
             };
             MenuItemRestore.Click += MenuItemRestore_Click;
             items.Add(MenuItemRestore);

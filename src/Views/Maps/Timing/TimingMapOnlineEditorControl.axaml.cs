@@ -10,7 +10,7 @@ using LiveChartsCore.SkiaSharpView;
 using LiveChartsCore.SkiaSharpView.VisualElements;
 using Material.Icons.Avalonia;
 using TalmeLia.Models;
-using TalmeLia.Models.EngineIgnition;
+using static TalmeLia.Models.EngineIgnition;
 using TalmeLia.Models.Maps;
 using TalmeLia.Views.Dialogs.Maps;
 using SparkLibrary.NET.Dialogs;

@@ -1,5 +1,3 @@
-using TalmeLia.Communication.Bluetooth;
-using TalmeLia.Communication.Message;
 
 namespace TalmeLia.Communication.Protocol.Processor.V1
 {

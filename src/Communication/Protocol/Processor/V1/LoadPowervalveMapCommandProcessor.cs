@@ -6,7 +6,6 @@ using TalmeLia.Models.State;
 using TalmeLia.Models;
 using System.Collections.Generic;
 using TalmeLia.Communication.Protocol.Exceptions;
-using ConnectedDevice.NET.Connectivity;
 
 #pragma warning disable CS0168, CS8625
 
@@ -28,7 +27,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
             ClientMessage startMsg;
             // Version 1 uses the start/id-request exchange. Later versions embed the full id in
             // the start message.
-            if (this.AppState.ConnectedDevice.GetApiVersion() == 1)
+            if (AppState.ConnectedDevice.GetApiVersion() == 1)
             {
                 startMsg = new LoadMapMessage_Start();
             }

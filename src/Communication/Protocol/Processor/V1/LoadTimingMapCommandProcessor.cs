@@ -6,7 +6,6 @@ using TalmeLia.Models.State;
 using TalmeLia.Models;
 using System.Collections.Generic;
 using TalmeLia.Communication.Protocol.Exceptions;
-using ConnectedDevice.NET.Connectivity;
 
 #pragma warning disable CS0219, CS0168, CS8625
 
@@ -27,7 +26,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
             ClientMessage startMsg;
             // API version 1 uses a handshake: start, then the device asks for the id. Later
             // versions send the full id in one message.
-            if (this.AppState.ConnectedDevice.GetApiVersion() == 1)
+            if (AppState.ConnectedDevice.GetApiVersion() == 1)
             {
                 startMsg = new LoadMapMessage_Start();
             }

@@ -1,5 +1,4 @@
 using ConnectedDevice.NET.Communication.Protocol;
-using ConnectedDevice.NET.Connectivity;
 using TalmeLia.Communication.Protocol.Messages.Client.V1;
 using TalmeLia.Communication.Protocol.Messages.Server.V1;
 using TalmeLia.Data;
@@ -71,9 +70,10 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                 state.TempLogDownloadFormat = 0;
             } else if (m is LogDownloadMessage_SessionDone)
             {
-                // Items are copied into a list in the stack's enumeration order. The buffer itself
-                // is not cleared between sessions here.
-                List<LogDownloadMessage_Data> items = new List<LogDownloadMessage_Data>(state.TempLogDownloadItems);
+                // The stack enumerates newest first, so it is reversed to keep the items in arrival
+                // order, and cleared so the next session holds only its own items.
+                List<LogDownloadMessage_Data> items = new List<LogDownloadMessage_Data>(state.TempLogDownloadItems.Reverse());
+                state.TempLogDownloadItems.Clear();
 
                 // A session with no items is skipped, so it neither counts as a log nor advances
                 // progress.

@@ -1,5 +1,4 @@
 using ConnectedDevice.NET.Communication.Protocol;
-using ConnectedDevice.NET.Connectivity;
 using TalmeLia.Communication.Protocol.Exceptions;
 using TalmeLia.Communication.Protocol.Messages.Client.V1;
 using TalmeLia.Communication.Protocol.Messages.Server.V1;

@@ -1,4 +1,3 @@
-using ConnectedDevice.NET.Communication.Interfaces;
 using ConnectedDevice.NET.Communication.Protocol;
 using TalmeLia.Communication.Protocol.Exceptions;
 using TalmeLia.Communication.Protocol.Messages.Client.V1;

@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 
 using ConnectedDevice.NET.Communication.Protocol;
+using ConnectedDevice.NET.Exceptions;
 
 using TalmeLia.Communication.Protocol.Exceptions;
 using TalmeLia.Communication.Protocol.Messages.Client.V1;
@@ -59,7 +60,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
             }
             else
             {
-                m = new ShowMapMessage(TalmeLia.Communication.Protocol.Messages.Client.V2.ClientApi.MapIdToFullId(MapType.MAP_TIMING, mapId));
+                m = new ShowMapMessage(ClientApi.MapIdToFullId(MapType.MAP_TIMING, mapId));
             }
             ClientApi.Send(m);
         }
@@ -71,7 +72,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
             if (m is ShowMapMessage_IdRequest)
             {
                 ClientApi.Send(
-                    new ShowMapMessage_MapId(TalmeLia.Communication.Protocol.Messages.Client.V2.ClientApi.MapIdToFullId(MapType.MAP_TIMING, mapId))
+                    new ShowMapMessage_MapId(ClientApi.MapIdToFullId(MapType.MAP_TIMING, mapId))
                 );
             }
             else if (m is ShowMapMessage_TimingPoint)
@@ -170,7 +171,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
             }
             else
             {
-                m = new ShowMapMessage(TalmeLia.Communication.Protocol.Messages.Client.V2.ClientApi.MapIdToFullId(MapType.MAP_POWERVALVE, mapId));
+                m = new ShowMapMessage(ClientApi.MapIdToFullId(MapType.MAP_POWERVALVE, mapId));
             }
             ClientApi.Send(m);
         }
@@ -181,7 +182,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
             if (m is ShowMapMessage_IdRequest)
             {
                 ClientApi.Send(
-                    new ShowMapMessage_MapId(TalmeLia.Communication.Protocol.Messages.Client.V2.ClientApi.MapIdToFullId(MapType.MAP_POWERVALVE, mapId))
+                    new ShowMapMessage_MapId(ClientApi.MapIdToFullId(MapType.MAP_POWERVALVE, mapId))
                 );
             }
             else if (m is ShowMapMessage_PowervalvePoint)

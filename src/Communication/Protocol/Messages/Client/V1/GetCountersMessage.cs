@@ -1,5 +1,4 @@
 using ConnectedDevice.NET.Communication.Protocol;
-using TalmeLia.Communication.Protocol.Messages.Server.V1.Diagnostics;
 using System.Text;
 
 namespace TalmeLia.Communication.Protocol.Messages.Client.V1 {

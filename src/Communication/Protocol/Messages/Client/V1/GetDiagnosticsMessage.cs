@@ -1,6 +1,5 @@
 using ConnectedDevice.NET.Communication.Protocol;
 using TalmeLia.Communication.Protocol.Messages.Server.V1;
-using TalmeLia.Communication.Protocol.Messages.Server.V1.Diagnostics;
 using System.Text;
 
 namespace TalmeLia.Communication.Protocol.Messages.Client.V1 {

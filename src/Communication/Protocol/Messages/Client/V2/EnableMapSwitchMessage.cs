@@ -1,5 +1,5 @@
 using ConnectedDevice.NET.Communication.Protocol;
-using TalmeLia.Models.SparkDevice;
+using static TalmeLia.Models.SparkDevice;
 using System.Text;
 
 namespace TalmeLia.Communication.Protocol.Messages.Client.V2

@@ -1,7 +1,7 @@
 using System;
 
 using TalmeLia.Models.State;
-using TalmeLia.Models.SparkDevice;
+using static TalmeLia.Models.SparkDevice;
 
 namespace TalmeLia.Communication.Protocol.Messages.Server.V1
 {

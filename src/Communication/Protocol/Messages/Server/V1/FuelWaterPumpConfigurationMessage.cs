@@ -1,6 +1,6 @@
 using ConnectedDevice.NET.Communication.Protocol;
 
-using TalmeLia.Models.SparkDevice;
+using static TalmeLia.Models.SparkDevice;
 
 namespace TalmeLia.Communication.Protocol.Messages.Server.V1
 {

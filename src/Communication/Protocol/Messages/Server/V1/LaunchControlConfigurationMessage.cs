@@ -1,4 +1,4 @@
-using TalmeLia.Models.SparkDevice;
+using static TalmeLia.Models.SparkDevice;
 
 namespace TalmeLia.Communication.Protocol.Messages.Server.V1
 {

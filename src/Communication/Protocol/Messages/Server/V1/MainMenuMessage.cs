@@ -1,6 +1,6 @@
 using System;
 
-using TalmeLia.Models.SparkDevice;
+using static TalmeLia.Models.SparkDevice;
 
 namespace TalmeLia.Communication.Protocol.Messages.Server.V1
 {

@@ -2,7 +2,7 @@ using System;
 
 using ConnectedDevice.NET.Communication.Protocol;
 
-using TalmeLia.Models.SparkDevice;
+using static TalmeLia.Models.SparkDevice;
 
 namespace TalmeLia.Communication.Protocol.Messages.Server.V1
 {

@@ -1,11 +1,55 @@
 using ConnectedDevice.NET.Communication.Protocol;
 
-namespace TalmeLia.Communication.Protocol.Messages.Server.V1
+namespace TalmeLia.Communication.Protocol.Messages.Server.V1;
+
+/// <summary>
+/// Quick-shift settings reported by the unit. Older replies carry fewer fields, and the missing
+/// ones fall back to fixed defaults.
+/// </summary>
+public class QuickShiftStateOnMessage : ServerMessage
 {
+    public TalmeLia.Models.SparkDevice.QuickShiftSensorType SensorType { get; }
+    public uint PiezoSensitivity { get; }
+    public TalmeLia.Models.SparkDevice.QuickShiftMode Mode { get; }
+    public uint CutOffDelay { get; }
+    public decimal TimingCtrlDelay { get; }
+    public uint TimingCtrlRestoreTime { get; }
+
     /// <summary>
-    /// Carries no fields. The type alone signals that quick-shift is on.
+    /// Expects p[1] to be present. p[0] is not read here.
     /// </summary>
-    public class QuickShiftStateOnMessage() : ServerMessage()
-    {
-	}
+    public QuickShiftStateOnMessage(string[] p) {
+        CutOffDelay = uint.Parse(p[1]);
+        // A reply with a third field is assumed to also carry the fourth. Two fields means the
+        // timing-control pair is absent, so defaults are used.
+        if (p.Length > 2) {
+            TimingCtrlDelay = decimal.Parse(p[2], App.FLOAT_FORMAT_2);
+            TimingCtrlRestoreTime = uint.Parse(p[3]);
+        } else {
+            TimingCtrlDelay = (decimal)Defines.QUICKSHIFT_TIMINGCTRL_TIMING_MIN;
+            TimingCtrlRestoreTime = Defines.QUICKSHIFT_TIMINGCTRL_RESTORE_MIN;
+        }
+        // Mode is derived and never read from the reply: any delay above zero gives mode 1,
+        // otherwise mode 0. For example, a delay of 0.50 gives 1 and a delay of 0 gives 0.
+        Mode = (TalmeLia.Models.SparkDevice.QuickShiftMode)(TimingCtrlDelay > 0 ? 1 : 0);
+        // The sensor fields need both p[4] and p[5]. Shorter replies default to a switch sensor at
+        // maximum piezo sensitivity.
+        if (p.Length > 4) {
+            SensorType = (TalmeLia.Models.SparkDevice.QuickShiftSensorType)int.Parse(p[4]);
+            PiezoSensitivity = uint.Parse(p[5]);
+        } else {
+            SensorType = TalmeLia.Models.SparkDevice.QuickShiftSensorType.QUICKSHIFT_TYPE_SWITCH;
+            PiezoSensitivity = Defines.QUICKSHIFT_PIEZOSENSE_MAX;
+        }
+    }
+
+    /// <summary>
+    /// Local constructor. SensorType and PiezoSensitivity keep their type defaults here.
+    /// </summary>
+    public QuickShiftStateOnMessage(uint codelay, decimal ctrlDelay, uint restore) {
+        CutOffDelay = codelay;
+        TimingCtrlDelay = ctrlDelay;
+        TimingCtrlRestoreTime = restore;
+        Mode = (TalmeLia.Models.SparkDevice.QuickShiftMode)(TimingCtrlDelay > 0 ? 1 : 0);
+    }
 }

@@ -1,5 +1,5 @@
 using ConnectedDevice.NET.Communication.Protocol;
-using TalmeLia.Models.SparkDevice;
+using static TalmeLia.Models.SparkDevice;
 
 namespace TalmeLia.Communication.Protocol.Messages.Server.V1;
 

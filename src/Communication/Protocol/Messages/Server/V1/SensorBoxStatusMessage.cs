@@ -19,15 +19,15 @@ public class SensorBoxStatusMessage : ServerMessage
     public SensorBoxStatusMessage(string[] p) {
         // A non-zero integer counts as connected. A non-integer field throws FormatException.
         Connected = int.Parse(p[0]) != 0;
-        // A reply longer than one field is assumed to hold at least six fields. Indices up to p[5]
-        // are read without any further check.
+        // A reply longer than one field is assumed to hold at least seven fields. The readings
+        // follow the flag in p[1] to p[6] and are read without any further check.
         if (p.Length > 1) {
-            BoardVin = float.Parse(p[0], App.FLOAT_FORMAT_2);
-            Tps = float.Parse(p[1], App.FLOAT_FORMAT_2);
-            DcCurrent = float.Parse(p[2], App.FLOAT_FORMAT_2);
-            Thermocouple = float.Parse(p[3], App.FLOAT_FORMAT_2);
-            AirTemperature = float.Parse(p[4], App.FLOAT_FORMAT_2);
-            AirPressure = float.Parse(p[5], App.FLOAT_FORMAT_2);
+            BoardVin = float.Parse(p[1], App.FLOAT_FORMAT_2);
+            Tps = float.Parse(p[2], App.FLOAT_FORMAT_2);
+            DcCurrent = float.Parse(p[3], App.FLOAT_FORMAT_2);
+            Thermocouple = float.Parse(p[4], App.FLOAT_FORMAT_2);
+            AirTemperature = float.Parse(p[5], App.FLOAT_FORMAT_2);
+            AirPressure = float.Parse(p[6], App.FLOAT_FORMAT_2);
         }
     }
 

@@ -35,7 +35,7 @@ public class ShowMapMessage_BaseInfo : ServerMessage
         }
         // Map jump needs both p[4] and p[5]. A shorter reply yields a disabled configuration
         // rather than null.
-        MapJumpConfig = p.Length > 4 ? new TalmeLia.Models.State.MapJumpConfiguration() { Enabled = int.Parse(p[4]) != 0, Step = uint.Parse(p[5]) } : new TalmeLia.Models.State.MapJumpConfiguration() { Enabled = false };
+        MapJumpConfig = p.Length > 5 ? new TalmeLia.Models.State.MapJumpConfiguration() { Enabled = int.Parse(p[4]) != 0, Step = uint.Parse(p[5]) } : new TalmeLia.Models.State.MapJumpConfiguration() { Enabled = false };
 
         // Strokes, pulses and missing pulses arrive together. Without them the defaults are two
         // strokes, 1 pulse and 0 missing.
@@ -49,7 +49,7 @@ public class ShowMapMessage_BaseInfo : ServerMessage
             StatorMissingPulses = 0;
         }
         StatorTdcPulses = p.Length > 9 ? uint.Parse(p[9]) : 0;
-        StatorSparkAdvancePulses = p.Length > 9 ? uint.Parse(p[10]) : 0;
+        StatorSparkAdvancePulses = p.Length > 10 ? uint.Parse(p[10]) : 0;
         PickupThreshold = p.Length > 11 ? uint.Parse(p[11]) : 0;
         StartupRevolutions = p.Length > 14 ? uint.Parse(p[12]) : 2;
         IgnitionDelay = p.Length > 14 ? uint.Parse(p[13]) : 0;
