@@ -5,7 +5,7 @@ using TalmeLia.Communication;
 
 namespace TalmeLia;
 
-internal class Program
+public class Program
 {
     [STAThread]
     public static void Main(string[] args)
