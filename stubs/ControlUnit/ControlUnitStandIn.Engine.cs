@@ -104,7 +104,7 @@ public partial class ControlUnitStandIn
     {
         if (engineRunning) { return Sample(Now - engineStart); }
         double temperature = 25 + (temperatureAtOff - 25) * Math.Exp(-(Now - offAt) / 600);
-        return new Reading(0, TimingAt(0), false, 0, 0, 12.6, ApertureAt(0), thermoEnabled ? (int)temperature : 0,
+        return new Reading(0, 0m, false, 0, 0, 12.6, ApertureAt(0), thermoEnabled ? (int)temperature : 0,
             (int)temperature, 25 + (temperature - 25) / 10, airEnabled ? 1013 : 0, 0, false);
     }
 

@@ -1,0 +1,97 @@
+using Avalonia.Headless.XUnit;
+using LiveChartsCore.Defaults;
+using TalmeLia.Communication.Protocol;
+using TalmeLia.Communication.Protocol.Processor.V1;
+using TalmeLia.Models;
+using TalmeLia.Models.Maps;
+using TalmeLia.Models.State;
+
+namespace TalmeLia.Tests;
+
+/// <summary>
+/// The jobs on the demo unit: the program's own processors over the simulated link to the unit
+/// stand-in.
+/// </summary>
+public class DemoUnitTests
+{
+    private static Task<SparkDevice> ConnectDemo() => Link.Connect(Defines.InterfaceType.SIMULATED, new ElreToDemoDevice());
+
+    [AvaloniaFact]
+    public async Task StartupFillsTheDeviceAndItsState()
+    {
+        var device = await ConnectDemo();
+        try
+        {
+            Assert.Same(device, AppState.ConnectedDevice);
+            Assert.Equal(("3.2.14", "9", "0"), (device.FirmwareVersion, device.HardwareRevision, device.Serial));
+            Assert.Equal(SparkDevice.SparkModelType.TALMELIA_ELRETO_B_ECU, device.ModelType);
+            Assert.Equal(20m, device.State.StaticTimingAngle);
+            Assert.Equal(1u, device.State.GetCurrentMap(MapType.MAP_TIMING).Id);
+            Assert.Equal(15000u, ((TimingMap)device.State.GetCurrentMap(MapType.MAP_TIMING)).RpmLimit);
+            Assert.True(device.State.HasValidConfiguration());
+        }
+        finally { await Link.Disconnect(); }
+    }
+
+    [AvaloniaFact]
+    public async Task DatamonitorStreamsEngineDataToTheDashboardChart()
+    {
+        await ConnectDemo();
+        try
+        {
+            ClientApi.SetDatamonitor(DatamonitorState.ON);
+            var rpm = App.ENGINE_VIEWMODEL.Series[0].Values.Cast<ObservablePoint>();
+            await Link.Until(() => rpm.Count(p => p.Y > 0) >= 3);
+            Assert.Equal(EngineState.ON, AppState.ConnectedDevice.State.CurrentEngineState);
+        }
+        finally
+        {
+            ClientApi.SetDatamonitor(DatamonitorState.OFF);
+            await Link.Disconnect();
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task TurningTheEngineOffCompletesAndTheEngineStops()
+    {
+        await ConnectDemo();
+        try
+        {
+            ClientApi.SetDatamonitor(DatamonitorState.ON);
+            await Link.Until(() => AppState.ConnectedDevice.State.CurrentEngineState == EngineState.ON);
+            Assert.Null((await Link.Run(new TurnOffEngineCommandProcessor())).Error);
+            await Link.Until(() => AppState.ConnectedDevice.State.CurrentEngineState == EngineState.OFF);
+        }
+        finally
+        {
+            ClientApi.SetDatamonitor(DatamonitorState.OFF);
+            await Link.Disconnect();
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task CountersAreReadAndReset()
+    {
+        await ConnectDemo();
+        try
+        {
+            var before = (await Link.Run(new GetCountersCommandProcessor())).Result.Counters;
+            Assert.True(before.StartupTimes > 0 && before.RunTime > TimeSpan.Zero);
+            Assert.Null((await Link.Run(new ResetCountersCommandProcessor(false))).Error);
+            var after = (await Link.Run(new GetCountersCommandProcessor())).Result.Counters;
+            // The running engine sets a new maximum right after the reset.
+            Assert.Equal(0, after.StartupTimes);
+            Assert.True(after.RunTime >= before.RunTime);
+        }
+        finally { await Link.Disconnect(); }
+    }
+
+    [AvaloniaFact]
+    public async Task DisconnectLeavesNoDeviceAndTheDemoIsNotRemembered()
+    {
+        await ConnectDemo();
+        await Link.Disconnect();
+        Assert.Null(AppState.ConnectedDevice);
+        Assert.Null(App.LOCAL_DB.GetLastKnownDevice());
+    }
+}
