@@ -92,9 +92,10 @@ namespace TalmeLia.Views
                     }
                 }
 
-                // Cleared even when no last known device exists or the connect attempt threw, so
-                // the auto-reconnect is not retried.
-                FirstTimeConnection = false;
+                // Cleared when no last known device exists or the connect attempt threw, so the
+                // auto-reconnect is not retried. While it runs, it stays set until the connection
+                // arrives (or drops), so that connection navigates to RealTimeView.
+                FirstTimeConnection = AppState.ConnectedDevice != null;
             }
 
             // The direct cast throws if the stored value is not a bool, including a null value.
@@ -212,6 +213,7 @@ namespace TalmeLia.Views
         {
             Avalonia.Threading.Dispatcher.UIThread.Post(() =>
             {
+                FirstTimeConnection = false;
                 AppState.MainView?.HideLoadingDialog();
                 SetGui();
             });
