@@ -111,7 +111,6 @@ public partial class PowervalveView : BaseView
             // Apply and navigate?
             DialogResult dialogResult = await AppState.MainView!.OpenDialog(new MessageDialog(AppState.MainView!, l18n.Resources.TheChangesMustBeAppliedBeforeProceedingConfirm,
                 MessageDialog.DialogIcon.WARNING, [MessageDialog.DialogButtonType.YES, MessageDialog.DialogButtonType.NO]));
-            // Mended: this applied the changes on NEGATIVE, i.e. when the user answered NO.
             if (dialogResult.Type == DialogResult.ResultType.YES) {
                 NavigateAfterApply = new PowervalveMapEditorView(editorSettings);
                 ApplyChanges();
