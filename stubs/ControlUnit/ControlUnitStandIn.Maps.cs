@@ -126,12 +126,13 @@ public partial class ControlUnitStandIn
         else { Send(1, 4, 5, id); }
     }
 
-    /// <summary>Makes the map active: {1;9;1;id}; an empty or unknown map stays inactive: {1;9;2;id}.</summary>
+    /// <summary>Makes the map active: {1;9;1;id}; an empty or unknown map stays inactive: {1;9;2;id}.
+    /// Power-valve map 0 unloads the active one.</summary>
     private void LoadMap(string fullId)
     {
         var (kind, id) = ParseFullId(fullId);
         if (kind == 'T' && Timing(id) != null) { activeTiming = id; }
-        else if (kind == 'P' && Valve(id) != null) { activeValve = id; }
+        else if (kind == 'P' && (id == 0 || Valve(id) != null)) { activeValve = id; }
         else { Send(1, 9, 2, id); return; }
         AddEvent($"map {fullId} loaded");
         Send(1, 9, 1, id);
