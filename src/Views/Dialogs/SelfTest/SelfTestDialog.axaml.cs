@@ -247,7 +247,8 @@ namespace TalmeLia.Views.Dialogs.SelfTest
                     {
                         Method = HttpMethod.Post,
                         Content = new System.Net.Http.StringContent(System.Text.Json.JsonSerializer.Serialize(reqData), System.Text.Encoding.UTF8, "application/json"),
-                        RequestUri = new Uri($"https://support-reports.example/api/v1/support/upload"),
+                        // TALMELIA_SUPPORT_UPLOAD_URL points the upload at another server, such as the stand-in.
+                        RequestUri = new Uri(Environment.GetEnvironmentVariable("TALMELIA_SUPPORT_UPLOAD_URL") ?? $"https://support-reports.example/api/v1/support/upload"),
                     };
 
                     var resp = await httpClient.SendAsync(requestMessage);                
