@@ -87,6 +87,42 @@ public class DemoUnitTests
     }
 
     [AvaloniaFact]
+    public async Task MapSwitchIsSetAndTheUnitReportsItAtTheNextStartup()
+    {
+        var device = await ConnectDemo();
+        try
+        {
+            Assert.Null((await Link.Run(new SetMapSwitchCommandProcessor(true, 1, 2, SparkDevice.SwitchType.TWOSTATE))).Error);
+            Assert.True(device.State.MapSwitch.Enabled);
+            await Link.Disconnect();
+            var s = (await ConnectDemo()).State.MapSwitch;
+            Assert.Equal((true, 1u, 2u, SparkDevice.SwitchType.TWOSTATE), (s.Enabled, s.FirstMapId, s.SecondMapId, s.SwitchType));
+            Assert.Null((await Link.Run(new SetMapSwitchCommandProcessor(false, 1, 2))).Error);
+            Assert.False(AppState.ConnectedDevice.State.MapSwitch.Enabled);
+        }
+        finally { await Link.Disconnect(); }
+    }
+
+    [AvaloniaFact]
+    public async Task LaunchControlIsSetAndTheUnitReportsItAtTheNextStartup()
+    {
+        var device = await ConnectDemo();
+        try
+        {
+            Assert.Null((await Link.Run(new SetLaunchCtrlCommandProcessor(true, 7000, 2.0f, 300, 60))).Error);
+            Assert.True(device.State.LaunchCtrl.Enabled);
+            await Link.Disconnect();
+            var l = (await ConnectDemo()).State.LaunchCtrl;
+            Assert.Equal((true, (ushort)7000, 2.0m, 300u, 60u), (l.Enabled, l.RpmLimit, l.Timing, l.RestoreDuration, l.Percent));
+        }
+        finally
+        {
+            await Link.Run(new SetLaunchCtrlCommandProcessor(false, 8000, 1.5f, 500, 50));
+            await Link.Disconnect();
+        }
+    }
+
+    [AvaloniaFact]
     public async Task DisconnectLeavesNoDeviceAndTheDemoIsNotRemembered()
     {
         await ConnectDemo();
