@@ -14,30 +14,11 @@ using SparkLibrary.NET;
 
 namespace TalmeLia;
 
-public class FirmwareUpdaterSAMDBle : FirmwareUpdaterBase
+public class FirmwareUpdaterSAMDBle : FirmwareUpdaterSAMD
 {
     public BluetoothLowEnergyCommunicator Communicator;
-    private UpgradeState upgradeState = UpgradeState.IDLE;
-    
-    public override event EventHandler<double> UpdateProgressed;
-    public override event EventHandler<FirmwareUpdaterBase.FirmwareUpdateFinishedArgs> UpdateFinished;
 
-    private readonly byte[] SAMBA_MSG_OPEN;
-    private readonly byte[] SAMBA_MSG_GETVERSION;
-    private readonly byte[] SAMBA_MSG_SETBINARYMODE;
-    private readonly byte[] SAMBA_MSG_ERASEFLASH;
-    private readonly byte[] SAMBA_MSG_RESET;
-    private readonly byte[] SAMBA_MSG_REPLY;
-    private readonly byte SOH;
-    private readonly byte EOT;
-    private readonly byte ACK;
-    private readonly byte CAN;
-    private readonly byte CCHAR;
-    private readonly long SRAM_BUFFER;
-    private readonly int PAGE_SIZE;
-    private readonly int BLOCK_SIZE;
-    private int MTU_PAYLOAD;
-    private string debugStr;
+    protected override DeviceCommunicator SambaLink => Communicator;
 
     public override void Configure(RemoteDevice device, byte[] firmwareData)
     {
@@ -72,11 +53,7 @@ public class FirmwareUpdaterSAMDBle : FirmwareUpdaterBase
         catch (Exception ex)
         {
             Logging.LogError("Error during Firmware update: " + ex.Message);
-            Terminate();
-            UpdateFinished?.Invoke(this, new FirmwareUpdaterBase.FirmwareUpdateFinishedArgs
-            {
-                Error = ex
-            });
+            Finish(ex);
         }
     }
 
@@ -85,11 +62,7 @@ public class FirmwareUpdaterSAMDBle : FirmwareUpdaterBase
         if (e.Error != null)
         {
             Logging.LogError("Error during device reboot for upgrade: " + e.Error);
-            Terminate();
-            UpdateFinished?.Invoke(this, new FirmwareUpdaterBase.FirmwareUpdateFinishedArgs
-            {
-                Error = e.Error
-            });
+            Finish(e.Error);
         }
         else
         {
@@ -105,117 +78,6 @@ public class FirmwareUpdaterSAMDBle : FirmwareUpdaterBase
         }
     }
     
-    private async void StartEraseAndWrite()
-    {
-        try
-        {
-            upgradeState = UpgradeState.FLASHING;
-
-            await Communicator.SendDataAndWait(new ClientMessage { Data = SAMBA_MSG_OPEN }, TimeSpan.FromSeconds(1), CancellationToken.None);
-
-            debugStr = "";
-
-            debugStr += "Setting Binary Mode " + Encoding.ASCII.GetString(SAMBA_MSG_SETBINARYMODE) + "...\n\r";
-            Logging.LogDebug("Setting Binary Mode...");
-            var r = await Communicator.SendDataAndWait(new ClientMessage { Data = SAMBA_MSG_SETBINARYMODE }, TimeSpan.FromSeconds(2), CancellationToken.None);
-            if (r == null) throw new Exception("Set Binary Mode failed");
-            debugStr += "Reply " + System.BitConverter.ToString(r.Data) + "\n\r";
-
-            debugStr += "Erase " + Encoding.ASCII.GetString(SAMBA_MSG_ERASEFLASH) + "...\n\r";
-            Logging.LogDebug("Erasing flash...");
-            r = await Communicator.SendDataAndWait(new ClientMessage { Data = SAMBA_MSG_ERASEFLASH }, TimeSpan.FromSeconds(30), CancellationToken.None);
-            if (r == null) throw new Exception("Erase Flash failed");
-
-            var str = Encoding.UTF8.GetString(r.Data).Trim();
-            if (str != "X") throw new Exception("Wrong reply after Erase");
-            debugStr += "Reply " + System.BitConverter.ToString(r.Data) + "\n\r";
-            
-            double progress = 0;
-            // Page 0 is skipped here and written only after the CRC matches, so an interrupted or
-            // corrupt transfer never leaves a first page pointing at a partial image.
-            for (var i = PAGE_SIZE; i < FirmwareData.Length; i += BLOCK_SIZE)
-            {
-                // size of this block (max BLOCK_SIZE)
-                var blockLen = Math.Min(BLOCK_SIZE, FirmwareData.Length - i);
-
-                // allocate a buffer that is a multiple of PAGE_SIZE
-                var padded = (blockLen + PAGE_SIZE - 1) / PAGE_SIZE * PAGE_SIZE;
-                var block = new byte[padded];
-                // Padding bytes stay at the erased value, so rounding a short last block up to a
-                // whole page writes nothing new past the image.
-                Array.Fill(block, (byte)0xFF);                    // flash erased = 0xFF
-
-                // copy the bytes we actually need
-                Array.Copy(FirmwareData, i, block, 0, blockLen);
-
-                // write to memory
-                var absoluteAddr = (uint)(0x2000 + i);
-                await WriteToMemory(block, padded, absoluteAddr);
-
-                // The divisor is integer division, so with a final partial block progress can pass
-                // 1.0 before the first page is written; a 1000-byte image with 512-byte blocks
-                // reports 1/1 then 2/1.
-                UpdateProgressed?.Invoke(this, ++progress / (FirmwareData.Length / BLOCK_SIZE));
-            }
-            debugStr += "Write completed\n\r";
-            
-            // The CRC covers everything after the first page, matching the bytes written in the
-            // loop above.
-            debugStr += "Verify CRC " + $"Z{(uint)(0x2000 + PAGE_SIZE):X8},{(uint)(FirmwareData.Length - PAGE_SIZE):X8}#" + "...\n\r";
-            r = await Communicator.SendDataAndWait(new ClientMessage { Data = Encoding.ASCII.GetBytes($"Z{(uint)(0x2000 + PAGE_SIZE):X8},{(uint)(FirmwareData.Length - PAGE_SIZE):X8}#") }, TimeSpan.FromSeconds(5), CancellationToken.None);
-            if (r == null) throw new Exception("CRC response failed");
-
-            debugStr += "Reply " + System.BitConverter.ToString(r.Data) + "\n\r";
-            
-            str = Encoding.UTF8.GetString(r.Data).Trim();
-
-            if (str.Length < 2 || str[0] != 'Z')
-                throw new Exception("Unexpected CRC response: " + str);
-
-            int idx = str.IndexOf('#');
-            // The reply is 'Z', hex digits and an optional '#'; only the low 16 bits are compared,
-            // and non-hex text makes uint.Parse throw, which ends in the catch below.
-            ushort receivedCRC = (ushort)(uint.Parse((idx > 1 ? str.Substring(1, idx - 1) : str.Substring(1)).Trim(), NumberStyles.HexNumber) & 0xFFFF);
-
-            var offst = (uint)PAGE_SIZE;
-            var length = (uint)(FirmwareData.Length - PAGE_SIZE);
-            ushort checkCRC = ComputeCRC(new ReadOnlySpan<byte>(FirmwareData, (int)offst, (int)length));
-
-            if (receivedCRC != checkCRC)
-                throw new Exception("CRC validation failed: " + receivedCRC + " != " + checkCRC );
-            else Logging.LogDebug("CRC validation succeeded.");
-
-            // The first page goes in only after the CRC passed.
-            Logging.LogDebug("Writing first page...");
-            var firstPage = new byte[PAGE_SIZE];
-            Array.Fill(firstPage, (byte)0xFF);
-
-            Array.Copy(FirmwareData, 0, firstPage, 0, Math.Min(PAGE_SIZE, FirmwareData.Length));
-
-            await WriteToMemory(firstPage, PAGE_SIZE, 0x2000);
-
-            UpdateProgressed?.Invoke(this, 1);
-
-            Logging.LogDebug("Resetting...");
-            // No reply is awaited because the device resets and drops the link.
-            await Communicator.SendData(new ClientMessage { Data = SAMBA_MSG_RESET });
-
-            Logging.LogDebug("Upgrade finished without errors");
-            Terminate();
-            UpdateFinished?.Invoke(this, new FirmwareUpdaterBase.FirmwareUpdateFinishedArgs());
-        }
-        catch (Exception ex)
-        {
-            debugStr += ex.Message + "\n\r";
-            Logging.LogError("Error during device upgrade: " + ex.Message);
-            Terminate();
-            UpdateFinished?.Invoke(this, new FirmwareUpdaterBase.FirmwareUpdateFinishedArgs
-            {
-                Error = ex
-            });
-        }
-    }
-
     private async Task NegotiateMtu()
     {
         try
@@ -230,156 +92,6 @@ public class FirmwareUpdaterSAMDBle : FirmwareUpdaterBase
             MTU_PAYLOAD = 20;
         }
         Logging.LogDebug("MTU Payload set to {0}", MTU_PAYLOAD);
-    }
-
-    // ---------- Write ----------
-    private async Task WriteToMemory(byte[] block, int padded, uint offset)
-    {
-        // The terminator is cleared for raw XMODEM traffic and set back to SAMBA_MSG_REPLY at the
-        // end; if an exception is thrown here it is not restored.
-        Communicator.Params.MessageTerminator = null;
-
-        Logging.LogDebug("Writing block (length=" + block.Length + ", padded=" + padded + ", offset=" + offset + ")...");
-
-        // ---------- Load the block into the SRAM buffer ----------
-        debugStr += $"Load to Sram S{SRAM_BUFFER:X8},{block.Length:X}#" + "...\n\r";
-        var resp = await Communicator.SendDataAndWait(
-            new ClientMessage
-            {
-                Data = Encoding.ASCII.GetBytes($"S{SRAM_BUFFER:X8},{block.Length:X}#"),
-            },
-            TimeSpan.FromSeconds(3),
-            CancellationToken.None);
-
-        if (resp == null) throw new Exception("Load to Sram failed");
-        debugStr += "Reply " + System.BitConverter.ToString(resp.Data) + "\n\r";
-        // 'C' is the receiver asking for CRC-mode XMODEM, so the packets below carry a 16-bit CRC
-        // rather than a checksum.
-        if (Encoding.UTF8.GetString(resp.Data).Trim() != "C") throw new Exception("Wrong reply after Load to Sram");
-
-        // ---------- XMODEM to transfer the block ----------
-        int blockCount = (block.Length + 127) / 128;
-
-        for (int index = 0; index < blockCount; index++)
-        {
-            // The sequence starts at 1 and wraps past 255 to 0.
-            byte sequence = (byte)((index + 1) & 0xFF);
-
-            // ----- build the 133‑byte XMODEM packet -----
-            // Layout: [SOH][seq][~seq][128‑byte payload][CRC‑hi][CRC‑lo]
-            var data = new byte[128];
-            // A short tail is zero-padded inside the packet; the flash write length still uses the
-            // padded page count.
-            Array.Copy(block, index * 128, data, 0, Math.Min(128, block.Length - index * 128));
-            ushort crc = ComputeCRC(data);
-
-            byte[] packet = new byte[133];
-            packet[0] = SOH;
-            packet[1] = sequence;
-            packet[2] = (byte)~sequence;
-            Array.Copy(data, 0, packet, 3, 128);
-            packet[131] = (byte)(crc >> 8);
-            packet[132] = (byte)(crc & 0xFF);
-
-            debugStr += $"Sending block {sequence} ({packet.Length} B)...\n\r";
-            Logging.LogDebug($"Sending {sequence} ({packet.Length} B)...");
-            
-            var done = false;
-            // send byte array
-            for (int toSend = 0; toSend < packet.Length; toSend += MTU_PAYLOAD)
-            {
-                int payload = Math.Min(MTU_PAYLOAD, packet.Length - toSend);
-                var chunk = new ReadOnlyMemory<byte>(packet).Slice(toSend, payload).ToArray();
-
-                done = toSend + payload >= packet.Length;
-
-                debugStr += $"\tSending chunk {toSend}/{packet.Length}...\n\r";
-
-                if (!done)
-                {
-                    await Communicator.SendData(new ClientMessage { Data = chunk });
-                }
-                else
-                {
-                    // ---------- receive XModem response ----------
-
-                    var r = await Communicator.SendDataAndWait(
-                        new ClientMessage { Data = chunk },
-                        TimeSpan.FromSeconds(5),
-                        CancellationToken.None);
-                    if (r == null) throw new Exception("Write failed");
-                    debugStr += "Reply " + System.BitConverter.ToString(r.Data) + "\n\r";
-                    // Only the last reply byte is checked, since the reply may carry other bytes
-                    // before the ACK or CAN.
-                    var ret = r.Data[r.Data.Length - 1];
-                    if (ret != ACK)
-                    {
-                        if (ret == CAN)
-                        {
-                            throw new Exception("Wrong CRC after Write");
-                        }
-
-                        throw new Exception($"Received non-ACK (0x{ret:X2}) after Write");
-                    }
-                }
-            }
-        }
-
-        // ---------- send EOT ----------
-        var r2 = await Communicator.SendDataAndWait(
-            new ClientMessage { Data = [EOT] },
-            TimeSpan.FromSeconds(5),
-            CancellationToken.None);
-        if (r2 == null || r2.Data[r2.Data.Length - 1] != ACK)
-            throw new Exception("XMODEM: EOT non confermato");
-
-        // ---------- Set the SRAM buffer as source ----------
-        debugStr += $"Write buffer Y{SRAM_BUFFER:X8},0#...\n\r";
-        // The SRAM buffer is set as source first; the next Y command with a flash offset and
-        // length copies it to flash.
-        var resp4 = await Communicator.SendDataAndWait(
-            new ClientMessage
-            {
-                Data = Encoding.ASCII.GetBytes($"Y{SRAM_BUFFER:X8},0#"),
-            },
-            TimeSpan.FromSeconds(5),
-            CancellationToken.None);
-
-        if (resp4 == null) throw new Exception("Write Buffer (set src addr) failed");
-        debugStr += "Reply " + System.BitConverter.ToString(resp4.Data) + "\n\r";
-
-        // ---------- Execute WRITE_PAGES to write the buffer data to flash ----------
-        debugStr += $"Write data Y{offset:X8},{padded:X}#" + "...\n\r";
-        var resp5 = await Communicator.SendDataAndWait(
-            new ClientMessage
-            {
-                 Data = Encoding.ASCII.GetBytes($"Y{offset:X8},{padded:X}#"),
-            },
-            TimeSpan.FromSeconds(10),
-            CancellationToken.None);
-
-        if (resp5 == null) throw new Exception("Write Data (SRAM→flash) failed");
-        debugStr += "Reply " + System.BitConverter.ToString(resp5.Data) + "\n\r";
-
-        Communicator.Params.MessageTerminator = SAMBA_MSG_REPLY;
-    }
-
-    /// <summary>
-    /// This is CRC-16 with polynomial 0x1021 and initial value 0, MSB first, used both for XMODEM
-    /// packets and for the device's 'Z' verify reply.
-    /// </summary>
-    ushort ComputeCRC(ReadOnlySpan<byte> data)
-    {
-        ushort crc = 0;
-        foreach (byte b in data)
-        {
-            crc ^= (ushort)(b << 8);
-            for (int i = 0; i < 8; i++)
-                crc = (crc & 0x8000) != 0
-                    ? (ushort)(crc << 1 ^ 0x1021)
-                    : (ushort)(crc << 1);
-        }
-        return crc;
     }
 
     // ---------- Terminate ----------
@@ -397,14 +109,5 @@ public class FirmwareUpdaterSAMDBle : FirmwareUpdaterBase
         {
             
         }
-    }
-
-    private enum UpgradeState
-    {
-        IDLE = 0,
-        WAIT_CONNECT_FOR_REBOOT = 1,
-        WAIT_CONNECT_FOR_WRITE = 2,
-        REBOOTING = 3,
-        FLASHING = 4,
     }
 }

@@ -35,7 +35,8 @@ namespace TalmeLia
 			}
 		}
 
-		private static readonly string VERSION_CHECK_URL = "https://updates.example/software/versions";
+		// TALMELIA_VERSION_CHECK_URL points the program at another update server (a stand-in).
+		private static string VERSION_CHECK_URL => Environment.GetEnvironmentVariable("TALMELIA_VERSION_CHECK_URL") ?? "https://updates.example/software/versions";
 
 		public static async Task<NewVersionResult> CheckFirmwareVersionAsync(SparkDevice device)
 		{

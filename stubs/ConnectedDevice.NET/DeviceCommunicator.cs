@@ -53,6 +53,7 @@ namespace ConnectedDevice.NET
         private readonly object receiveLock = new object();
         private readonly List<byte> receiveBuffer = new List<byte>();
         private ConnectionState state = ConnectionState.DISCONNECTED;
+        private TaskCompletionSource<ServerMessage> pendingReply;
 
         protected DeviceCommunicator(DeviceCommunicatorParams p)
         {
@@ -73,7 +74,8 @@ namespace ConnectedDevice.NET
 
         public ConnectionState GetConnectionState() => state;
 
-        /// <summary>Opens the link; CONNECTED is raised (with ConnectedDevice set) once it is open.</summary>
+        /// <summary>Opens the link; CONNECTED is raised (with ConnectedDevice set) once it is open. With no
+        /// parser, what is received only answers SendDataAndWait.</summary>
         public async Task ConnectToDevice(RemoteDevice device, IMessageParser parser)
         {
             if (state != ConnectionState.DISCONNECTED)
@@ -137,6 +139,29 @@ namespace ConnectedDevice.NET
             MessageSent?.Invoke(this, args);
         }
 
+        /// <summary>
+        /// Sends the message and returns the next chunk received after it, as a message holding its
+        /// bytes (whatever the parser makes of it), or null when none comes within the timeout.
+        /// </summary>
+        public async Task<ServerMessage> SendDataAndWait(ClientMessage message, TimeSpan timeout, CancellationToken token)
+        {
+            var reply = new TaskCompletionSource<ServerMessage>(TaskCreationOptions.RunContinuationsAsynchronously);
+            lock (receiveLock) { pendingReply = reply; }
+            await SendData(message);
+            try
+            {
+                return await reply.Task.WaitAsync(timeout, token);
+            }
+            catch (TimeoutException)
+            {
+                return null;
+            }
+            finally
+            {
+                lock (receiveLock) { if (pendingReply == reply) { pendingReply = null; } }
+            }
+        }
+
         public virtual void DiscoverDevices(CancellationToken token)
         {
             DiscoverDevicesFinished?.Invoke(this, new DiscoverDevicesFinishedEventArgs { Error = new NotSupportedException("Discovery is not supported by this interface") });
@@ -165,10 +190,12 @@ namespace ConnectedDevice.NET
                 byte[] chunk;
                 while ((chunk = NextChunk()) != null)
                 {
+                    pendingReply?.TrySetResult(new ServerMessage { Data = chunk });
+                    pendingReply = null;
                     var args = new MessageReceivedEventArgs { ReceiveTime = DateTime.Now };
                     try
                     {
-                        args.Message = Parser.Parse(ConnectedDevice, chunk);
+                        args.Message = Parser?.Parse(ConnectedDevice, chunk);
                     }
                     catch (Exception e)
                     {

@@ -73,11 +73,15 @@ namespace TalmeLia.Views.Dialogs
         protected abstract string GetInterfaceType();
 
         /// <summary>
-        /// No updater is written yet for either interface, so this one ends every upgrade at once
-        /// with an error, which UpdateFinished shows.
+        /// The USB updater; a unit to restore (firmware unknown) is already in its bootloader. Over
+        /// BLE the updater ends every upgrade at once with an error, which UpdateFinished shows.
         /// </summary>
         protected virtual FirmwareUpdaterBase CreateUpdater()
         {
+            if (GetInterfaceType() == "USB")
+            {
+                return new FirmwareUpdaterSAMDUsb { EnterBootloader = FromVersion != 0 };
+            }
             return new UnavailableFirmwareUpdater(GetInterfaceType());
         }
 
@@ -192,8 +196,8 @@ namespace TalmeLia.Views.Dialogs
         }
 
         /// <summary>
-        /// Stands where the USB (and BLE) updater belongs until one is written: it writes nothing
-        /// and finishes at once with an error.
+        /// Stands where the BLE updater belongs (its communicator is missing): it writes nothing and
+        /// finishes at once with an error.
         /// </summary>
         private class UnavailableFirmwareUpdater : FirmwareUpdaterBase
         {
