@@ -1,4 +1,7 @@
 using System.Diagnostics;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
@@ -16,13 +19,15 @@ namespace TalmeLia.Tests;
 
 /// <summary>
 /// Firmware over USB: the program's own updater, driven by the upgrade and restore dialogs, against
-/// the USB unit stand-in and its bootloader (stubs/ControlUnit.Usb) on a pseudo-terminal.
+/// the USB unit stand-in and its bootloader (stubs/ControlUnit.Usb) on a pseudo-terminal, and the
+/// update server stand-in (stubs/WebServer), reached through TALMELIA_VERSION_CHECK_URL.
 /// </summary>
 public class FirmwareTests : IDisposable
 {
     private readonly string folder = Directory.CreateTempSubdirectory("talmelia-tty").FullName;
     private readonly string port;
-    private Process unit;
+    private readonly string firmware = Directory.CreateTempSubdirectory("talmelia-firmware").FullName;
+    private Process unit, server;
 
     public FirmwareTests()
     {
@@ -33,8 +38,32 @@ public class FirmwareTests : IDisposable
     public void Dispose()
     {
         DesktopUSBDeviceDiscoverer.DEVICES_FOLDER = "/dev";
-        unit?.Kill(true);
-        unit?.WaitForExit();
+        Environment.SetEnvironmentVariable("TALMELIA_VERSION_CHECK_URL", null);
+        foreach (var p in new[] { unit, server })
+        {
+            p?.Kill(true);
+            p?.WaitForExit();
+        }
+    }
+
+    /// <summary>The update server stand-in offering the files in the firmware folder.</summary>
+    private void StartServer()
+    {
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        server = Process.Start(new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "WebServer.dll")}\" --port {port} --firmware \"{firmware}\" --reports \"{Path.Combine(firmware, "reports")}\"") { RedirectStandardError = true });
+        Assert.StartsWith("Web server stand-in on", server.StandardError.ReadLine());
+        Environment.SetEnvironmentVariable("TALMELIA_VERSION_CHECK_URL", $"http://127.0.0.1:{port}/software/versions");
+    }
+
+    /// <summary>A firmware file on the server, named as the server reads it.</summary>
+    private byte[] OnServer(string name, int length)
+    {
+        var image = Image(length);
+        File.WriteAllBytes(Path.Combine(firmware, name), image);
+        return image;
     }
 
     private void StartUnit(string options = "")
@@ -125,5 +154,87 @@ public class FirmwareTests : IDisposable
 
         Assert.Contains("CRC validation failed", (await finished.Task.WaitAsync(TimeSpan.FromSeconds(30))).Message);
         Assert.All(usb.Bootloader.Flash[SamBaMonitor.APPLICATION_START..(SamBaMonitor.APPLICATION_START + 64)], b => Assert.Equal(0xFF, b));
+    }
+
+    [AvaloniaFact]
+    public async Task UpgradeFromTheServerFlashesItsLatestFirmwareForTheUnitsRevision()
+    {
+        StartUnit();
+        var image = OnServer("elreto_9_3.3.0.bin", 12000);
+        OnServer("elreto_13_3.4.0.bin", 3000);
+        StartServer();
+        var window = new MainWindow { DataContext = new MainViewModel() };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        try
+        {
+            var dialog = new FirmwareUpgradeDialogUsb(AppState.MainView, await Link.Connect(Defines.InterfaceType.USB, new SparkDevice(port)));
+            _ = AppState.MainView.OpenDialog(dialog);
+            Dispatcher.UIThread.RunJobs();
+            Click(PageButton(dialog, 0, "Download latest version"));
+            await Link.Until(() => dialog.FindControl<Carousel>("CarouselSlides").SelectedIndex == 1);
+            Click(PageButton(dialog, 1, "Understood, continue!"));
+
+            Assert.Contains(l18n.Resources.YourTalmeLiaHasBeenUpgraded, await Message(window));
+            Assert.Equal(image, await SavedImage());
+        }
+        finally
+        {
+            await Link.Disconnect();
+            window.Close();
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task RestoreFlashesAUnitFoundInItsBootloaderWithTheChosenModelsFirmware()
+    {
+        StartUnit("--bootloader");
+        var image = OnServer("elreto_9_3.3.0.bin", 9000);
+        StartServer();
+        var window = new MainWindow { DataContext = new MainViewModel() };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        try
+        {
+            var dialog = new FirmwareRecoverDialog(AppState.MainView);
+            _ = AppState.MainView.OpenDialog(dialog);
+            Dispatcher.UIThread.RunJobs();
+            Click(PageButton(dialog, 0, "Understood, continue!"));
+            dialog.FindControl<ComboBox>("ComboModelTypes").SelectedIndex = Array.IndexOf(SparkDevice.GetRecoverableModelTypes(), SparkDevice.SparkModelType.TALMELIA_ELRETO_B_ECU);
+            dialog.FindControl<ComboBox>("ComboHardwareRevisions").SelectedIndex = SparkDevice.GetRecoverableHwRevisions().OrderDescending().ToList().IndexOf(9);
+            Click(PageButton(dialog, 1, "Continue"));
+
+            Assert.Contains(l18n.Resources.YourTalmeLiaHasBeenRestored, await Message(window));
+            Assert.Equal(image, await SavedImage());
+        }
+        finally
+        {
+            window.Close();
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task TheManifestIsLookedUpByTypeAndHardwareRevisionAndRevisionZeroTakesTheLast()
+    {
+        OnServer("elreto_9_3.2.14.bin", 100);
+        OnServer("elreto_9_3.3.0.bin", 100);
+        OnServer("elreto_13_3.4.1.bin", 100);
+        OnServer("talmelia_9_1.6.0.bin", 100);
+        StartServer();
+        var elreto = SparkDevice.SparkModelType.TALMELIA_ELRETO_B_ECU;
+
+        var rev9 = await VersionChecker.CheckFirmwareVersionAsync(elreto, 3002014, 9);
+        Assert.Equal((3003000u, "3.3.0", true), (rev9.LatestVersionBuild, rev9.LatestVersionString, rev9.IsNewVersion));
+        Assert.EndsWith("/elreto_9_3.3.0.bin", rev9.LatestVersionLink);
+        Assert.Equal("3.4.1", (await VersionChecker.CheckFirmwareVersionAsync(elreto, 3002014, 0)).LatestVersionString);
+        Assert.Equal("1.6.0", (await VersionChecker.CheckFirmwareVersionAsync(SparkDevice.SparkModelType.TALMELIA_PLUS, 0, 9)).LatestVersionString);
+        var unlisted = await VersionChecker.CheckFirmwareVersionAsync(elreto, 3002014, 11);
+        Assert.False(unlisted.IsNewVersion);
+        Assert.Contains("Unsupported Hardware revision", unlisted.Error.Message);
+
+        // A server that does not answer is a network error, which the dialogs tell as such.
+        server.Kill(true);
+        server.WaitForExit();
+        Assert.IsType<HttpRequestException>((await VersionChecker.CheckFirmwareVersionAsync(elreto, 3002014, 9)).Error);
     }
 }
