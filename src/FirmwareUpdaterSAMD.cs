@@ -38,8 +38,8 @@ public abstract class FirmwareUpdaterSAMD : FirmwareUpdaterBase
     protected readonly byte ACK = 0x06;
     protected readonly byte CAN = 0x18;
     protected readonly byte CCHAR = (byte)'C';
-    // SAMD21: SRAM from 0x20000000 (32 KB), buffer above the monitor's own data; 64-byte flash pages,
-    // 4 KB loaded per block.
+    // SAMD21: the SRAM area above the monitor's own data that host tools load into, 64-byte flash
+    // pages, 4 KB loaded per block.
     protected readonly long SRAM_BUFFER = 0x20005000;
     protected readonly int PAGE_SIZE = 64;
     protected readonly int BLOCK_SIZE = 4096;
