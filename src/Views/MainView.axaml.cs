@@ -93,9 +93,10 @@ namespace TalmeLia.Views {
 
 		private void AppState_PinRequested(object sender, AppState.PinRequestEventArgs e) {
 			Dispatcher.UIThread.InvokeAsync(async () => {
-				// Repeated PIN requests are ignored while the PIN dialog is open. Any other open
-				// dialog is closed first.
-				if (GetCurrentDialog() is PinRequestDialog) return;
+				// Repeated PIN requests are ignored while the PIN dialog is open, and so is the
+				// request the Remove Pin dialog answers with its own PIN. Any other open dialog is
+				// closed first.
+				if (GetCurrentDialog() is PinRequestDialog or SetPinDialog) return;
 
 				CloseCurrentDialog();
 				var res = await OpenDialog(new PinRequestDialog(this), new DialogParams() { CloseOnClickAway = false });

@@ -160,7 +160,8 @@ public partial class ControlUnitStandIn : IDisposable
                 (shiftLight, shiftLightRpm, knockOutput, tachOutput) = (ToFlag(a[0]), ToInt(a[1]), ToFlag(a[2]), ToFlag(a[3]));
                 Send(1, 45, 1);
             },
-            ["P"] = a => RequireUnlock(() => WithValue(a, Frame(1, 28, 3), TakeText(ChangePin))),
+            // Removing a set PIN ("P;_") asks for it even on an unlocked link, as a unit guarding its PIN does.
+            ["P"] = a => RequireUnlock(() => WithValue(a, Frame(1, 28, 3), TakeText(ChangePin)), a is ["_"] && pin != null),
         };
     }
 
@@ -240,10 +241,10 @@ public partial class ControlUnitStandIn : IDisposable
 
     // ---- PIN --------------------------------------------------------------------------------
 
-    /// <summary>Runs action at once when no PIN locks the unit; otherwise asks {1;28;0} and runs it after the right PIN.</summary>
-    private void RequireUnlock(Action action)
+    /// <summary>Runs action at once when no PIN locks the unit and ask is false; otherwise asks {1;28;0} and runs it after the right PIN.</summary>
+    private void RequireUnlock(Action action, bool ask = false)
     {
-        if (unlocked) { action(); return; }
+        if (unlocked && !ask) { action(); return; }
         Send(1, 28, 0);
         step = text =>
         {

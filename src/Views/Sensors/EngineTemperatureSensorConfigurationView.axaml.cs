@@ -92,13 +92,10 @@ namespace TalmeLia.Views.Sensors
 
             var inputType = (ComboInputs.SelectedItem as InputItem);
 
-            // A voltage input does not use beta, so it is forced to 0 before sending; a beta input
-            // instead needs a non-zero value or nothing is sent.
-            if (inputType.Type == SparkDevice.NtcInputType.NTC_INPUT_VOLTAGE)
-            {
-                FieldBeta.Value = 0;
-            }
-            else if (inputType.Type == SparkDevice.NtcInputType.NTC_INPUT_BETA)
+            // Only a beta input sends the Beta field; any other input is sent with beta 0, which
+            // the device state reads as a TR input. A beta input needs a non-zero value or
+            // nothing is sent.
+            if (inputType.Type == SparkDevice.NtcInputType.NTC_INPUT_BETA)
             {
                 if (FieldBeta.Value == 0)
                 {
@@ -122,7 +119,7 @@ namespace TalmeLia.Views.Sensors
             int    EngineTemperatureSensorTMax      = (int)FieldTMax.Value.Value;
             int    EngineTemperatureSensorRMin      = (int)FieldRMin.Value.Value;
             int    EngineTemperatureSensorRMax      = (int)FieldRMax.Value.Value;
-            float  EngineTemperatureSensorBeta      = (float)FieldBeta.Value.Value;
+            float  EngineTemperatureSensorBeta      = inputType.Type == SparkDevice.NtcInputType.NTC_INPUT_BETA ? (float)FieldBeta.Value.Value : 0;
             int    EngineTemperatureSensorT0        = (int)FieldT0.Value.Value;
             int    EngineTemperatureSensorR0        = (int)FieldR0.Value.Value;
             int    EngineTemperatureSensorWarn      = CheckWarning.IsChecked.Value ? (int)FieldWarning.Value.Value : 0;

@@ -201,6 +201,7 @@ namespace TalmeLia.Communication.Protocol.Processor
                 {
                     timeoutTimer?.Stop();
                 }
+                OnMessageReceived(e.Device, e.Message);
             }
             else
             {

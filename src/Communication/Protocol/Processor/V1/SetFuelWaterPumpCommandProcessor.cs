@@ -65,8 +65,9 @@ public class SetFuelWaterPumpCommandProcessor : CommandProcessor<CommandResultDa
                     s.FuelPump.Enabled = false;
                 }
 
-                // The water pump PWM range is stored only for a water pump command; a fuel pump
-                // command leaves these values untouched.
+                // The water pump mode and PWM range are stored only for a water pump command; a
+                // fuel pump command leaves these values untouched.
+                s.WaterPump.ActivationMode = WpMode;
                 s.WaterPump.PwmTemperatureMin = WpPwmTempMin;
                 s.WaterPump.PwmTemperatureMax = WpPwmTempMax;
                 s.WaterPump.PwmDutyMin = WpPwmDutyMin;
