@@ -1,5 +1,11 @@
-// Stands in for Material.Styles' MaterialTheme: Avalonia's Fluent theme, dark when BaseTheme is Dark.
+// Stands in for Material.Styles' MaterialTheme: Avalonia's Fluent theme, dark when BaseTheme is Dark,
+// with the two Fluent defaults that the program's fixed layouts do not expect: text is not cut at
+// its box (a view title overhangs its 24 px app bar row), and a scroll bar's track is clear (Fluent
+// fills it with the program's black ScrollBarBackground, over the right edge of the content).
 using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Media;
 using Avalonia.Styling;
 using Avalonia.Themes.Fluent;
 
@@ -16,6 +22,8 @@ public class MaterialTheme : Avalonia.Styling.Styles
     public MaterialTheme()
     {
         Add(new FluentTheme());
+        Add(new Style(x => x.OfType<TextBlock>()) { Setters = { new Setter(Visual.ClipToBoundsProperty, false) } });
+        Add(new Style(x => x.OfType<ScrollBar>()) { Setters = { new Setter(TemplatedControl.BackgroundProperty, Brushes.Transparent) } });
     }
 
     public BaseThemeMode BaseTheme
