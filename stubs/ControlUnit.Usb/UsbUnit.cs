@@ -23,15 +23,16 @@ public sealed class UsbUnit : IDisposable
     private readonly string link;
     private readonly Process socat;
     private readonly Stream toProgram;
-    private readonly ControlUnitStandIn unit = new();
+    private readonly ControlUnitStandIn unit;
     private FileStream keepOpen;
     private Timer speedWatch;
     private volatile bool inBootloader;
 
     public SamBaMonitor Bootloader { get; } = new();
 
-    public UsbUnit(string link, bool startInBootloader)
+    public UsbUnit(string link, bool startInBootloader, ControlUnitStandIn unit = null)
     {
+        this.unit = unit ?? new();
         this.link = link;
         socat = Process.Start(new ProcessStartInfo("socat", $"PTY,link={link},raw,echo=0 STDIO")
         {

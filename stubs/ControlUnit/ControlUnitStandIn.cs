@@ -1,7 +1,8 @@
 // Stand-in for the engine control unit (a device these machines lack): one unit (model 12,
-// firmware 3.2.14, API 2) that keeps its state in memory and answers the program's text protocol
-// from that state, so what the program writes it reads back later. This file: the public API, the
-// command table, the settings commands, the PIN lock and the startup stream.
+// firmware 3.2.14, hardware revision 9 unless told otherwise, API 2) that keeps its state in
+// memory and answers the program's text protocol from that state, so what the program writes it
+// reads back later. This file: the public API, the command table, the settings commands, the PIN
+// lock and the startup stream.
 using System.Globalization;
 
 namespace ControlUnit;
@@ -27,7 +28,7 @@ public partial class ControlUnitStandIn : IDisposable
     private Func<string, bool> step;
 
     // Identity (MainMenu)
-    private readonly string firmware = "3.2.14", hardware = "9", serial = "0";
+    private readonly string firmware, hardware, serial = "0";
     private readonly int model = 12;
     private readonly uint licence = 2776;
     private int multiPurposePin; // 0 quick shift digital, 1 analog, 2 switch-off, 3 launch control
@@ -59,8 +60,10 @@ public partial class ControlUnitStandIn : IDisposable
     private string pin;
     private bool unlocked = true;
 
-    public ControlUnitStandIn()
+    /// <summary>A unit of the given firmware version and hardware revision (the demo unit's by default).</summary>
+    public ControlUnitStandIn(string firmware = "3.2.14", string hardware = "9")
     {
+        (this.firmware, this.hardware) = (firmware, hardware);
         InitMaps();
         InitLogs();
         commands = new()
@@ -218,7 +221,7 @@ public partial class ControlUnitStandIn : IDisposable
 
     // ---- Startup ----------------------------------------------------------------------------
 
-    /// <summary>The state frames in the order firmware 3.2.14 sends them; {1;43;...} ends the stream.</summary>
+    /// <summary>The state frames in the order the unit's firmware sends them; on 3.2.14 {1;43;...} ends the stream.</summary>
     private void SendStartup()
     {
         Send(1, 1, firmware, hardware, serial, model, licence, 0, multiPurposePin);
@@ -233,11 +236,17 @@ public partial class ControlUnitStandIn : IDisposable
         Send(QuickShiftState());
         Send(1, 32, valveType, activeValve, valveThreshold, valveEnabled, valveInverted);
         Send(2, 37, jetEnabled, jetMode, 0, jetStart, jetStop, jetTpsMin, jetTpsMax, jetFrequency);
+        // Firmware after 3.2.14 sends the sensors frame before the outputs and pumps frames.
+        bool sensorsLast = firmware.Split('.').Select(int.Parse).Aggregate((a, b) => a * 1000 + b) <= 3002014;
+        if (!sensorsLast) { SendSensorsConfiguration(); }
         Send(1, 44, shiftLight, shiftLightRpm, knockOutput, tachOutput);
         Send(1, 46, fuelPump, waterPump, waterMode, waterTMin, waterTMax, waterDutyMin, waterDutyMax);
+        if (sensorsLast) { SendSensorsConfiguration(); }
+    }
+
+    private void SendSensorsConfiguration() =>
         Send(1, 43, airEnabled, airConv, airMin, airMax, airOffset, knockEnabled, knockSensitivity, tempEnabled,
             tMin, tMax, rMin, rMax, t0, r0, tempWarn, thermoEnabled, thermoWarn, lambdaEnabled, beta, knockWindow);
-    }
 
     // ---- PIN --------------------------------------------------------------------------------
 
