@@ -30,9 +30,9 @@ public sealed class UsbUnit : IDisposable
 
     public SamBaMonitor Bootloader { get; } = new();
 
-    public UsbUnit(string link, bool startInBootloader, ControlUnitStandIn unit = null)
+    public UsbUnit(string link, bool startInBootloader, ControlUnitStandIn standIn = null)
     {
-        this.unit = unit ?? new();
+        unit = standIn ?? new();
         this.link = link;
         socat = Process.Start(new ProcessStartInfo("socat", $"PTY,link={link},raw,echo=0 STDIO")
         {

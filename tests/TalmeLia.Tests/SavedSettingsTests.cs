@@ -116,9 +116,7 @@ public class SavedSettingsTests
 
             dialog.FindControl<TextBox>("TextPinUnset").Text = "1234";
             Click(unlock);
-            await Link.Until(() => l18n.Resources.SetPin.Equals(buttonPin.Content));
-            Assert.False(device.HasPinSet);
-            Assert.Null(AppState.MainView.GetCurrentDialog());
+            await Link.Until(() => !device.HasPinSet && AppState.MainView.GetCurrentDialog() == null && l18n.Resources.SetPin.Equals(buttonPin.Content));
             // The refused attempt ended there: its PIN is not sent again.
             Assert.Equal(1, wrongs);
         }
