@@ -235,6 +235,8 @@ namespace TalmeLia.Views {
 			ListOfflineMode.IsVisible = !connected && App.SupportsOfflineEditors();
 			MenuItemDataloggerOffline.IsVisible = Utils.IsRunningOnDesktop();
 
+			// The new-firmware banner belongs to the connected unit, so it goes with it.
+			if (!connected) LayoutNewUnitFirmware.IsVisible = false;
 			LayoutOnlineMode.IsVisible = connected;
 			ListOnlineMode.IsVisible = connected;
 
@@ -624,6 +626,8 @@ namespace TalmeLia.Views {
 		}
 
 		private void ButtonUpgradeFw_Click(object sender, RoutedEventArgs e) {
+			if (AppState.ConnectedDevice == null)
+				return;
 			Navigate(new ConnectedDeviceView(new Dictionary<string, object> { { "DO_FIRMWARE_UGPRADE", true } }));
 		}
 	}

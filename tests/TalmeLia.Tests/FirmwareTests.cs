@@ -214,6 +214,38 @@ public class FirmwareTests : IDisposable
     }
 
     [AvaloniaFact]
+    public async Task TheNewFirmwareBannerGoesWithTheUnitAndItsUpgradeNeedsAConnectedUnit()
+    {
+        var window = new MainWindow { DataContext = new MainViewModel() };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        try
+        {
+            await Link.Connect(Defines.InterfaceType.SIMULATED, new ElreToDemoDevice());
+            Dispatcher.UIThread.RunJobs();
+            var banner = AppState.MainView.FindControl<Border>("LayoutNewUnitFirmware");
+            // As the connected unit's firmware check sets it.
+            banner.IsVisible = true;
+            await Link.Disconnect();
+            await Link.Until(() => !banner.IsVisible);
+
+            // A check that ends after the disconnect shows it again: its Upgrade has no unit to take.
+            banner.IsVisible = true;
+            var view = new Views.Datalogger.DataloggerViewerView();
+            AppState.MainView.Navigate(view);
+            Click(banner.GetLogicalDescendants().OfType<Button>().Single());
+            Dispatcher.UIThread.RunJobs();
+            Assert.Same(view, AppState.MainView.GetCurrentView());
+            Assert.Null(AppState.MainView.GetCurrentDialog());
+        }
+        finally
+        {
+            await Link.Disconnect();
+            window.Close();
+        }
+    }
+
+    [AvaloniaFact]
     public async Task TheManifestIsLookedUpByTypeAndHardwareRevisionAndRevisionZeroTakesTheLast()
     {
         OnServer("elreto_9_3.2.14.bin", 100);

@@ -1,3 +1,4 @@
+using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Threading;
 using TalmeLia.Communication.Protocol.Exceptions;
@@ -86,6 +87,11 @@ public partial class MapSwitchLaunchCtrlView : BaseView
 
     private void ButtonSave_Tapped(object sender, TappedEventArgs e)
     {
+        NumericUpDown[] fields = [FieldFirstMap, FieldSecondMap, FieldLaunchRpm, FieldLaunchTiming, FieldLaunchRestore, FieldLaunchPercent];
+        // A cleared field has no value to send, so Save does nothing until it is filled again.
+        if (fields.Any(f => f.Value == null))
+            return;
+
         // Hidden again when the last command completes.
         AppState.MainView?.ShowLoadingDialog();
         if (LayoutMapSwitch.IsVisible) SaveMapSwitch();

@@ -25,6 +25,8 @@ namespace TalmeLia.Views.Dialogs.Maps
             this.FieldValue.Increment = App.TIMINGMAP_TIMING_EDIT_STEP;
             this.FieldValue.Minimum = App.TIMINGMAP_TIMING_EDIT_MIN;
             this.FieldValue.NumberFormat = new NumberFormatInfo { NumberDecimalDigits = 1 };
+            // "F" takes its digits from NumberFormat; without it the value shows as 20, not 20.0.
+            this.FieldValue.FormatString = "F";
             // Rounded to match the one-digit display, so 12.34 is shown and returned as 12.3; set
             // after the limits so the control keeps it in range.
             this.FieldValue.Value = decimal.Round(initialValue, 1);

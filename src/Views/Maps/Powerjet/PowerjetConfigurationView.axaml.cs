@@ -65,7 +65,9 @@ public partial class PowerjetConfigurationView : BaseView
 
     private void ButtonSave_Tapped(object? sender, TappedEventArgs e)
     {
-        if (ComboModes.SelectedItem is not ActivationModeItem item)
+        NumericUpDown[] fields = [FieldRpmStart, FieldRpmStop, FieldTpsMin, FieldTpsMax, FieldFrequency];
+        // A cleared field has no value to send, so Save does nothing until it is filled again.
+        if (ComboModes.SelectedItem is not ActivationModeItem item || fields.Any(f => f.Value == null))
             return;
         SparkDevice.PowerJetActivationMode mode = CheckInverted.IsChecked!.Value ? item.Modes.InvertedMode : item.Modes.BaseMode;
 
