@@ -116,7 +116,8 @@ public class SavedSettingsTests
 
             dialog.FindControl<TextBox>("TextPinUnset").Text = "1234";
             Click(unlock);
-            await Link.Until(() => !device.HasPinSet && AppState.MainView.GetCurrentDialog() == null && l18n.Resources.SetPin.Equals(buttonPin.Content));
+            await Link.Until(() => !device.HasPinSet && AppState.MainView.GetCurrentDialog() == null && l18n.Resources.SetPin.Equals(buttonPin.Content)
+                && window.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text == l18n.Resources.PinHasBeenRemoved && t.IsEffectivelyVisible));
             // The refused attempt ended there: its PIN is not sent again.
             Assert.Equal(1, wrongs);
         }
