@@ -11,7 +11,6 @@ using Avalonia.VisualTree;
 using ControlUnit.Usb;
 using SparkLibrary.NET.Dialogs.Presets;
 using TalmeLia.Models;
-using TalmeLia.ViewModels;
 using TalmeLia.Views;
 using TalmeLia.Views.Dialogs;
 
@@ -115,9 +114,7 @@ public class FirmwareTests : IDisposable
     public async Task UpgradeFromALocalFileFlashesTheRunningUnitThroughItsBootloader()
     {
         StartUnit();
-        var window = new MainWindow { DataContext = new MainViewModel() };
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
+        var window = Link.ShowMainWindow();
         try
         {
             var image = Image(10000);
@@ -163,9 +160,7 @@ public class FirmwareTests : IDisposable
         var image = OnServer("elreto_9_3.3.0.bin", 12000);
         OnServer("elreto_13_3.4.0.bin", 3000);
         StartServer();
-        var window = new MainWindow { DataContext = new MainViewModel() };
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
+        var window = Link.ShowMainWindow();
         try
         {
             var dialog = new FirmwareUpgradeDialogUsb(AppState.MainView, await Link.Connect(Defines.InterfaceType.USB, new SparkDevice(port)));
@@ -191,9 +186,7 @@ public class FirmwareTests : IDisposable
         StartUnit("--bootloader");
         var image = OnServer("elreto_9_3.3.0.bin", 9000);
         StartServer();
-        var window = new MainWindow { DataContext = new MainViewModel() };
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
+        var window = Link.ShowMainWindow();
         try
         {
             var dialog = new FirmwareRecoverDialog(AppState.MainView);
@@ -216,9 +209,7 @@ public class FirmwareTests : IDisposable
     [AvaloniaFact]
     public async Task TheNewFirmwareBannerGoesWithTheUnitAndItsUpgradeNeedsAConnectedUnit()
     {
-        var window = new MainWindow { DataContext = new MainViewModel() };
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
+        var window = Link.ShowMainWindow();
         try
         {
             await Link.Connect(Defines.InterfaceType.SIMULATED, new ElreToDemoDevice());

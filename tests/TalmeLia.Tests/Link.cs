@@ -49,6 +49,15 @@ public static class Link
         return await done.Task.WaitAsync(TimeSpan.FromSeconds(60));
     }
 
+    /// <summary>The program's main window, shown and loaded.</summary>
+    public static TalmeLia.Views.MainWindow ShowMainWindow()
+    {
+        var window = new TalmeLia.Views.MainWindow { DataContext = new TalmeLia.ViewModels.MainViewModel() };
+        window.Show();
+        Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+        return window;
+    }
+
     /// <summary>Waits until the condition holds, letting the UI dispatcher run meanwhile.</summary>
     public static async Task Until(Func<bool> condition)
     {

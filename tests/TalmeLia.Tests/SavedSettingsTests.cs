@@ -9,7 +9,6 @@ using TalmeLia.Communication.Protocol.Messages.Client.V1;
 using TalmeLia.Communication.Protocol.Messages.Server.V1;
 using TalmeLia.Communication.Protocol.Processor.V1;
 using TalmeLia.Models;
-using TalmeLia.ViewModels;
 using TalmeLia.Views;
 using TalmeLia.Views.Dialogs.LockPin;
 using TalmeLia.Views.Sensors;
@@ -23,14 +22,6 @@ namespace TalmeLia.Tests;
 public class SavedSettingsTests
 {
     private static Task<SparkDevice> ConnectDemo() => Link.Connect(Defines.InterfaceType.SIMULATED, new ElreToDemoDevice());
-
-    private static MainWindow ShowMainWindow()
-    {
-        var window = new MainWindow { DataContext = new MainViewModel() };
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
-        return window;
-    }
 
     private static void Click(Button button) => button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
@@ -50,7 +41,7 @@ public class SavedSettingsTests
     [AvaloniaFact]
     public async Task EngineTemperatureInputComesBackAsSaved()
     {
-        var window = ShowMainWindow();
+        var window = Link.ShowMainWindow();
         var device = await ConnectDemo();
         try
         {
@@ -91,7 +82,7 @@ public class SavedSettingsTests
     [AvaloniaFact]
     public async Task RemovePinRefusesAWrongPinAndTakesTheCurrentOne()
     {
-        var window = ShowMainWindow();
+        var window = Link.ShowMainWindow();
         var device = await ConnectDemo();
         int wrongs = 0;
         EventHandler<AppState.DeviceMessageReceivedEventArgs> onMessage = (_, e) => { if (e.Message is PinLockMessage_PinWrong) System.Threading.Interlocked.Increment(ref wrongs); };

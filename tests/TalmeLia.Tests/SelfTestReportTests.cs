@@ -9,7 +9,6 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using SparkLibrary.NET.Dialogs.Presets;
 using TalmeLia.Models;
-using TalmeLia.ViewModels;
 using TalmeLia.Views;
 using TalmeLia.Views.Dialogs.SelfTest;
 
@@ -50,9 +49,7 @@ public class SelfTestReportTests : IDisposable
     /// </summary>
     private static async Task<(string[] rows, string message)> RunSelfTestAndSend(string contact)
     {
-        var window = new MainWindow { DataContext = new MainViewModel() };
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
+        var window = Link.ShowMainWindow();
         await Link.Connect(Defines.InterfaceType.SIMULATED, new ElreToDemoDevice());
         try
         {

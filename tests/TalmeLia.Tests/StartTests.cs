@@ -1,8 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using Avalonia.Threading;
 using Avalonia.VisualTree;
-using TalmeLia.ViewModels;
 using TalmeLia.Views;
 
 namespace TalmeLia.Tests;
@@ -12,9 +10,7 @@ public class StartTests
     [AvaloniaFact]
     public void MainWindowShowsTheDeviceViewOfferingToConnect()
     {
-        var window = new MainWindow { DataContext = new MainViewModel() };
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
+        var window = Link.ShowMainWindow();
 
         var main = window.GetVisualDescendants().OfType<MainView>().Single();
         var device = Assert.IsType<ConnectedDeviceView>(main.GetCurrentView());

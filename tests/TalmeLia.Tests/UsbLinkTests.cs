@@ -5,7 +5,6 @@ using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using TalmeLia.Models;
-using TalmeLia.ViewModels;
 using TalmeLia.Views;
 using TalmeLia.Views.Dialogs.DeviceConnect;
 
@@ -41,9 +40,7 @@ public class UsbLinkTests : IDisposable
     [AvaloniaFact]
     public async Task ConnectWizardFindsTheUnitConnectsAndACleanDisconnectForgetsIt()
     {
-        var window = new MainWindow { DataContext = new MainViewModel() };
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
+        var window = Link.ShowMainWindow();
         var deviceView = Assert.IsType<ConnectedDeviceView>(AppState.MainView.GetCurrentView());
         try
         {
