@@ -62,6 +62,10 @@ public partial class TimingMapEditorView : BaseView
         if ((isConnected ^ supportsOfflineEditors)) {
             ((LayoutTabs.Items[0] as TabItem)!).IsVisible = false;
             ((LayoutTabs.Items[1] as TabItem)!).IsVisible = false;
+            // The tab strip shrinks in the same layout pass that re-measures this page for the
+            // disabled outer scroller, and would keep its old height, pushing the editor's last
+            // rows below the window; measuring the tabs afresh gives the strip its new height.
+            Avalonia.Layout.LayoutHelper.InvalidateSelfAndChildrenMeasure(LayoutTabs);
         }
 
         try
