@@ -1,6 +1,8 @@
 using Avalonia.Headless.XUnit;
 using LiveChartsCore.Defaults;
 using TalmeLia.Communication.Protocol;
+using TalmeLia.Communication.Protocol.Exceptions;
+using TalmeLia.Communication.Protocol.Messages.Server.V1;
 using TalmeLia.Communication.Protocol.Processor.V1;
 using TalmeLia.Models;
 using TalmeLia.Models.Maps;
@@ -75,8 +77,11 @@ public class DemoUnitTests
         await ConnectDemo();
         try
         {
+            // Signal errors are counted from the datamonitor stream, not read from the unit.
+            AppState.ConnectedDevice.State.CurrentCounters = new CountersStatistics { SignalErrors = 3 };
             var before = (await Link.Run(new GetCountersCommandProcessor())).Result.Counters;
             Assert.True(before.StartupTimes > 0 && before.RunTime > TimeSpan.Zero);
+            Assert.Equal((3, 0), (before.SignalErrors, before.TemperatureAlarms));
             Assert.Null((await Link.Run(new ResetCountersCommandProcessor(false))).Error);
             var after = (await Link.Run(new GetCountersCommandProcessor())).Result.Counters;
             // The running engine sets a new maximum right after the reset.
@@ -84,6 +89,59 @@ public class DemoUnitTests
             Assert.True(after.RunTime >= before.RunTime);
         }
         finally { await Link.Disconnect(); }
+    }
+
+    private class CountersTimingOutLate : GetCountersCommandProcessor
+    {
+        public void TimerFires() => OnTimeout(null, null);
+    }
+
+    [AvaloniaFact]
+    public async Task ATimeoutAfterTheReplyNeitherRetriesNorCompletesAgain()
+    {
+        await ConnectDemo();
+        var sent = 0;
+        EventHandler<AppState.DeviceMessageSentEventArgs> onSent = (_, _) => sent++;
+        try
+        {
+            var processor = new CountersTimingOutLate();
+            Assert.Null((await Link.Run(processor)).Error);
+            var completions = 0;
+            processor.CommandCompleted += (_, _) => completions++;
+            AppState.DeviceMessageSent += onSent;
+            // The timer elapsing just as the reply completed the command.
+            processor.TimerFires();
+            Assert.Equal((0, 0), (sent, completions));
+        }
+        finally
+        {
+            AppState.DeviceMessageSent -= onSent;
+            await Link.Disconnect();
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task ATooLongLogNameOnAnApi1UnitLeavesTheUnitFreeForTheNextCommand()
+    {
+        var device = await ConnectDemo();
+        var namesTaken = 0;
+        EventHandler<AppState.DeviceMessageReceivedEventArgs> onReceived = (_, e) => { if (e.Message is SetLastLogRecordName_Done) namesTaken++; };
+        AppState.DeviceMessageReceived += onReceived;
+        try
+        {
+            // Firmware 2 speaks API 1: the unit asks for the name after the start.
+            device.FirmwareVersion = "2.9.0";
+            var named = await Link.Run(new SetLastLogRecordNameCommandProcessor("A name of twenty chars"));
+            Assert.IsType<ArgumentOutOfRangeLimitException>(named.Error);
+            Assert.Null((await Link.Run(new GetCountersCommandProcessor())).Error);
+            // The unit took no later command as the log's name.
+            Assert.Equal(0, namesTaken);
+        }
+        finally
+        {
+            AppState.DeviceMessageReceived -= onReceived;
+            await Link.Disconnect();
+        }
     }
 
     [AvaloniaFact]

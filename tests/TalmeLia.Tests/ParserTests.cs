@@ -56,6 +56,32 @@ public class ParserTests
     }
 
     [Fact]
+    public void ConfigurationFrameMatchingAPresetKeepsThePresetAsItIs()
+    {
+        // {2;20;threshold;pulse;signals;polarity;ignition;battery}: the CDI 1 cycle-0 setup.
+        var m = Assert.IsType<Communication.Protocol.Messages.Server.TalmeLiaOne.V2.CurrentConfiguration>(Parse("{2;20;12;20;1;0;0;0}"));
+        Assert.Equal(("CDI 1 cycle-0", 12), (m.Config.Name, m.Config.PickupSensorThreshold));
+        Assert.Equal(0, TalmeLiaOneConfiguration.CDI1Cycle0.PickupSensorThreshold);
+    }
+
+    [Fact]
+    public void LogDownloadLinesReadTheirDecimalsWhateverTheCulture()
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            device.State.CurrentLogDownloadState = LogDownloadState.RUNNING;
+            device.State.TempLogDownloadFormat = 2;
+            Parse("1;1200;5230;12.5;12.6;35;20;480;3;85;1013.5;0.98;0\n");
+            device.State.TempLogDownloadItems.TryPop(out var item);
+            var line = Assert.IsType<LogDownloadMessage_EngineInfo>(item);
+            Assert.Equal((12.6f, 1013.5f, 0.98f), (line.BoardVin, line.SensorAirPressure, line.SensorLambda));
+        }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+    }
+
+    [Fact]
     public void SensorFramesGiveReadingsInTheirFields()
     {
         var v2 = Assert.IsType<SensorsMessage>(Parse("{2;29;12.6;35.5;1.2;480;3;25;1013}"));
@@ -89,8 +115,10 @@ public class ParserTests
     [Fact]
     public void FramingRules()
     {
-        // Only the first frame of a chunk counts, text before it is skipped.
+        // Only the first frame of a chunk counts, text before it is skipped, even the '}' that
+        // ends an earlier frame.
         Assert.IsType<LoadMapMessage_Done>(Parse("logo {1;9;1;4}{1;28;0}"));
+        Assert.IsType<LoadMapMessage_Done>(Parse("} {1;9;1;4}"));
         // An empty field and an unknown version are errors; an unknown id gives nothing.
         Assert.Throws<ProtocolException>(() => Parse("{1;;2}"));
         Assert.Throws<ProtocolException>(() => Parse("{7;1;2}"));

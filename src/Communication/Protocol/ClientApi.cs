@@ -158,34 +158,30 @@ public class ClientApi
         if (fullId.All(char.IsDigit))
         {
             type = MapType.MAP_TIMING;
-            uint.TryParse(fullId, out id);
-            return;
+            if (uint.TryParse(fullId, out id)) return;
         }
         else if (fullId.StartsWith("TIM_"))
         {
             type = MapType.MAP_TIMING;
-            uint.TryParse(fullId[4..], out id);
-            return;
+            if (uint.TryParse(fullId[4..], out id)) return;
         }
         else if (fullId.StartsWith("INJ_"))
         {
             type = MapType.MAP_INJECTOR;
-            uint.TryParse(fullId[4..], out id);
-            return;
+            if (uint.TryParse(fullId[4..], out id)) return;
         }
         else if (fullId.StartsWith("PJT_"))
         {
             type = MapType.MAP_POWERJET;
-            uint.TryParse(fullId[4..], out id);
-            return;
+            if (uint.TryParse(fullId[4..], out id)) return;
         }
         else if (fullId.StartsWith("PVL_"))
         {
             type = MapType.MAP_POWERVALVE;
-            uint.TryParse(fullId[4..], out id);
-            return;
+            if (uint.TryParse(fullId[4..], out id)) return;
         }
-        // Prefixes are matched case-sensitively, so "inj_3" reaches this throw.
+        // Prefixes are matched case-sensitively, so "inj_3" reaches this throw, as does an ID whose
+        // number does not parse, such as "INJ_x" or an empty ID.
         throw new ArgumentException("Unrecognized map ID " + fullId);
     }
     #endregion

@@ -307,10 +307,11 @@ namespace TalmeLia.Communication.Protocol
             }
 
             //find termination symbol
-            int endIndex = dataStr.IndexOf(PROTOCOL_TERMINATION_SYMBOL);
-            // With no closing brace the slice runs to the end of the text. The validation below
-            // requires a trailing '}', so such input ends in a ProtocolException rather than a
-            // partial message.
+            int endIndex = dataStr.IndexOf(PROTOCOL_TERMINATION_SYMBOL, initIndex);
+            // The search starts at the opening brace, so a '}' left before it by an earlier frame
+            // is skipped. With no closing brace the slice runs to the end of the text. The
+            // validation below requires a trailing '}', so such input ends in a ProtocolException
+            // rather than a partial message.
             if(endIndex == -1)
             {
                 endIndex = dataStr.Length - 1;
@@ -710,6 +711,10 @@ namespace TalmeLia.Communication.Protocol
                         // and any other value leaves msg null.
                         if (msgParams[0] == "1")
                         {
+                            if (msgParams.Length < 2)
+                            {
+                                throw new ProtocolException("Invalid inner data (no map selector for EnableMapSwitch)");
+                            }
                             if (msgParams[1] == "1")
                             {
                                 msg = new EnableMapSwitchMessage_Map1Request();

@@ -33,6 +33,7 @@ namespace TalmeLia.Models.State
     public struct CountersStatistics
     {
         public int SignalErrors { get; set; }
+        public int TemperatureAlarms { get; set; }
         public int OutputTimeout { get; set; }
         public int StartupTimes { get; set; }
         public int MaxRpm { get; set; }

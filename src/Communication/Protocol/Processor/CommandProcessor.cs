@@ -30,6 +30,8 @@ namespace TalmeLia.Communication.Protocol.Processor
 
         private readonly bool retryOnTimeout;
         private int retryCount;
+        private bool completed;
+        private readonly object completionLock = new();
         private Timer timeoutTimer;
         protected int commandTimeout;
 
@@ -76,6 +78,7 @@ namespace TalmeLia.Communication.Protocol.Processor
             // Resets the retry budget, so a processor instance can be started again after it
             // completes.
             retryCount = 0;
+            completed = false;
 
             StartTimeoutTimer();
 
@@ -127,30 +130,38 @@ namespace TalmeLia.Communication.Protocol.Processor
         /// </summary>
         protected virtual void OnTimeout(Object sender, ElapsedEventArgs e)
         {
-            // Handler timeout
-            string msgTimeout = "Timeout while processing " + this.GetType().Name;
-            Logging.LogError(msgTimeout);
-            ClientApi.CancelCurrentOperation();
+            // The final reply may complete the command on the message thread while the timer
+            // fires: the lock keeps the two apart, and a completed command neither retries nor
+            // completes again.
+            lock (completionLock)
+            {
+                if (completed) return;
+                // Handler timeout
+                string msgTimeout = "Timeout while processing " + this.GetType().Name;
+                Logging.LogError(msgTimeout);
+                ClientApi.CancelCurrentOperation();
 
-            if (retryOnTimeout && retryCount < COMMAND_RETRIES_MAX)
-            {
-                retryCount++;
-                Logging.LogWarning("Will retry, tentantive " + retryCount + "...");
-                // Keep interface listeners
-                timeoutTimer.Start();
-                // Retry processing
-                Process();
-            }
-            else
-            {
-                // Completes with no result and a TimeoutException; the timer is not stopped here
-                // because it does not auto-reset.
-                CommandCompleted?.Invoke(this, new CommandCompletedEventArgs
+                if (retryOnTimeout && retryCount < COMMAND_RETRIES_MAX)
                 {
-                    Sender = this,
-                    Error = new TimeoutException(msgTimeout)
-                });
-                UnsubscribeFromMessages();
+                    retryCount++;
+                    Logging.LogWarning("Will retry, tentantive " + retryCount + "...");
+                    // Keep interface listeners
+                    timeoutTimer.Start();
+                    // Retry processing
+                    Process();
+                }
+                else
+                {
+                    // Completes with no result and a TimeoutException; the timer is not stopped
+                    // here because it does not auto-reset.
+                    completed = true;
+                    CommandCompleted?.Invoke(this, new CommandCompletedEventArgs
+                    {
+                        Sender = this,
+                        Error = new TimeoutException(msgTimeout)
+                    });
+                    UnsubscribeFromMessages();
+                }
             }
         }
 
@@ -219,10 +230,16 @@ namespace TalmeLia.Communication.Protocol.Processor
 
         /// <summary>
         /// Single exit path: stops the timer and detaches handlers before raising CommandCompleted,
-        /// so listeners do not get further messages.
+        /// so listeners do not get further messages. A command completes once; later calls do
+        /// nothing.
         /// </summary>
         protected void SendResultAndComplete(T result = null, Exception exception = null)
         {
+            lock (completionLock)
+            {
+                if (completed) return;
+                completed = true;
+            }
             if (USE_TIMER)
             {
                 timeoutTimer?.Stop();

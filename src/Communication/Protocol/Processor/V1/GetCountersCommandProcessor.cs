@@ -36,7 +36,10 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                 CountersStatistics c = new CountersStatistics
                 {
                     StartupTimes = r.StartupTimes,
-                    SignalErrors = r.TemperatureAlarms,
+                    // The unit does not report signal errors; they are counted from the datamonitor
+                    // stream, so that count is kept.
+                    SignalErrors = dev.State.CurrentCounters.SignalErrors,
+                    TemperatureAlarms = r.TemperatureAlarms,
                     RunTime = TimeSpan.FromSeconds(r.RunTime),
                     OutputTimeout = r.OutputTimeout,
                     MaxRpm = r.MaxRpm

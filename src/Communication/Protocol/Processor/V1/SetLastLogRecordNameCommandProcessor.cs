@@ -41,10 +41,11 @@ public class SetLastLogRecordNameCommandProcessor : CommandProcessor<CommandResu
     {
         if (m is SetLastLogRecordName_NameRequest)
         {
-            // Names of 1 to 16 characters are accepted; anything else ends the command with the
-            // limits before the name is sent.
+            // Names of 1 to 16 characters are accepted; anything else cancels the device's request
+            // and ends the command with the limits before the name is sent.
             if (name.Length < 1 || name.Length > 16)
             {
+                ClientApi.CancelCurrentOperation();
                 SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(1, 16));
                 return;
             }

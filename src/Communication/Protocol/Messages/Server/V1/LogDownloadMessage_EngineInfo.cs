@@ -24,10 +24,8 @@ namespace TalmeLia.Communication.Protocol.Messages.Server.V1
                 SensorThermocouple = uint.Parse(p[6]);
                 GearVolt = uint.Parse(p[7]);
                 SensorEngineTemperature = int.Parse(p[8]);
-                // These two floats are parsed without App.FLOAT_FORMAT_2, so the current culture's
-                // decimal separator applies, unlike BoardVin.
-                SensorAirPressure = float.Parse(p[9]);
-                SensorLambda = float.Parse(p[10]);
+                SensorAirPressure = float.Parse(p[9], App.FLOAT_FORMAT_2);
+                SensorLambda = float.Parse(p[10], App.FLOAT_FORMAT_2);
                 KnocksCount = uint.Parse(p[11]);
             }
         }

@@ -34,7 +34,7 @@ public class QuickShiftStateOnMessage : ServerMessage
         Mode = (TalmeLia.Models.SparkDevice.QuickShiftMode)(TimingCtrlDelay > 0 ? 1 : 0);
         // The sensor fields need both p[4] and p[5]. Shorter replies default to a switch sensor at
         // maximum piezo sensitivity.
-        if (p.Length > 4) {
+        if (p.Length > 5) {
             SensorType = (TalmeLia.Models.SparkDevice.QuickShiftSensorType)int.Parse(p[4]);
             PiezoSensitivity = uint.Parse(p[5]);
         } else {

@@ -25,18 +25,18 @@ namespace TalmeLia.Communication.Protocol.Messages.Server.TalmeLiaOne.V2
                 IgnitionType = (IgnitionType)Enum.Parse(typeof(IgnitionType), p[4]),
                 Battery = int.Parse(p[5]) == 0 ? false : true,
             };
-            // If the setup matches a known preset, the preset instance replaces the parsed one.
+            // If the setup matches a known preset, a copy of the preset replaces the parsed one.
             // Every preset must be a TalmeLiaOneConfiguration, or the cast throws.
             BaseSparkConfiguration? b = App.CONFIG_PRESETS.FirstOrDefault(i =>
             {
                 return ((TalmeLiaOneConfiguration)i).Equals(c, false);
             });
-            if (b is not null)
+            if (b is TalmeLiaOneConfiguration preset)
             {
-                c = (TalmeLiaOneConfiguration)b;
+                c = new TalmeLiaOneConfiguration(preset.Name, preset.SignalPerTurn, preset.IgnitionType, preset.Polarity, preset.Battery, preset.PulseWidth, preset.ConfigurablePulseWidth, preset.ConfigurablePickupSensor);
             }
-            // This is set after the preset swap, so the threshold is written onto the shared
-            // preset object itself.
+            // This is set after the preset swap, on the copy, so the shared preset object keeps its
+            // own threshold.
             c.PickupSensorThreshold = int.Parse(p[0]);
             this.Config = c;
         }

@@ -8,10 +8,7 @@ namespace TalmeLia.Communication.Protocol.Messages.Server.V1.SelfTest
             this.Value = p[2];
         }
 
-        /// <summary>
-        /// This full-scale step reports the same display name as the default TPS step.
-        /// </summary>
-        public override string PerformedTestName { get => "TPS-IN default"; }
+        public override string PerformedTestName { get => "TPS-IN FS"; }
 
     }
 }
