@@ -70,10 +70,17 @@ public class FirmwareUpdaterSAMDBle : FirmwareUpdaterSAMD
             // The fixed 3-second wait lets the device come back up in its bootloader before
             // reconnecting; the state must be set before connecting so the handler starts
             // flashing.
-            Task.Delay(TimeSpan.FromSeconds(3)).ContinueWith(o =>
+            Task.Delay(TimeSpan.FromSeconds(3)).ContinueWith(async o =>
             {
                 upgradeState = UpgradeState.WAIT_CONNECT_FOR_WRITE;
-                Communicator.ConnectToDevice(Device);
+                try
+                {
+                    await Communicator.ConnectToDevice(Device);
+                }
+                catch (Exception ex)
+                {
+                    Finish(ex);
+                }
             });            
         }
     }
@@ -102,12 +109,12 @@ public class FirmwareUpdaterSAMDBle : FirmwareUpdaterSAMD
         {
             Communicator.ConnectionChanged -= DeviceCommunicatorOnConnectionChanged;
             await Communicator.DisconnectFromDevice();
-            upgradeState = UpgradeState.IDLE;
-            IsUpgrading = false;
         }
         catch (Exception)
         {
             
         }
+        upgradeState = UpgradeState.IDLE;
+        IsUpgrading = false;
     }
 }

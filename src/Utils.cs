@@ -101,9 +101,8 @@ namespace TalmeLia
 
 		public static uint VersionToUInt32(Version v)
 		{
-			// Uses Build as the fix part. A Version with no build number has Build -1, which casts
-			// to uint.MaxValue.
-			return VersionToUInt32((uint)v.Major, (uint)v.Minor, (uint)v.Build);
+			// Uses Build as the fix part. A Version with no build number has Build -1, taken as 0.
+			return VersionToUInt32((uint)v.Major, (uint)v.Minor, (uint)Math.Max(v.Build, 0));
 		}
 
 		/// <summary>
@@ -171,14 +170,12 @@ namespace TalmeLia
 				return children;
 			children.Add(root);
 
-			// A Window is also a ContentControl, so its content is visited here and again by the
-			// next check, and appears twice in the result.
+			// A Window is also a ContentControl, so the checks below are chained to this one and
+			// its content is visited once.
 			if (root is Window window)
 				children.AddRange(GetAllChildren(window.Content as Control, className));
 
-			// This check is not chained to the Window check above; everything from here on is a
-			// single else-if chain.
-			if (root is ContentControl && (root as ContentControl).Content is Control)
+			else if (root is ContentControl && (root as ContentControl).Content is Control)
 				children.AddRange(GetAllChildren((root as ContentControl).Content as Control, className));
 
 			else if (root is Panel panel)
@@ -261,7 +258,11 @@ namespace TalmeLia
 			using (process)
 			{
 				if (waitForExit)
+				{
+					// The output is read to its end, or a command that fills the pipe never exits.
+					process.StandardOutput.ReadToEnd();
 					process.WaitForExit();
+				}
 			}
 		}
 

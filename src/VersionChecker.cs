@@ -63,7 +63,7 @@ namespace TalmeLia
 					AllowTrailingCommas = true
 				};
 
-				JsonDocument doc = JsonDocument.Parse(jsonString, options);
+				using JsonDocument doc = JsonDocument.Parse(jsonString, options);
 				JsonElement root = doc.RootElement;
 				// Read but not used; the lookup still throws if "version" is absent.
 				uint mainOnlineVersion = root.GetProperty("version").GetUInt32();
@@ -167,7 +167,7 @@ namespace TalmeLia
 					AllowTrailingCommas = true
 				};
 
-				JsonDocument doc = JsonDocument.Parse(jsonString, options);
+				using JsonDocument doc = JsonDocument.Parse(jsonString, options);
 				JsonElement root = doc.RootElement;
 				uint mainOnlineVersion = root.GetProperty("version").GetUInt32();
 

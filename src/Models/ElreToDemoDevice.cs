@@ -24,9 +24,9 @@ public class ElreToDemoDevice : SparkDevice
 
         State.CurrentEngineState = EngineState.OFF;
         State.StaticTimingAngle = 20;
-        // Shares the static Default object, so edits made through the demo reach
-        // ElreToConfiguration.Default.
-        State.CurrentConfiguration = ElreToConfiguration.Default;
+        // A configuration of its own, so edits made through the demo leave
+        // ElreToConfiguration.Default as it is.
+        State.CurrentConfiguration = new ElreToConfiguration("elreTo");
         State.RevLimiterState = RevLimiterState.IDLE;
         State.MapSwitch = new()
         {

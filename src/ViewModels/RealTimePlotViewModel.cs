@@ -168,13 +168,17 @@ public class RealTimePlotViewModel : ObservableObject
     public void AddData(uint rpm, decimal timing)
     {
         // The clock restarts only when the chart is empty, so the first sample after construction
-        // or Clear lands at X = 0 and later samples count seconds from it.
-        if (RpmValues.Count is 0)
+        // or Clear lands at X = 0 and later samples count seconds from it. The lock keeps a Clear
+        // from coming between the check and the sample.
+        lock (Mutex)
         {
-            StartTime = DateTime.Now;
-        }
+            if (RpmValues.Count is 0)
+            {
+                StartTime = DateTime.Now;
+            }
 
-        AddData(rpm, timing, DateTime.Now - StartTime);
+            AddData(rpm, timing, DateTime.Now - StartTime);
+        }
     }
 
     public void AddData(uint rpm, decimal timing, TimeSpan time)

@@ -25,6 +25,8 @@ public class ConfigurationTests
             Assert.Null((await Link.Run(new SetMultiPurposePinFunctionTypeCommandProcessor(SparkDevice.MultiPurposePinFunctionType.MULTIPRP_FUNC_SWITCHOFF))).Error);
             var expected = (STATOR_PICKUP_MULTIPULSE, WorkingMode.FOUR_STROKES, 24u, 2u, 3u, 4u, 50u, 3u, 10u, 2000u, SparkDevice.MultiPurposePinFunctionType.MULTIPRP_FUNC_SWITCHOFF);
             Assert.Equal(expected, Values(device));
+            // The unit's configuration is its own: the defaults stay as they were.
+            Assert.Equal((1u, 2u, 1500u), (ElreToConfiguration.Default.Pulses, ElreToConfiguration.Default.StartupRevolutions, ElreToConfiguration.Default.IgnitionCoildWd));
 
             await Link.Disconnect();
             device = await ConnectDemo();

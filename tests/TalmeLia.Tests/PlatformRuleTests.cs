@@ -16,6 +16,12 @@ public class PlatformRuleTests
         Assert.Equal(allowed, DesktopPlatformSpecifics.CanOpenSerialPorts(procStatus, Groups));
     }
 
+    [Fact]
+    public void ShellCommandPrintingMoreThanThePipeHoldsIsWaitedFor()
+    {
+        Assert.True(Task.Run(() => Utils.ShellExec("seq 100000")).Wait(TimeSpan.FromSeconds(30)));
+    }
+
     [AvaloniaFact]
     public void OnlyTheLastConnectedUnitIsRememberedAndInvalidationForgetsIt()
     {

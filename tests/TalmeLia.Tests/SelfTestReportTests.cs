@@ -88,6 +88,7 @@ public class SelfTestReportTests : IDisposable
         Assert.Equal(l18n.Resources.ReportHasBeenSentYouWillBeContactedAtTheProvidedAddress, message);
         using var stored = JsonDocument.Parse(File.ReadAllText(Assert.Single(Directory.GetFiles(reports))));
         Assert.Equal("rider@example.com", stored.RootElement.GetProperty("referenceContact").GetString());
+        Assert.Equal(Environment.OSVersion.Platform.ToString(), stored.RootElement.GetProperty("systemLog").GetProperty("platform").GetString());
         var tests = stored.RootElement.GetProperty("systemLog").GetProperty("bist").GetProperty("tests")
             .EnumerateArray().Select(t => t.GetProperty("stepName").GetString()).ToArray();
         Assert.NotEmpty(tests);

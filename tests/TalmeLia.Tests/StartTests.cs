@@ -17,6 +17,9 @@ public class StartTests
         Assert.True(device.FindControl<StackPanel>("LayoutNotConnected").IsVisible);
         Assert.False(device.FindControl<StackPanel>("LayoutConnected").IsVisible);
         Assert.Same(main, AppState.MainView);
+        var all = Utils.GetAllChildren(window);
+        Assert.Contains(main, all);
+        Assert.Equal(all.Count, all.Distinct().Count());
         window.Close();
     }
 }

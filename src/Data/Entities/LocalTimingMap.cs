@@ -53,7 +53,9 @@ public class LocalTimingMap : TimingMap, ShareableObject<SharedTimingMap>
         {
             Name = Name,
             RPM = RPM,
-            TimingAngle = TimingAngle
+            TimingAngle = TimingAngle,
+            RpmLimit = RpmLimit,
+            PointsCount = PointsCount
         };
     }
 

@@ -37,15 +37,15 @@ namespace TalmeLia.Models.Maps
         }
 
         /// <summary>
-        /// A shallow clone: the new map shares the same arrays, so editing a point in one also
-        /// changes the other.
+        /// The new map has copies of the arrays, so editing a point in one leaves the other as it
+        /// is.
         /// </summary>
         public object? Clone()
         {
             var rsp = new DeviceInjectorMap(Id, PointsCount);
-            rsp.RPM = RPM;
-            rsp.TPS = TPS;
-            rsp.InjectorWidth = InjectorWidth;
+            rsp.RPM = (uint[])RPM.Clone();
+            rsp.TPS = (byte[])TPS.Clone();
+            rsp.InjectorWidth = (byte[])InjectorWidth.Clone();
             return rsp;
         }
 

@@ -81,7 +81,7 @@ namespace TalmeLia.Models.Maps
         }
 
         /// <summary>
-        /// Shares the arrays by reference. RpmLimit, Name and PointsCount are not copied.
+        /// Shares the arrays by reference. Name is not copied.
         /// </summary>
         public SharedTimingMap GetShareableInstance()
         {
@@ -89,6 +89,8 @@ namespace TalmeLia.Models.Maps
             {
                 RPM = RPM,
                 TimingAngle = TimingAngle,
+                RpmLimit = RpmLimit,
+                PointsCount = PointsCount,
             };
         }
 

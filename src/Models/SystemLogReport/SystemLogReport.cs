@@ -44,9 +44,9 @@ namespace TalmeLia.Models.SystemLogReport
             UserContact = contact;
             ApplicationName = "TalmeLia Ignition App";
             ApplicationVersion = App.PLATFORM_SPECIFICS.GetAppVersionString();
-            // The platform text comes from the description of the operating-system enum value, not
-            // from a version string.
-            Platform = Utils.GetEnumDescription(Environment.OSVersion.Platform);
+            // The platform text is the name of the operating-system enum value (Unix on Linux), not
+            // a version string.
+            Platform = Environment.OSVersion.Platform.ToString();
         }
 
         /// <summary>

@@ -86,7 +86,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                     || device.ModelType == SparkDevice.SparkModelType.TALMELIA_ELRETO_L_ECU
                     || device.ModelType == SparkDevice.SparkModelType.TALMELIA_ELRETO_B
                     || device.ModelType == SparkDevice.SparkModelType.TALMELIA_ELRETO_B_ECU)
-                    state.CurrentConfiguration = ElreToConfiguration.Default;
+                    state.CurrentConfiguration = new ElreToConfiguration("elreTo");
             }
             else if (m is FeaturesMessage fm)
                 state.CurrentPartnerFeatures = fm.Features;
