@@ -32,6 +32,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                 // Valid range is 0 to r.Max inclusive; no lower limit is passed to the exception.
                 if (rpmThreshold < 0 || rpmThreshold > r.Max)
                 {
+                    ClientApi.CancelCurrentOperation();
                     SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(null, r.Max));
                     return;
                 }

@@ -42,6 +42,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                 // The range is checked against the limits from the device request.
                 if (advance < r.Min || advance > r.Max)
                 {
+                    ClientApi.CancelCurrentOperation();
                     SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(r.Min, r.Max));
                     return;
                 }

@@ -61,6 +61,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                 uint rpmV = rpm[r.PointId - 1];
                 if (rpmV < r.Min || rpmV > r.Max)
                 {
+                    ClientApi.CancelCurrentOperation();
                     SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(r.Min, r.Max));
                     return;
                 }
@@ -72,6 +73,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                 int apertureV = aperture[r.PointId - 1];
                 if (apertureV < r.Min || apertureV > r.Max)
                 {
+                    ClientApi.CancelCurrentOperation();
                     SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(r.Min, r.Max));
                     return;
                 }

@@ -90,6 +90,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                 uint rpmV = rpm[r.PointId - 1];
                 if (rpmV < r.Min || rpmV > r.Max)
                 {
+                    ClientApi.CancelCurrentOperation();
                     SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(r.Min, r.Max));
                     return;
                 }
@@ -102,6 +103,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                 uint rpmV = rpm[r.PointId - 1];
                 if (rpmV < r.Min || rpmV > r.Max)
                 {
+                    ClientApi.CancelCurrentOperation();
                     SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(r.Min, r.Max));
                     return;
                 }
@@ -113,6 +115,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                 decimal advanceV = advance[r.PointId - 1];
                 if (advanceV < r.Min || advanceV > r.Max)
                 {
+                    ClientApi.CancelCurrentOperation();
                     SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(r.Min, r.Max));
                     return;
                 }
@@ -126,6 +129,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                 decimal advanceV = advance[r.PointId - 1];
                 if (advanceV < r.Min || advanceV > r.Max)
                 {
+                    ClientApi.CancelCurrentOperation();
                     SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(r.Min, r.Max));
                     return;
                 }

@@ -51,6 +51,7 @@ public class SetPowerValveCommandProcessor : CommandProcessor<CommandResultData>
                     // it ends the command with those limits.
                     if (ActivationThreshold < req.Min || ActivationThreshold > req.Max)
                     {
+                        ClientApi.CancelCurrentOperation();
                         SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(req.Min, req.Max));
                         return;
                     }

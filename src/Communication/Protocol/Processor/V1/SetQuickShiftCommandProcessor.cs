@@ -58,6 +58,7 @@ public class SetQuickShiftCommandProcessor : CommandProcessor<CommandResultData>
         {
             if (CutOffDelay < req.Min || CutOffDelay > req.Max)
             {
+                ClientApi.CancelCurrentOperation();
                 SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(null, req.Max));
                 return;
             }

@@ -36,6 +36,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                 {
                     // Completes with an error without sending the value; the exception carries 0
                     // as the lower bound and the device maximum as the upper one.
+                    ClientApi.CancelCurrentOperation();
                     SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(0, m2.Max));
                 }
                 else

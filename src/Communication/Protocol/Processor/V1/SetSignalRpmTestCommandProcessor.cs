@@ -66,6 +66,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                 if (rpmThreshold < 0 || rpmThreshold > m2.Max)
                 {
                     // The lower bound is null here, unlike the rev limiter, where 0 is passed.
+                    ClientApi.CancelCurrentOperation();
                     SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(null, m2.Max));
                 }
                 else
