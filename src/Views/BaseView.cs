@@ -51,7 +51,7 @@ namespace TalmeLia.Views
 			bool isDeviceConnected = (AppState.ConnectedDevice is not null);
 
 			foreach (Control c in Utils.GetAllChildren(this, "OnlineOnly"))
-				c.IsEnabled |= isDeviceConnected;
+				c.IsEnabled = isDeviceConnected;
 
 			ActivateHandlers = true;
 		}

@@ -99,7 +99,8 @@ namespace TalmeLia.Views
             }
 
             // The direct cast throws if the stored value is not a bool, including a null value.
-            if (Parameters.TryGetValue("DO_FIRMWARE_UGPRADE", out var doFWUpgrade) && (bool)doFWUpgrade)
+            // The request is removed as it is read, so re-entering the view does not repeat it.
+            if (Parameters.Remove("DO_FIRMWARE_UGPRADE", out var doFWUpgrade) && (bool)doFWUpgrade)
             {
                 // The handler never reads its event args, so null is passed.
                 ButtonUpgradeFw_Click(this, null);

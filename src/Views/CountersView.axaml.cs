@@ -53,7 +53,11 @@ public partial class CountersView : BaseView {
         processor.CommandCompleted += CountersReceived;
         processor.Start();
 
+        // A task runs only once, so a finished throttle is replaced by a fresh one.
         if (GetReset!.IsCompleted) {
+            GetReset = new Task(() => { CanGetValues = false; Thread.Sleep(GET_INTERVAL); CanGetValues = true; });
+        }
+        if (GetReset.Status == TaskStatus.Created) {
             GetReset.Start();
         }
     }

@@ -356,7 +356,7 @@ namespace TalmeLia.Views {
 
 			Control targetNavItem = null;
 			// Menu items are matched by comparing their Tag with the full type name of the view.
-			foreach (Control item in targetList.Children) {
+			if (targetList != null) foreach (Control item in targetList.Children) {
 				if (item.Tag != null && item.Tag.ToString() == view.GetType().ToString())
 					targetNavItem = item;
 			}
@@ -417,7 +417,7 @@ namespace TalmeLia.Views {
 					else if (ListOfflineMode.IsVisible) { targetList = ListOfflineMode; }
 
 					Control targetNavItem = null;
-					foreach (Control item in targetList.Children) {
+					if (targetList != null) foreach (Control item in targetList.Children) {
 						if (item.Tag != null && item.Tag.ToString() == prev.GetType().ToString())
 							targetNavItem = item;
 					}
@@ -618,9 +618,12 @@ namespace TalmeLia.Views {
 		}
 
 		private void ButtonUpdateApp_Click(object sender, RoutedEventArgs e) {
-			Utils.OpenWebLink(this, AppVersionCheckResult.LatestVersionLink);
+			// A banner shown from the cached flag has no check result this session, so it has no
+			// link and the downloads page is opened.
+			string link = AppVersionCheckResult.LatestVersionLink ?? App.TALMELIA_WEB_DOWNLOADS_URL;
+			Utils.OpenWebLink(this, link);
 			Analytics.LogEvent(App.ANALYTICS_EVENT_LINK_OPEN, new Dictionary<string, object> {
-				{ "Url", AppVersionCheckResult.LatestVersionLink },
+				{ "Url", link },
 				{ "Referral", "NewVersion" },
 			});
 		}

@@ -310,6 +310,10 @@ public partial class RealTimeView : BaseView
 
     private void OnMapShown(object? sender, CommandProcessor<ShowMapCommandProcessor.ShowMapCommandResultData>.CommandCompletedEventArgs e)
     {
+        // A failed request leaves the map uncached, and a rebuild would only request it again.
+        if (HandleCommandProcessorResult(e))
+            return;
+
         Dispatcher.UIThread.Post(() =>
         {
             SetInfoPanel();
@@ -328,9 +332,10 @@ public partial class RealTimeView : BaseView
             var sensors = e.Result!.Sensors;
             TextBatteryLevel.Text = string.Format(l18n.Resources.BatteryLevelVoltage, sensors.BoardVin.ToString("F1", App.FLOAT_FORMAT_1));
             // The warning follows the device's stored battery state, not the voltage just read.
-            // The null-forgiving operator assumes the device is still connected when the posted
-            // action runs.
-            if (AppState.ConnectedDevice!.State.CurrentBatteryState != BatteryState.OK)
+            // A device that disconnected before the posted action runs leaves the panel alone.
+            if (AppState.ConnectedDevice is null)
+                return;
+            if (AppState.ConnectedDevice.State.CurrentBatteryState != BatteryState.OK)
                 TextBatteryLevel.Classes.Add("Warning");
             else
                 TextBatteryLevel.Classes.Remove("Warning");

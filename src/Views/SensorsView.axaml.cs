@@ -120,7 +120,12 @@ namespace TalmeLia.Views
             cp.CommandCompleted += SensorsReceived;
             cp.Start();
 
+            // A task runs only once, so a finished throttle is replaced by a fresh one.
             if (GetReset.IsCompleted)
+            {
+                GetReset = new Task(() => { CanGetValues = false; Thread.Sleep(GET_INTERVAL); CanGetValues = true; });
+            }
+            if (GetReset.Status == TaskStatus.Created)
             {
                 GetReset.Start();
             }
@@ -132,8 +137,8 @@ namespace TalmeLia.Views
         private void SensorsReceived(object? sender, GetSensorsCommandProcessor.CommandCompletedEventArgs e)
         {
             // During continuous update HandleCommandProcessorResult is not called, so every result
-            // goes straight to the labels.
-            if (!ContinuousSensorsCheck && HandleCommandProcessorResult(e))
+            // goes straight to the labels; a failed request has none and is skipped.
+            if ((!ContinuousSensorsCheck && HandleCommandProcessorResult(e)) || e.Error != null)
             {
                 return;
             }
@@ -150,8 +155,8 @@ namespace TalmeLia.Views
                 TextAirPress.Text = string.Format("{0} mBar", sensors.AirPressure.ToString(App.FLOAT_FORMAT_2));
 
                 // Voltage is shown only for a battery-operated device not connected over USB;
-                // every other case shows "-".
-                if (AppState.ConnectedDevice!.IsBatteryOperated() && AppState.CurrentCommunicator is not UsbCommunicator)
+                // every other case shows "-", also a device that disconnected meanwhile.
+                if (AppState.ConnectedDevice?.IsBatteryOperated() == true && AppState.CurrentCommunicator is not UsbCommunicator)
                 {
                     TextVoltage.Text = string.Format("{0} V", sensors.BoardVin.ToString(App.FLOAT_FORMAT_2));
                 }
@@ -179,7 +184,9 @@ namespace TalmeLia.Views
             // indeterminate state.
             ContinuousSensorsCheck = (bool)ToggleSensorsContinuousUpdate.IsChecked!;
 
-            if (ContinuousSensorsCheck)
+            // A loop still running from before the switch went off sees the flag again and goes
+            // on, so a second one is not started.
+            if (ContinuousSensorsCheck && (ContinuousSensorsGet is null || ContinuousSensorsGet.IsCompleted))
             {
                 // The loop runs off the UI thread and sends at most one request per interval. It
                 // ends when the flag is cleared by the toggle, OnExiting or Dispose, or when the

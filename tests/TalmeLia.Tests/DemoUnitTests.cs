@@ -1,10 +1,14 @@
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
 using LiveChartsCore.Defaults;
 using TalmeLia.Communication.Protocol;
 using TalmeLia.Communication.Protocol.Processor.V1;
 using TalmeLia.Models;
 using TalmeLia.Models.Maps;
 using TalmeLia.Models.State;
+using TalmeLia.Views;
 
 namespace TalmeLia.Tests;
 
@@ -84,6 +88,41 @@ public class DemoUnitTests
             Assert.True(after.RunTime >= before.RunTime);
         }
         finally { await Link.Disconnect(); }
+    }
+
+    [AvaloniaFact]
+    public async Task TheCountersScreenIsDisabledOfflineAndSendsOneRequestPerInterval()
+    {
+        var view = new CountersView();
+        var window = new Window { Content = view };
+        window.Show();
+        var content = view.GetLogicalDescendants().OfType<StackPanel>().First(p => p.Classes.Contains("OnlineOnly"));
+        view.OnEntered();
+        Assert.False(content.IsEnabled);
+
+        await ConnectDemo();
+        int sent = 0;
+        EventHandler<AppState.DeviceMessageSentEventArgs> count = (_, e) => { if (e.Message.Data is [(byte)'f']) System.Threading.Interlocked.Increment(ref sent); };
+        AppState.DeviceMessageSent += count;
+        try
+        {
+            view.OnEntered();
+            Assert.True(content.IsEnabled);
+            var update = view.FindControl<Button>("ButtonCountersUpdate");
+            // Within 500 ms of the entry's request an update is dropped; after that it is sent.
+            await Task.Delay(100);
+            update.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            await Task.Delay(600);
+            update.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            await Task.Delay(200);
+            Assert.Equal(2, sent);
+        }
+        finally
+        {
+            AppState.DeviceMessageSent -= count;
+            window.Close();
+            await Link.Disconnect();
+        }
     }
 
     [AvaloniaFact]

@@ -2,8 +2,11 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using ControlUnit;
+using ControlUnit.Usb;
 using TalmeLia.Communication.Protocol;
 using TalmeLia.Communication.Protocol.Messages.Client.V1;
 using TalmeLia.Communication.Protocol.Messages.Server.V1;
@@ -71,6 +74,58 @@ public class SavedSettingsTests
             var back = Reopen();
             Assert.Equal(1, back.FindControl<ComboBox>("ComboInputs").SelectedIndex);
             Assert.Equal(4000, back.FindControl<NumericUpDown>("FieldBeta").Value);
+        }
+        finally
+        {
+            await Link.Disconnect();
+            window.Close();
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task EngineTemperatureOfAUnitWithoutBetaInputIsSavedAsTr()
+    {
+        // Firmware before 3.2.0 offers TR only, while the unit holds a Beta value: no input is selected.
+        string port = Path.Combine(Directory.CreateTempSubdirectory("talmelia-tty").FullName, "ttyACM0");
+        using var usb = new UsbUnit(port, false, new ControlUnitStandIn("3.1.0"));
+        _ = Task.Run(usb.Run);
+        await Link.Until(() => File.Exists(port));
+        var window = Link.ShowMainWindow();
+        try
+        {
+            var device = await Link.Connect(Defines.InterfaceType.USB, new SparkDevice(port));
+            var view = new EngineTemperatureSensorConfigurationView();
+            AppState.MainView.Navigate(view);
+            await Link.Until(() => AppState.MainView.GetCurrentView() == view && view.IsLoaded);
+            Assert.Null(view.FindControl<ComboBox>("ComboInputs").SelectedItem);
+            view.FindControl<Button>("ButtonSave").RaiseEvent(new TappedEventArgs(InputElement.TappedEvent, null));
+            await Link.Until(() => device.State.EngineTemperatureSensor.InputType == SparkDevice.NtcInputType.NTC_INPUT_TR);
+        }
+        finally
+        {
+            await Link.Disconnect();
+            window.Close();
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task ASetPinThatFailsKeepsTheDialogOpen()
+    {
+        var window = Link.ShowMainWindow();
+        try
+        {
+            await ConnectDemo();
+            var dialog = new SetPinDialog(AppState.MainView);
+            var closed = AppState.MainView.OpenDialog(dialog);
+            Dispatcher.UIThread.RunJobs();
+            // The link drops before the PIN is sent.
+            await Link.Disconnect();
+            dialog.FindControl<TextBox>("FieldPinCreate").Text = "1234";
+            Click(dialog.GetLogicalDescendants().OfType<Button>().Single(b => "Set".Equals(b.Content)));
+            await Task.Delay(300);
+            Dispatcher.UIThread.RunJobs();
+            Assert.False(closed.IsCompleted);
+            Assert.Same(dialog, AppState.MainView.GetCurrentDialog());
         }
         finally
         {

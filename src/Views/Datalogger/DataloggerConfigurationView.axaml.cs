@@ -30,6 +30,16 @@ public partial class DataloggerConfigurationView : BaseView
         RefreshState();
     }
 
+    public override async Task<bool> OnExiting()
+    {
+        if (await base.OnExiting())
+            return true;
+
+        // RefreshState starts the timer again when the view is entered while recording.
+        StopDurationTimer();
+        return false;
+    }
+
     private void RefreshState()
     {
         SparkDevice? device = AppState.ConnectedDevice;

@@ -623,9 +623,11 @@ namespace TalmeLia.Views.Datalogger
             double proposedMin = timeCenter - (viewWidth / 2.0);
             double proposedMax = timeCenter + (viewWidth / 2.0);
             // ClampAndApplyViewport recomputes currentKnockIndex as the knock nearest the new view
-            // centre. The label below therefore uses that value, which can differ from the stepped
-            // index when the view is pinned at a data edge.
+            // centre. The stepped index is put back, so steps reach knocks near a data edge where
+            // the view is pinned and the label shows the knock stepped to.
+            int steppedIndex = currentKnockIndex;
             ClampAndApplyViewport(proposedMin, proposedMax);
+            currentKnockIndex = steppedIndex;
             DataloggerChart.InvalidateVisual();
 
             var knockItem = CurveOptions.FirstOrDefault(c => c.Field == DataloggerField.KnockCount);

@@ -64,10 +64,10 @@ public partial class DeviceConnectBase : DialogControl
                 SparkLibrary.NET.Logging.LogError("Connection Dialog has been opened but there are no available interfaces!");
                 Close();
             }
-            else if (interfaces.Count == 1)
+            else if (interfaces.Count == 1 && (interfaces.First() == Defines.InterfaceType.BLUETOOTH_LE || interfaces.First() == Defines.InterfaceType.USB))
             {
                 // Only Bluetooth and USB open their view directly here; the picker panel stays
-                // hidden in this branch.
+                // hidden in this branch. Any other single interface gets the picker below.
                 if (interfaces.First() == Defines.InterfaceType.BLUETOOTH_LE)
                 {
                     // The click handlers never read their event arguments, so null is passed.

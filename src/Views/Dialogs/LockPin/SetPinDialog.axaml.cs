@@ -78,7 +78,11 @@ public partial class SetPinDialog : DialogControl
         // Close is posted so it runs on the UI thread, whichever thread raises CommandCompleted.
         Dispatcher.UIThread.Post(() =>
         {
-            Close(new DialogResult(DialogResult.ResultType.Success, SetPinResult.PIN_SET));
+            // On error the dialog stays open, as no PIN was set.
+            if (e.Error == null)
+            {
+                Close(new DialogResult(DialogResult.ResultType.Success, SetPinResult.PIN_SET));
+            }
         });
     }
 

@@ -23,7 +23,7 @@ public partial class SelectMapToReplaceDialog : DialogControl
         for (uint i = 0; i < count; i++)
         {
             // Divisibility by 3 is tested first, so 6 maps give 3 columns by 2 rows, and 4 maps
-            // give 2 by 2.
+            // give 2 by 2. Any other count takes 2 columns, so 5 maps give 2 by 3.
             if (count % 3 == 0)
             {
                 col = i % 3;
@@ -39,7 +39,7 @@ public partial class SelectMapToReplaceDialog : DialogControl
                     GridMaps.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Auto));
                 }
             }
-            else if (count % 2 == 0)
+            else
             {
                 col = i % 2;
                 if (col == 0)

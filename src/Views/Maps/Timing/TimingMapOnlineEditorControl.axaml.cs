@@ -583,13 +583,12 @@ namespace TalmeLia.Views.Maps.Timing
 
         private void MapDeleted(object sender, CommandProcessor<CommandResultData>.CommandCompletedEventArgs e, uint clearedMapId)
         {
+            deleteInProgress = false;
             if (HostView.HandleCommandProcessorResult(e))
                 return;
 
             Dispatcher.UIThread.Post(() =>
             {
-                deleteInProgress = false;
-
                 AppState.MainView.HideLoadingDialog();
                 AppState.MainView.ShowSnackMessage(l18n.Resources.TheMapHasBeenCleared);
                 SetChanged(false);
