@@ -1,4 +1,7 @@
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
 using LiveChartsCore.Defaults;
 using TalmeLia.Communication.Protocol;
 using TalmeLia.Communication.Protocol.Exceptions;
@@ -7,6 +10,7 @@ using TalmeLia.Communication.Protocol.Processor.V1;
 using TalmeLia.Models;
 using TalmeLia.Models.Maps;
 using TalmeLia.Models.State;
+using TalmeLia.Views;
 
 namespace TalmeLia.Tests;
 
@@ -140,6 +144,41 @@ public class DemoUnitTests
         finally
         {
             AppState.DeviceMessageReceived -= onReceived;
+            await Link.Disconnect();
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task TheCountersScreenIsDisabledOfflineAndSendsOneRequestPerInterval()
+    {
+        var view = new CountersView();
+        var window = new Window { Content = view };
+        window.Show();
+        var content = view.GetLogicalDescendants().OfType<StackPanel>().First(p => p.Classes.Contains("OnlineOnly"));
+        view.OnEntered();
+        Assert.False(content.IsEnabled);
+
+        await ConnectDemo();
+        int sent = 0;
+        EventHandler<AppState.DeviceMessageSentEventArgs> count = (_, e) => { if (e.Message.Data is [(byte)'f']) System.Threading.Interlocked.Increment(ref sent); };
+        AppState.DeviceMessageSent += count;
+        try
+        {
+            view.OnEntered();
+            Assert.True(content.IsEnabled);
+            var update = view.FindControl<Button>("ButtonCountersUpdate");
+            // Within 500 ms of the entry's request an update is dropped; after that it is sent.
+            await Task.Delay(100);
+            update.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            await Task.Delay(600);
+            update.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            await Task.Delay(200);
+            Assert.Equal(2, sent);
+        }
+        finally
+        {
+            AppState.DeviceMessageSent -= count;
+            window.Close();
             await Link.Disconnect();
         }
     }
