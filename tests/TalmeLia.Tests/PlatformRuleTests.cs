@@ -17,9 +17,9 @@ public class PlatformRuleTests
     }
 
     [Fact]
-    public void ShellCommandPrintingMoreThanThePipeHoldsIsWaitedFor()
+    public async Task ShellCommandPrintingMoreThanThePipeHoldsIsWaitedFor()
     {
-        Assert.True(Task.Run(() => Utils.ShellExec("seq 100000")).Wait(TimeSpan.FromSeconds(30)));
+        await Task.Run(() => Utils.ShellExec("seq 100000")).WaitAsync(TimeSpan.FromSeconds(30));
     }
 
     [AvaloniaFact]
