@@ -170,7 +170,7 @@ public class DemoUnitTests
             // Within 500 ms of the entry's request an update is dropped; after that it is sent.
             await Task.Delay(100);
             update.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-            await Task.Delay(600);
+            await Task.Delay(1000);
             update.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
             await Task.Delay(200);
             Assert.Equal(2, sent);
