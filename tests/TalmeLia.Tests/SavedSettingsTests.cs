@@ -99,7 +99,9 @@ public class SavedSettingsTests
             await Link.Until(() => AppState.MainView.GetCurrentView() == view && view.IsLoaded);
             Assert.Null(view.FindControl<ComboBox>("ComboInputs").SelectedItem);
             view.FindControl<Button>("ButtonSave").RaiseEvent(new TappedEventArgs(InputElement.TappedEvent, null));
-            await Link.Until(() => device.State.EngineTemperatureSensor.InputType == SparkDevice.NtcInputType.NTC_INPUT_TR);
+            // The unit takes the value before the save completes: wait for the message that ends it.
+            await Link.Until(() => device.State.EngineTemperatureSensor.InputType == SparkDevice.NtcInputType.NTC_INPUT_TR
+                && window.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text == l18n.Resources.TheConfigurationHasBeenApplied && t.IsEffectivelyVisible));
         }
         finally
         {
