@@ -56,46 +56,46 @@ public class SetPowerJetCommandProcessor : CommandProcessor<CommandResultData>
         {
             ClientApi.Send(new SetPowerJet_ActivationMode(Mode));
         }
-        else if (m is SetPowerJet_RpmThresholdStartRequest req)
+        else if (m is SetPowerJet_RpmThresholdStartRequest startRequest)
         {
             // The allowed range comes from the device with each request. An out-of-range value
             // cancels the running device operation before the command fails, so the device is not
             // left waiting for this field.
-            if (ActivationThresholdStart < req.Min || ActivationThresholdStart > req.Max)
+            if (ActivationThresholdStart < startRequest.Min || ActivationThresholdStart > startRequest.Max)
             {
                 ClientApi.CancelCurrentOperation();
-                SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(req.Min, req.Max));
+                SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(startRequest.Min, startRequest.Max));
                 return;
             }
             ClientApi.Send(new SetPowerJet_ActivationThresholdStart(ActivationThresholdStart));
         }
-        else if (m is SetPowerJet_RpmThresholdStopRequest req1)
+        else if (m is SetPowerJet_RpmThresholdStopRequest stopRequest)
         {
-            if (ActivationThresholdStop < req1.Min || ActivationThresholdStop > req1.Max)
+            if (ActivationThresholdStop < stopRequest.Min || ActivationThresholdStop > stopRequest.Max)
             {
                 ClientApi.CancelCurrentOperation();
-                SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(req1.Min, req1.Max));
+                SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(stopRequest.Min, stopRequest.Max));
                 return;
             }
             ClientApi.Send(new SetPowerJet_ActivationThresholdStop(ActivationThresholdStop));
         }
-        else if (m is SetPowerJet_TpsMinRequest req2)
+        else if (m is SetPowerJet_TpsMinRequest tpsMinRequest)
         {
             // The TPS bounds follow the same device-supplied range check as the RPM thresholds.
-            if (TpsMin < req2.Min || TpsMin > req2.Max)
+            if (TpsMin < tpsMinRequest.Min || TpsMin > tpsMinRequest.Max)
             {
                 ClientApi.CancelCurrentOperation();
-                SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(req2.Min, req2.Max));
+                SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(tpsMinRequest.Min, tpsMinRequest.Max));
                 return;
             }
             ClientApi.Send(new SetPowerJet_TpsMin(TpsMin));
         }
-        else if (m is SetPowerJet_TpsMaxRequest req3)
+        else if (m is SetPowerJet_TpsMaxRequest tpsMaxRequest)
         {
-            if (TpsMax < req3.Min || TpsMax > req3.Max)
+            if (TpsMax < tpsMaxRequest.Min || TpsMax > tpsMaxRequest.Max)
             {
                 ClientApi.CancelCurrentOperation();
-                SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(req3.Min, req3.Max));
+                SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(tpsMaxRequest.Min, tpsMaxRequest.Max));
                 return;
             }
             ClientApi.Send(new SetPowerJet_TpsMax(TpsMax));

@@ -29,15 +29,15 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
         {
             if (m is RevLimiterChangeMessage_Request)
             {
-                RevLimiterChangeMessage_Request m2 = (RevLimiterChangeMessage_Request)m;
+                RevLimiterChangeMessage_Request request = (RevLimiterChangeMessage_Request)m;
                 // The check runs only against the maximum the device reports, so the same
                 // threshold can be accepted by one unit and rejected by another.
-                if (threshold > m2.Max)
+                if (threshold > request.Max)
                 {
                     // Completes with an error without sending the value; the exception carries 0
                     // as the lower bound and the device maximum as the upper one.
                     ClientApi.CancelCurrentOperation();
-                    SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(0, m2.Max));
+                    SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(0, request.Max));
                 }
                 else
                 {

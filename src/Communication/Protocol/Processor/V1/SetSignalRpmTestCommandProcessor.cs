@@ -59,15 +59,15 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
             DeviceState ds = dev.State;
             if (m is SignalRpmTestMessage_ThresholdRequest)
             {
-                SignalRpmTestMessage_ThresholdRequest m2 = (SignalRpmTestMessage_ThresholdRequest)m;
+                SignalRpmTestMessage_ThresholdRequest request = (SignalRpmTestMessage_ThresholdRequest)m;
 
                 // The threshold is signed, so both a negative value and one above the device
                 // maximum are rejected before anything is sent.
-                if (rpmThreshold < 0 || rpmThreshold > m2.Max)
+                if (rpmThreshold < 0 || rpmThreshold > request.Max)
                 {
                     // The lower bound is null here, unlike the rev limiter, where 0 is passed.
                     ClientApi.CancelCurrentOperation();
-                    SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(null, m2.Max));
+                    SendResultAndComplete(null, new ArgumentOutOfRangeLimitException(null, request.Max));
                 }
                 else
                 {
@@ -81,12 +81,12 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
             }
             else if (m is SignalRpmTestStateOnMessage)
             {
-                SignalRpmTestStateOnMessage m2 = (SignalRpmTestStateOnMessage)m;
+                SignalRpmTestStateOnMessage stateOn = (SignalRpmTestStateOnMessage)m;
 
                 ds.SignalRpmTestState = Models.State.SignalRpmTestState.ON;
                 // The stored threshold is the RPM the device reports back, not the value
                 // requested.
-                ds.SignalRpmTestThreshold = m2.RPM;
+                ds.SignalRpmTestThreshold = stateOn.RPM;
                 SendResultAndComplete(null, null);
             }
 

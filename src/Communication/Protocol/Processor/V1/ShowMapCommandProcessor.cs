@@ -77,7 +77,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
             }
             else if (m is ShowMapMessage_TimingPoint)
             {
-                ShowMapMessage_TimingPoint m2 = (ShowMapMessage_TimingPoint)m;
+                ShowMapMessage_TimingPoint point = (ShowMapMessage_TimingPoint)m;
 
                 // Points are treated as 1-based: the map counts as complete when PointId equals
                 // the point count.
@@ -87,63 +87,63 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                 try
                 {
                     // The first point creates the map entry; later points fill in the same entry.
-                    if (!maps.ContainsKey(m2.MapId))
+                    if (!maps.ContainsKey(point.MapId))
                     {
-                        maps.TryAdd(m2.MapId, new DeviceTimingMap(m2.MapId, dev.GetMapPointsCount(MapType.MAP_TIMING), dev.State.StaticTimingAngle));
+                        maps.TryAdd(point.MapId, new DeviceTimingMap(point.MapId, dev.GetMapPointsCount(MapType.MAP_TIMING), dev.State.StaticTimingAngle));
                     }
 
-                    maps[m2.MapId].SetPoint(m2.PointId, new object[] { m2.RPM, m2.Timing });
-                    if (m2.PointId == mapPointsCount)
+                    maps[point.MapId].SetPoint(point.PointId, new object[] { point.RPM, point.Timing });
+                    if (point.PointId == mapPointsCount)
                     {
                         // Clearing the refresh flag on the last point marks the cached map as up
                         // to date.
-                        maps[m2.MapId].RequestRefresh = false;
+                        maps[point.MapId].RequestRefresh = false;
                     }
                 }
                 catch (IndexOutOfRangeException)
                 {
                     // Only an IndexOutOfRangeException from SetPoint is converted into a protocol
                     // error; any other failure propagates unchanged.
-                    throw new ProtocolException("Received invalid point " + m2.PointId);
+                    throw new ProtocolException("Received invalid point " + point.PointId);
                 }
 
                 // Progress is PointId divided by the point count, for example point 20 of 40 gives
                 // 0.5.
-                SendProgress((double)m2.PointId / (double)mapPointsCount);
+                SendProgress((double)point.PointId / (double)mapPointsCount);
             }
             else if (m is ShowMapMessage_TimingSettings)
             {
-                ShowMapMessage_TimingSettings m2 = (ShowMapMessage_TimingSettings)m;
+                ShowMapMessage_TimingSettings settings = (ShowMapMessage_TimingSettings)m;
                 ConcurrentDictionary<uint, DeviceTimingMap> maps = ds.StoredTimingMaps;
 
                 // A settings message for a map that sent no points is treated as a protocol error.
-                if (!maps.ContainsKey(m2.MapId))
+                if (!maps.ContainsKey(settings.MapId))
                 {
-                    throw new ProtocolException("Received invalid map ID " + m2.MapId);
+                    throw new ProtocolException("Received invalid map ID " + settings.MapId);
                 }
 
                 // The timing map completes here, once the limiter RPM is applied, not at the last
                 // point.
-                maps[m2.MapId].RpmLimit = m2.LimiterRpm;
+                maps[settings.MapId].RpmLimit = settings.LimiterRpm;
 
                 result = new ShowMapCommandResultData();
-                result.Map = maps[m2.MapId];
+                result.Map = maps[settings.MapId];
                 SendResultAndComplete(result, null);
 
             }
             else if (m is ShowMapMessage_Error)
             {
-                ShowMapMessage_Error m2 = (ShowMapMessage_Error)m;
+                ShowMapMessage_Error error = (ShowMapMessage_Error)m;
 
                 ConcurrentDictionary<uint, DeviceTimingMap> maps = ds.StoredTimingMaps;
                 // An error replaces any cached map with an empty one, so partly received points
                 // are discarded.
-                maps[m2.MapId] = new DeviceTimingMap(m2.MapId, dev.GetMapPointsCount(MapType.MAP_TIMING), dev.State.StaticTimingAngle);
+                maps[error.MapId] = new DeviceTimingMap(error.MapId, dev.GetMapPointsCount(MapType.MAP_TIMING), dev.State.StaticTimingAngle);
                 result = new ShowMapCommandResultData();
 
                 // Refresh is cleared so that the empty map is not requested again automatically.
-                maps[m2.MapId].RequestRefresh = false;
-                result.Map = maps[m2.MapId];
+                maps[error.MapId].RequestRefresh = false;
+                result.Map = maps[error.MapId];
 
                 // Returns the empty map together with the error, so callers get both.
                 SendResultAndComplete(result, new MapErrorException());
@@ -187,58 +187,58 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
             }
             else if (m is ShowMapMessage_PowervalvePoint)
             {
-                ShowMapMessage_PowervalvePoint m2 = (ShowMapMessage_PowervalvePoint)m;
+                ShowMapMessage_PowervalvePoint point = (ShowMapMessage_PowervalvePoint)m;
 
                 uint mapPointsCount = dev.GetMapPointsCount(MapType.MAP_POWERVALVE);
 
                 ConcurrentDictionary<uint, DevicePowervalveMap> maps = ds.StoredPowervalveMaps;
                 try
                 {
-                    if (!maps.ContainsKey(m2.MapId))
+                    if (!maps.ContainsKey(point.MapId))
                     {
-                        maps.TryAdd(m2.MapId, new DevicePowervalveMap(m2.MapId, dev.GetMapPointsCount(MapType.MAP_POWERVALVE)));
+                        maps.TryAdd(point.MapId, new DevicePowervalveMap(point.MapId, dev.GetMapPointsCount(MapType.MAP_POWERVALVE)));
                     }
 
-                    maps[m2.MapId].SetPoint(m2.PointId, new object[] { m2.RPM, m2.Aperture });
+                    maps[point.MapId].SetPoint(point.PointId, new object[] { point.RPM, point.Aperture });
 
-                    if (m2.PointId == mapPointsCount)
+                    if (point.PointId == mapPointsCount)
                     {
-                        maps[m2.MapId].RequestRefresh = false;
+                        maps[point.MapId].RequestRefresh = false;
                     }
                 }
                 catch (IndexOutOfRangeException e)
                 {
-                    throw new ProtocolException("Received invalid point " + m2.PointId, e);
+                    throw new ProtocolException("Received invalid point " + point.PointId, e);
                 }
 
-                SendProgress((double)m2.PointId / (double)mapPointsCount);
+                SendProgress((double)point.PointId / (double)mapPointsCount);
 
                 // This completes only on exactly the last PointId; if that point never arrives,
                 // the command ends by timeout.
-                if (m2.PointId == mapPointsCount)
+                if (point.PointId == mapPointsCount)
                 {
                     result = new ShowMapCommandResultData();
 
-                    result.Map = maps[m2.MapId];
+                    result.Map = maps[point.MapId];
 
                     SendResultAndComplete(result, null);
                 }
             }
             else if (m is ShowMapMessage_Error)
             {
-                ShowMapMessage_Error m2 = (ShowMapMessage_Error)m;
+                ShowMapMessage_Error error = (ShowMapMessage_Error)m;
 
                 ConcurrentDictionary<uint, DevicePowervalveMap> maps = ds.StoredPowervalveMaps;
                 // Unlike the timing variant, an error keeps an existing cached map and creates an
                 // empty one only when none is cached.
-                if (!maps.ContainsKey(m2.MapId))
+                if (!maps.ContainsKey(error.MapId))
                 {
-                    maps.TryAdd(m2.MapId, new DevicePowervalveMap(m2.MapId, dev.GetMapPointsCount(MapType.MAP_POWERVALVE)));
+                    maps.TryAdd(error.MapId, new DevicePowervalveMap(error.MapId, dev.GetMapPointsCount(MapType.MAP_POWERVALVE)));
                 }
 
                 result = new ShowMapCommandResultData();
 
-                result.Map = maps[m2.MapId];
+                result.Map = maps[error.MapId];
 
                 SendResultAndComplete(result, new MapErrorException());
             }
