@@ -23,10 +23,10 @@ public class SetFuelWaterPumpCommandProcessor : CommandProcessor<CommandResultDa
     public uint WpPwmDutyMin { get; }
     public uint WpPwmDutyMax { get; }
 
-    public SetFuelWaterPumpCommandProcessor(PumpType t, bool e, WaterPumpActivationMode wpMode, int wpPwmTempMin, int wpPwmTempMax, uint wpPwmDutyMin, uint wpPwmDutyMax)
+    public SetFuelWaterPumpCommandProcessor(PumpType type, bool enabled, WaterPumpActivationMode wpMode, int wpPwmTempMin, int wpPwmTempMax, uint wpPwmDutyMin, uint wpPwmDutyMax)
     {
-        Type = t;
-        Enabled = e;
+        Type = type;
+        Enabled = enabled;
         WpMode = wpMode;
         WpPwmTempMin = wpPwmTempMin;
         WpPwmTempMax = wpPwmTempMax;

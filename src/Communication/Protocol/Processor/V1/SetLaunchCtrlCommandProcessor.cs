@@ -17,13 +17,13 @@ public class SetLaunchCtrlCommandProcessor : CommandProcessor<CommandResultData>
     public uint RestoreDuration { get; }
     public uint Percent { get; }
 
-    public SetLaunchCtrlCommandProcessor(bool e, ushort rpm, float t, uint d, uint p)
+    public SetLaunchCtrlCommandProcessor(bool enabled, ushort rpmLimit, float timing, uint restoreDuration, uint percent)
     {
-        Enabled = e;
-        RpmLimit = rpm;
-        Timing = t;
-        RestoreDuration = d;
-        Percent = p;
+        Enabled = enabled;
+        RpmLimit = rpmLimit;
+        Timing = timing;
+        RestoreDuration = restoreDuration;
+        Percent = percent;
     }
 
     protected override void Process()

@@ -20,12 +20,12 @@ public class SetMapSwitchCommandProcessor : CommandProcessor<CommandResultData>
     private uint SecondMap;
     private SwitchType SwType;
 
-    public SetMapSwitchCommandProcessor(bool enabled, uint firstMap = 0, uint secondMap = 0, SwitchType t = SwitchType.TWOSTATE)
+    public SetMapSwitchCommandProcessor(bool enabled, uint firstMap = 0, uint secondMap = 0, SwitchType switchType = SwitchType.TWOSTATE)
     {
         Enabled = enabled;
         FirstMap = firstMap;
         SecondMap = secondMap;
-        SwType = t;
+        SwType = switchType;
     }
 
     protected override void Process()

@@ -16,12 +16,12 @@ public class SetOutputsCommandProcessor : CommandProcessor<CommandResultData>
     public bool KnockEnabled { get; }
     public bool TachOutEnabled { get; }
 
-    public SetOutputsCommandProcessor(bool sl, uint slr, bool k, bool t)
+    public SetOutputsCommandProcessor(bool shiftLightEnabled, uint shiftLightThreshold, bool knockEnabled, bool tachOutEnabled)
     {
-        ShiftLightEnabled = sl;
-        ShiftLightThreshold = slr;
-        KnockEnabled = k;
-        TachOutEnabled = t;
+        ShiftLightEnabled = shiftLightEnabled;
+        ShiftLightThreshold = shiftLightThreshold;
+        KnockEnabled = knockEnabled;
+        TachOutEnabled = tachOutEnabled;
     }
 
     protected override void Process()

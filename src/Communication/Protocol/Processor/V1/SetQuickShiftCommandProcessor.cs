@@ -20,22 +20,22 @@ public class SetQuickShiftCommandProcessor : CommandProcessor<CommandResultData>
     private uint TimingControlRestore;
     private uint PiezoSense;
 
-    public SetQuickShiftCommandProcessor(QuickShiftSensorType type, bool e, uint d, uint ps)
+    public SetQuickShiftCommandProcessor(QuickShiftSensorType type, bool enabled, uint cutOffDelay, uint piezoSense)
     {
         SensorType = type;
-        Enabled = e;
-        CutOffDelay = d;
+        Enabled = enabled;
+        CutOffDelay = cutOffDelay;
         // Without timing control arguments, the delay is 0 and the restore time is the minimum
         // from the defines.
         TimingControlDelay = 0;
         TimingControlRestore = Defines.QUICKSHIFT_TIMINGCTRL_RESTORE_MIN;
-        PiezoSense = ps;
+        PiezoSense = piezoSense;
     }
 
-    public SetQuickShiftCommandProcessor(QuickShiftSensorType type, bool e, uint d, float t, uint r, uint ps) : this(type, e, d, ps)
+    public SetQuickShiftCommandProcessor(QuickShiftSensorType type, bool enabled, uint cutOffDelay, float timingControlDelay, uint timingControlRestore, uint piezoSense) : this(type, enabled, cutOffDelay, piezoSense)
     {
-        TimingControlDelay = t;
-        TimingControlRestore = r;
+        TimingControlDelay = timingControlDelay;
+        TimingControlRestore = timingControlRestore;
     }
 
     protected override void Process()
