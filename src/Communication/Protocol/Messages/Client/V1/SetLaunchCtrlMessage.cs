@@ -5,14 +5,14 @@ namespace TalmeLia.Communication.Protocol.Messages.Client.V1 {
     public class SetLaunchCtrlMessage : ClientMessage {
 
         /// <summary>
-        /// Wire order is enabled flag, RPM, time in two-decimal format, then d and p.
+        /// Wire order is enabled flag, RPM, time in two-decimal format, restore duration, then percent.
         /// </summary>
-        public SetLaunchCtrlMessage(bool e, ushort rpm, float t, uint d, uint p) : base() {
-            this.Data = Encoding.ASCII.GetBytes("C;" + (e ? "1" : "0") + ";" + 
+        public SetLaunchCtrlMessage(bool enabled, ushort rpm, float timing, uint restoreDuration, uint percent) : base() {
+            this.Data = Encoding.ASCII.GetBytes("C;" + (enabled ? "1" : "0") + ";" + 
                 rpm.ToString() + ";" + 
-                t.ToString(App.FLOAT_FORMAT_2) + ";" + 
-                d.ToString() + ";"+
-                p.ToString());
+                timing.ToString(App.FLOAT_FORMAT_2) + ";" + 
+                restoreDuration.ToString() + ";"+
+                percent.ToString());
         }
 
     }

@@ -10,13 +10,13 @@ namespace TalmeLia.Communication.Protocol.Messages.Client.V2
         {
             // Any switch type other than TWOSTATE sends code 1, so push-button is also the
             // fallback.
-            int t = 1;
+            int typeCode = 1;
             if (type == SwitchType.PUSHBUTTON)
-                t = 1;
+                typeCode = 1;
             if (type == SwitchType.TWOSTATE)
-                t = 2;
+                typeCode = 2;
             // Field order: first map, second map, then the switch type code.
-            this.Data = Encoding.ASCII.GetBytes("S;" + map1.ToString() + ";" + map2.ToString()+";"+t.ToString());
+            this.Data = Encoding.ASCII.GetBytes("S;" + map1.ToString() + ";" + map2.ToString()+";"+typeCode.ToString());
         }
     }
 }

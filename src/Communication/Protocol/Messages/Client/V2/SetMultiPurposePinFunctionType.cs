@@ -6,12 +6,12 @@ namespace TalmeLia.Communication.Protocol.Messages.Client.V2
 {
     public class SetMultiPurposePinFunctionType : ClientMessage
     {
-        public SetMultiPurposePinFunctionType(MultiPurposePinFunctionType t) : base()
+        public SetMultiPurposePinFunctionType(MultiPurposePinFunctionType type) : base()
         {
             // The enum's integer value is sent, so renumbering the enum changes what goes on the
             // wire.
-            string at = ((int)t).ToString();
-            Data = Encoding.ASCII.GetBytes("y;" + at);
+            string typeCode = ((int)type).ToString();
+            Data = Encoding.ASCII.GetBytes("y;" + typeCode);
         }
     }
 }

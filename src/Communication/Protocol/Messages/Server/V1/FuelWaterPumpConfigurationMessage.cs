@@ -27,20 +27,20 @@ namespace TalmeLia.Communication.Protocol.Messages.Server.V1
             PwmDutyMax = uint.Parse(p[6]);
         }
         public FuelWaterPumpConfigurationMessage(
-            bool fp,
-            bool wp,
-            WaterPumpActivationMode wa,
-            int ptmin,
-            int ptmax,
-            uint pdmin,
-            uint pdmax) {
-            FuelPumpEnabled = fp;
-            WaterPumpEnabled = wp;
-            WaterPumpActivation = wa;
-            PwmTemperatureMin = ptmin;
-            PwmTemperatureMax = ptmax;
-            PwmDutyMin = pdmin;
-            PwmDutyMax = pdmax;
+            bool fuelPumpEnabled,
+            bool waterPumpEnabled,
+            WaterPumpActivationMode waterPumpActivation,
+            int pwmTemperatureMin,
+            int pwmTemperatureMax,
+            uint pwmDutyMin,
+            uint pwmDutyMax) {
+            FuelPumpEnabled = fuelPumpEnabled;
+            WaterPumpEnabled = waterPumpEnabled;
+            WaterPumpActivation = waterPumpActivation;
+            PwmTemperatureMin = pwmTemperatureMin;
+            PwmTemperatureMax = pwmTemperatureMax;
+            PwmDutyMin = pwmDutyMin;
+            PwmDutyMax = pwmDutyMax;
         }
 
         public bool FuelPumpEnabled { get; }

@@ -15,13 +15,13 @@ namespace TalmeLia.Communication.Protocol.Messages.Server.V1
             Percent = uint.Parse(p[4]);
         }
         public LaunchControlConfigurationMessage(
-            bool e,
+            bool enabled,
             ushort limit,
             decimal timing,
             uint duration,
             uint percent
         ) {
-            Enabled = e;
+            Enabled = enabled;
             RpmLimit = limit;
             Timing = timing;
             RestoreDuration = duration;

@@ -12,9 +12,9 @@ namespace TalmeLia.Communication.Protocol.Messages.Server.V1
 		    // The name is taken exactly as received, with no trimming or checking.
 		    Name = p[0];
 	    }
-	    public LogDownloadMessage_LogName(string n) : base()
+	    public LogDownloadMessage_LogName(string name) : base()
 	    {
-		    Name = n;
+		    Name = name;
 	    }
 
         public string Name { get; }

@@ -11,8 +11,8 @@ namespace TalmeLia.Communication.Protocol.Messages.Server.V1
                 LogsCount = uint.Parse(p[1]);
             }
         }
-        public LogDownloadMessage_Started(uint c) {
-            LogsCount = c;
+        public LogDownloadMessage_Started(uint logsCount) {
+            LogsCount = logsCount;
         }
 
         public uint LogsCount { get; }

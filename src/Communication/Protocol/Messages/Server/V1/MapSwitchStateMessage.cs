@@ -22,11 +22,11 @@ namespace TalmeLia.Communication.Protocol.Messages.Server.V1
                 SwType = Enum.Parse<SwitchType>(p[3]);
             }
         }
-        public MapSwitchStateMessage(bool e, uint m1, uint m2, SwitchType t) {
-            Enabled = e;
-            FirstMapId = m1;
-            SecondMapId = m2;
-            SwType = t;
+        public MapSwitchStateMessage(bool enabled, uint firstMapId, uint secondMapId, SwitchType switchType) {
+            Enabled = enabled;
+            FirstMapId = firstMapId;
+            SecondMapId = secondMapId;
+            SwType = switchType;
         }
 
         public bool Enabled { get; }

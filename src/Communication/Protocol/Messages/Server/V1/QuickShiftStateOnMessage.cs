@@ -46,8 +46,8 @@ public class QuickShiftStateOnMessage : ServerMessage
     /// <summary>
     /// Local constructor. SensorType and PiezoSensitivity keep their type defaults here.
     /// </summary>
-    public QuickShiftStateOnMessage(uint codelay, decimal ctrlDelay, uint restore) {
-        CutOffDelay = codelay;
+    public QuickShiftStateOnMessage(uint cutOffDelay, decimal ctrlDelay, uint restore) {
+        CutOffDelay = cutOffDelay;
         TimingCtrlDelay = ctrlDelay;
         TimingCtrlRestoreTime = restore;
         Mode = (TalmeLia.Models.SparkDevice.QuickShiftMode)(TimingCtrlDelay > 0 ? 1 : 0);

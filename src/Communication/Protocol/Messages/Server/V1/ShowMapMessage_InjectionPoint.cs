@@ -23,12 +23,12 @@ public class ShowMapMessage_InjectionPoint : ServerMessage
         InjectorWidth = byte.Parse(p[6]);
     }
 
-    public ShowMapMessage_InjectionPoint(uint mapId, uint pointId, uint rPM, byte tPS, byte injectorWidth)
+    public ShowMapMessage_InjectionPoint(uint mapId, uint pointId, uint rpm, byte tps, byte injectorWidth)
     {
         MapId = mapId;
         PointId = pointId;
-        RPM = rPM;
-        TPS = tPS;
+        RPM = rpm;
+        TPS = tps;
         InjectorWidth = injectorWidth;
     }
 }

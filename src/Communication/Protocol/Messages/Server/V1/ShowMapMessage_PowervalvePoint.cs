@@ -21,11 +21,11 @@ public class ShowMapMessage_PowervalvePoint : ServerMessage
         Aperture = int.Parse(p[4]);
     }
 
-    public ShowMapMessage_PowervalvePoint(uint mapId, uint pointId, uint rPM, int aperture)
+    public ShowMapMessage_PowervalvePoint(uint mapId, uint pointId, uint rpm, int aperture)
     {
         MapId = mapId;
         PointId = pointId;
-        RPM = rPM;
+        RPM = rpm;
         Aperture = aperture;
     }
 }

@@ -24,12 +24,12 @@ public class ShowMapMessage_TimingPoint : ServerMessage
         Timing = decimal.Parse(p[5], App.FLOAT_FORMAT_2);
     }
 
-    public ShowMapMessage_TimingPoint(uint mapId, decimal fixedValue, uint pointId, uint rPM, decimal timing)
+    public ShowMapMessage_TimingPoint(uint mapId, decimal fixedValue, uint pointId, uint rpm, decimal timing)
     {
         MapId = mapId;
         FixedValue = fixedValue;
         PointId = pointId;
-        RPM = rPM;
+        RPM = rpm;
         Timing = timing;
     }
 }

@@ -11,7 +11,7 @@ public class SignalRpmTestStateOnMessage : ServerMessage
     public SignalRpmTestStateOnMessage(string[] p) {
         RPM = int.Parse(p[1]);
     }
-    public SignalRpmTestStateOnMessage(int thr) {
-        RPM = thr;
+    public SignalRpmTestStateOnMessage(int rpm) {
+        RPM = rpm;
     }
 }

@@ -20,9 +20,9 @@ public class SelfTestMessage_Item : ServerMessage
     /// <summary>
     /// Local constructor. TestId stays 0, so the default name is "TEST 0".
     /// </summary>
-    public SelfTestMessage_Item(object v, bool e) {
-        Value = v;
-        Error = e;
+    public SelfTestMessage_Item(object value, bool error) {
+        Value = value;
+        Error = error;
     }
 
     public virtual string PerformedTestName => "TEST " + TestId.ToString();
