@@ -29,9 +29,9 @@ public class QuickShiftStateOnMessage : ServerMessage
             TimingCtrlDelay = (decimal)Defines.QUICKSHIFT_TIMINGCTRL_TIMING_MIN;
             TimingCtrlRestoreTime = Defines.QUICKSHIFT_TIMINGCTRL_RESTORE_MIN;
         }
-        // Mode is derived and never read from the reply: any delay above zero gives mode 1,
-        // otherwise mode 0. For example, a delay of 0.50 gives 1 and a delay of 0 gives 0.
-        Mode = (TalmeLia.Models.SparkDevice.QuickShiftMode)(TimingCtrlDelay > 0 ? 1 : 0);
+        // Mode is derived and never read from the reply: any delay above zero gives timing control,
+        // otherwise cut-off. For example, a delay of 0.50 gives timing control and 0 gives cut-off.
+        Mode = TimingCtrlDelay > 0 ? TalmeLia.Models.SparkDevice.QuickShiftMode.QUICKSHIFT_MODE_TIMING : TalmeLia.Models.SparkDevice.QuickShiftMode.QUICKSHIFT_MODE_CUTOFF;
         // The sensor fields need both p[4] and p[5]. Shorter replies default to a switch sensor at
         // maximum piezo sensitivity.
         if (p.Length > 5) {
@@ -50,6 +50,6 @@ public class QuickShiftStateOnMessage : ServerMessage
         CutOffDelay = cutOffDelay;
         TimingCtrlDelay = ctrlDelay;
         TimingCtrlRestoreTime = restore;
-        Mode = (TalmeLia.Models.SparkDevice.QuickShiftMode)(TimingCtrlDelay > 0 ? 1 : 0);
+        Mode = TimingCtrlDelay > 0 ? TalmeLia.Models.SparkDevice.QuickShiftMode.QUICKSHIFT_MODE_TIMING : TalmeLia.Models.SparkDevice.QuickShiftMode.QUICKSHIFT_MODE_CUTOFF;
     }
 }
