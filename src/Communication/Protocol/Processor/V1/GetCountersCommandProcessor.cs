@@ -24,8 +24,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
             // A fresh result is created for each Process call, so a retry does not reuse old data.
             result = new GetCountersCommandResultData();
 
-            ClientMessage m = new GetCountersMessage();
-            ClientApi.Send(m);
+            ClientApi.Send(new GetCountersMessage());
         }
 
         protected override void OnMessageReceived(SparkDevice dev, ServerMessage m)

@@ -86,7 +86,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                     {
                         // Progress is the fraction of expected logs received. For example, 3
                         // sessions of 12 expected gives 0.25.
-                        SendProgress((double)sessionQueue.Count / (double)ExpectedLogsCount);
+                        SendProgress((double)sessionQueue.Count / ExpectedLogsCount);
                     }
 
                 }

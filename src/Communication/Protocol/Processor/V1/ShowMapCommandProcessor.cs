@@ -109,7 +109,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
 
                 // Progress is PointId divided by the point count, for example point 20 of 40 gives
                 // 0.5.
-                SendProgress((double)point.PointId / (double)mapPointsCount);
+                SendProgress((double)point.PointId / mapPointsCount);
             }
             else if (m is ShowMapMessage_TimingSettings)
             {
@@ -211,7 +211,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                     throw new ProtocolException("Received invalid point " + point.PointId, e);
                 }
 
-                SendProgress((double)point.PointId / (double)mapPointsCount);
+                SendProgress((double)point.PointId / mapPointsCount);
 
                 // This completes only on exactly the last PointId; if that point never arrives,
                 // the command ends by timeout.
