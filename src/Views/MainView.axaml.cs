@@ -258,8 +258,8 @@ namespace TalmeLia.Views {
 				MenuItemDataloggerOnline.IsVisible = dev.SupportsLogging();
 			}
 
-			foreach (var a in Utils.GetAllChildren(this, "OnlineOnly")) {
-				a.IsEnabled = connected;
+			foreach (var control in Utils.GetAllChildren(this, "OnlineOnly")) {
+				control.IsEnabled = connected;
 			}
 		}
 

@@ -45,16 +45,16 @@ public partial class FirmwareRecoverDialog : FirmwareUpgradeDialog
         // The discoverer is created here, so GoToDetectDevice relies on OnOpened having run first.
         Discoverer = App.PLATFORM_SPECIFICS.GetUSBDeviceDiscoverer();
 
-        SparkDevice.SparkModelType[] SPARK_DEVICE_TYPES_RECOVER = SparkDevice.GetRecoverableModelTypes();
+        SparkDevice.SparkModelType[] recoverableModelTypes = SparkDevice.GetRecoverableModelTypes();
         ComboModelTypes.Items.Clear();
-        foreach (SparkDevice.SparkModelType x in SPARK_DEVICE_TYPES_RECOVER)
+        foreach (SparkDevice.SparkModelType x in recoverableModelTypes)
         {
             ComboModelTypes.Items.Add(new ModelTypesItem(x));
         }
-        uint[] SPARK_DEVICE_HWREVISIONS_RECOVER = SparkDevice.GetRecoverableHwRevisions();
+        uint[] recoverableHwRevisions = SparkDevice.GetRecoverableHwRevisions();
         
         // sort List<UInt32> descending (67, 34, 12)
-        var sortedListDescending = SPARK_DEVICE_HWREVISIONS_RECOVER.OrderDescending();
+        var sortedListDescending = recoverableHwRevisions.OrderDescending();
         ComboHardwareRevisions.Items.Clear();
         foreach (uint x in sortedListDescending)
         {

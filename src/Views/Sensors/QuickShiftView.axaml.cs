@@ -159,14 +159,14 @@ public partial class QuickShiftView : BaseView
 		}
 		else if (ComboModes.SelectedIndex == 1)
 		{
-			uint cutOffDelay2 = (uint)FieldQuickShiftDelay.Value.Value;
+			uint cutOffDelay = (uint)FieldQuickShiftDelay.Value.Value;
 			// Kept as a float so fractional degrees survive (the field shows F1, e.g. 2.5). The
 			// uint casts above drop any fraction instead.
 			float ctrlTimingDelay = (float)FieldQuickShiftTimingDelay.Value.Value;
-			uint num = (uint)FieldQuickShiftTimingRestoreTime.Value.Value;
-			SetQuickShiftCommandProcessor setQuickShiftCommandProcessor2 = new SetQuickShiftCommandProcessor(typeItem.Type, ToggleEnable.IsChecked.Value, cutOffDelay2, ctrlTimingDelay, num, piezoSensitivity);
-			setQuickShiftCommandProcessor2.CommandCompleted += ConfigurationApplied;
-			setQuickShiftCommandProcessor2.Start();
+			uint restoreTime = (uint)FieldQuickShiftTimingRestoreTime.Value.Value;
+			SetQuickShiftCommandProcessor setQuickShiftCommandProcessor = new SetQuickShiftCommandProcessor(typeItem.Type, ToggleEnable.IsChecked.Value, cutOffDelay, ctrlTimingDelay, restoreTime, piezoSensitivity);
+			setQuickShiftCommandProcessor.CommandCompleted += ConfigurationApplied;
+			setQuickShiftCommandProcessor.Start();
 		}
 	}
 

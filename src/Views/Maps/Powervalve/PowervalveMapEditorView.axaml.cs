@@ -64,39 +64,39 @@ namespace TalmeLia.Views.Maps.Powervalve
                 // do not trigger the unsaved-changes prompt.
                 EditorOnline.ResetChanged();
                 EditorOffline.ResetChanged();
-                string MapSource = "LOCAL";
+                string mapSource = "LOCAL";
                 // With no source given, a local map opens. Any value other than "DEVICE" or
                 // "LOCAL" opens nothing and leaves CurrentEditor null.
                 if (Parameters.ContainsKey(PARAM_KEY_MAPSOURCE))
                 {
-                    MapSource = (string)Parameters[PARAM_KEY_MAPSOURCE];
+                    mapSource = (string)Parameters[PARAM_KEY_MAPSOURCE];
                 }
 
-                if (MapSource == "DEVICE")
+                if (mapSource == "DEVICE")
                 {
-                    uint MapId = 1;
+                    uint mapId = 1;
                     if (Parameters.ContainsKey(PARAM_KEY_MAPID))
                     {
                         // The map id parameter must be stored as a boxed uint for this unboxing to
                         // succeed.
-                        MapId = (uint)Parameters[PARAM_KEY_MAPID];
+                        mapId = (uint)Parameters[PARAM_KEY_MAPID];
                     }
-                    EditorOnline.OpenMap(MapId);
+                    EditorOnline.OpenMap(mapId);
                     CurrentEditor = EditorOnline;
                 }
-                else if (MapSource == "LOCAL")
+                else if (mapSource == "LOCAL")
                 {
-                    long MapId = 0;
+                    long mapId = 0;
                     if (Parameters.ContainsKey(PARAM_KEY_MAPID))
                     {
-                        MapId = (uint)Parameters[PARAM_KEY_MAPID];
+                        mapId = (uint)Parameters[PARAM_KEY_MAPID];
                     }
                     else
                     {
-                        MapId = Properties.Settings.Default.LastOpenedLocalPowervalveMapId;
+                        mapId = Properties.Settings.Default.LastOpenedLocalPowervalveMapId;
                     }
 
-                    EditorOffline.OpenMap((uint)MapId);
+                    EditorOffline.OpenMap((uint)mapId);
                     CurrentEditor = EditorOffline;
                 }
 
