@@ -190,11 +190,11 @@ namespace TalmeLia.Views {
 			KnownDevice knownDevice = App.LOCAL_DB.GetKnownDevice(dev.Serial);
 
 			if (knownDevice != null) {
-				uint lastCheckBuild = dev.FirmwareBuild;
+				uint firmwareBuild = dev.FirmwareBuild;
 				// A firmware build different from the last checked one discards the cached result.
 				// DateTime.MinValue makes the interval test below always pass, which forces a
 				// fresh check.
-				if (knownDevice.LastFirmwareCheckBuild != lastCheckBuild) {
+				if (knownDevice.LastFirmwareCheckBuild != firmwareBuild) {
 					knownDevice.LastFirmwareCheckResult_IsNewVersion = false;
 					knownDevice.LastFirmwareCheckAt = DateTime.MinValue;
 					App.LOCAL_DB.UpdateKnownDevice(knownDevice);

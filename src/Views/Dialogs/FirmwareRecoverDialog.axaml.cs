@@ -153,18 +153,18 @@ public partial class FirmwareRecoverDialog : FirmwareUpgradeDialog
         VersionChecker.NewVersionResult checkResult = await VersionChecker.CheckFirmwareVersionAsync(ModelType, FromVersion, HwRevision);
         
         // Encountered error?
-        bool abortUpdate = true;
+        bool canUpdate = true;
         if (checkResult.Error != null)
         {
             string friendlyMsg = checkResult.Error.Message;
             // A network failure gets a friendly hint. Any other error shows its own message as is.
             if (checkResult.Error is System.Net.Http.HttpRequestException) friendlyMsg = l18n.Resources.PleaseCheckYourInternetConnection;
             await OpenDialog(new MessageDialog(this, friendlyMsg, MessageDialog.DialogIcon.Error));
-            abortUpdate = false;
+            canUpdate = false;
         }
         
         // Determine update possible or not
-        if (abortUpdate)
+        if (canUpdate)
         {
             ToVersion        = checkResult.LatestVersionBuild;
             FirmwareFileData = await DownloadFromRepo(checkResult.LatestVersionLink);

@@ -90,12 +90,12 @@ namespace TalmeLia.Views.Sensors
         {
             SparkDevice device = AppState.ConnectedDevice;
 
-            var inputType = (ComboInputs.SelectedItem as InputItem);
+            var inputItem = (ComboInputs.SelectedItem as InputItem);
 
             // Only a beta input sends the Beta field; any other input is sent with beta 0, which
             // the device state reads as a TR input. A beta input needs a non-zero value or
             // nothing is sent.
-            if (inputType?.Type == SparkDevice.NtcInputType.NTC_INPUT_BETA)
+            if (inputItem?.Type == SparkDevice.NtcInputType.NTC_INPUT_BETA)
             {
                 if (FieldBeta.Value == 0)
                 {
@@ -119,7 +119,7 @@ namespace TalmeLia.Views.Sensors
             int    EngineTemperatureSensorTMax      = (int)FieldTMax.Value.Value;
             int    EngineTemperatureSensorRMin      = (int)FieldRMin.Value.Value;
             int    EngineTemperatureSensorRMax      = (int)FieldRMax.Value.Value;
-            float  EngineTemperatureSensorBeta      = inputType?.Type == SparkDevice.NtcInputType.NTC_INPUT_BETA ? (float)FieldBeta.Value.Value : 0;
+            float  EngineTemperatureSensorBeta      = inputItem?.Type == SparkDevice.NtcInputType.NTC_INPUT_BETA ? (float)FieldBeta.Value.Value : 0;
             int    EngineTemperatureSensorT0        = (int)FieldT0.Value.Value;
             int    EngineTemperatureSensorR0        = (int)FieldR0.Value.Value;
             int    EngineTemperatureSensorWarn      = CheckWarning.IsChecked.Value ? (int)FieldWarning.Value.Value : 0;

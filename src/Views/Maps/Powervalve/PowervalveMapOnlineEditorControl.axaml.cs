@@ -82,8 +82,8 @@ internal class PowervalveMapOnlineEditorControl : PowervalveMapEditorControl
 
         // If the user keeps unsaved edits, the previous selection is restored so the editor and
         // the list stay in step.
-        var hasChanges = await HandleChanged();
-        if (hasChanges)
+        var keepChanges = await HandleChanged();
+        if (keepChanges)
         {
             SelectableMapsViewModel.CancelSelection();
             return;

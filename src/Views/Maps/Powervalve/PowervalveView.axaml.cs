@@ -104,8 +104,8 @@ public partial class PowervalveView : BaseView
         uint mapId = (uint)button!.Tag!;
 
         Dictionary<string, object?> editorSettings = new Dictionary<string, object?>() {
-            {TimingMapEditorView.PARAM_KEY_MAPID, mapId},
-            {TimingMapEditorView.PARAM_KEY_MAPSOURCE, "DEVICE"}
+            {PowervalveMapEditorView.PARAM_KEY_MAPID, mapId},
+            {PowervalveMapEditorView.PARAM_KEY_MAPSOURCE, "DEVICE"}
         };
         if (IsChanged) {
             // Apply and navigate?

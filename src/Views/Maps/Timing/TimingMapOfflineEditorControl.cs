@@ -207,25 +207,25 @@ namespace TalmeLia.Views.Maps.Timing
 
         protected override Avalonia.Controls.Control GetNoMapLayout()
         {
-            var grid = new StackPanel()
+            var panel = new StackPanel()
             {
                 Orientation = Avalonia.Layout.Orientation.Vertical,
                 Spacing = 20
             };
 
-            grid.Children.Add(new TextBlock()
+            panel.Children.Add(new TextBlock()
             {
                 Text = l.PleaseSelectAMapOrCreate,
                 HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Center
             });
-            var create = new Button()
+            var buttonCreate = new Button()
             {
                 Content = l.CreateMap,
                 HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Center
             };
-            create.Click += ButtonCreate_Click;
-            grid.Children.Add(create);
-            return grid;
+            buttonCreate.Click += ButtonCreate_Click;
+            panel.Children.Add(buttonCreate);
+            return panel;
         }
 
         private void ButtonCreate_Click(object? sender, Avalonia.Interactivity.RoutedEventArgs e)

@@ -162,11 +162,11 @@ namespace TalmeLia.Views.Maps.Timing
                 bool isPulse1Selected = false;
                 if (currentConfiguration is ElreToConfiguration)
                 {
-                    var tronixConfig = currentConfiguration as ElreToConfiguration;
-                    // Pulse-1 mode applies only to a Tronix configuration in four-stroke mode with
+                    var elreToConfig = currentConfiguration as ElreToConfiguration;
+                    // Pulse-1 mode applies only to an elreTo configuration in four-stroke mode with
                     // exactly one pulse. Every other configuration, including one that is not
-                    // Tronix, uses the normal limits.
-                    isPulse1Selected = ((tronixConfig.WorkingMode == WorkingMode.FOUR_STROKES) && (tronixConfig.Pulses == 1));
+                    // elreTo, uses the normal limits.
+                    isPulse1Selected = ((elreToConfig.WorkingMode == WorkingMode.FOUR_STROKES) && (elreToConfig.Pulses == 1));
                 }
 
                 // Parchear el mapa en caso de no respetar el actual avance estático o superar los rangos máximos de avance
@@ -174,7 +174,7 @@ namespace TalmeLia.Views.Maps.Timing
                 FieldsViewModels.Clear();
 
                 decimal fixedTimingValue = staticAngle;
-                decimal timingRangeMax = isPulse1Selected ? App.TIMINGMAP_TIMING_EDIT_MAX : App.TIMINGMAP_TIMING_EDIT_MIN;
+                decimal timingRangeOtherEnd = isPulse1Selected ? App.TIMINGMAP_TIMING_EDIT_MAX : App.TIMINGMAP_TIMING_EDIT_MIN;
                 // Each point is normalised against the static angle before its view model is
                 // built. Outside pulse-1 mode the static angle is the ceiling and
                 // TIMINGMAP_TIMING_EDIT_MIN the floor; in pulse-1 mode the static angle is the
@@ -222,7 +222,7 @@ namespace TalmeLia.Views.Maps.Timing
                     }
 
                     var timingPointVM = new TimingPointViewModel(j + 1);
-                    timingPointVM.SetTimingRange(fixedTimingValue, timingRangeMax);
+                    timingPointVM.SetTimingRange(fixedTimingValue, timingRangeOtherEnd);
                     timingPointVM.SetValue(SelectedMap.RPM[j], SelectedMap.TimingAngle[j]);
                     timingPointVM.PropertyChanged += FieldChanged;
                     FieldsViewModels.Add(timingPointVM);
@@ -300,8 +300,8 @@ namespace TalmeLia.Views.Maps.Timing
 
             // When the user chooses to keep unsaved edits, the previous selection is restored
             // instead of loading the new map.
-            bool discard = await HandleChanged();
-            if (discard)
+            bool keepChanges = await HandleChanged();
+            if (keepChanges)
             {
                 SelectableMapsViewModel.CancelSelection();
                 return;
