@@ -106,15 +106,14 @@ public partial class RealTimeView : BaseView
         // The limiter stays 0 (shown as off) when there is no timing map or the map is not cached
         // yet.
         uint revLimiter = 0;
-        var mapTimingId2 = device.State.CurrentMapIds[MapType.MAP_TIMING];
-        if (mapTimingId2 != 0)
+        if (mapTimingId != 0)
         {
             var cachedTimingMap = device.State.GetCurrentMap(MapType.MAP_TIMING);
             if (cachedTimingMap is null)
             {
                 // The map is requested asynchronously. OnMapShown rebuilds the whole panel when
                 // the request completes, and until then the limiter reads as off.
-                var showProcessor = new ShowTimingMapCommandProcessor(mapTimingId2);
+                var showProcessor = new ShowTimingMapCommandProcessor(mapTimingId);
                 showProcessor.CommandCompleted += OnMapShown;
                 showProcessor.Start();
             } else {

@@ -643,14 +643,14 @@ namespace TalmeLia.Views.Datalogger
                 DataloggerField.Rpm => log.RPM,
                 DataloggerField.TimingAdvance => (double?)log.TimingAngle,
                 DataloggerField.BoardVin => log.BoardVin,
-                DataloggerField.Tps => (double?)log.SensorTps,
-                DataloggerField.DcMotorPosition => (double?)log.DcMotorPosition,
-                DataloggerField.Thermocouple => (double?)log.SensorThermocouple,
-                DataloggerField.GearVolts => (double?)log.GearVolt,
-                DataloggerField.EngineTemperature => (double?)log.SensorEngineTemperature,
+                DataloggerField.Tps => log.SensorTps,
+                DataloggerField.DcMotorPosition => log.DcMotorPosition,
+                DataloggerField.Thermocouple => log.SensorThermocouple,
+                DataloggerField.GearVolts => log.GearVolt,
+                DataloggerField.EngineTemperature => log.SensorEngineTemperature,
                 DataloggerField.AirPressure => log.SensorAirPressure,
                 DataloggerField.LambdaSensor => log.SensorLambda,
-                DataloggerField.KnockCount => (double?)log.KnocksCount,
+                DataloggerField.KnockCount => log.KnocksCount,
                 _ => null
             };
 
@@ -803,10 +803,7 @@ namespace TalmeLia.Views.Datalogger
                     axis.MinLimit = null;
                     axis.MaxLimit = null;
                     axis.MinStep = GenericAxisStep;
-                    axis.Labeler = item.Field switch
-                    {
-                        _ => FormatGenericAxis
-                    };
+                    axis.Labeler = FormatGenericAxis;
                     break;
             }
         }

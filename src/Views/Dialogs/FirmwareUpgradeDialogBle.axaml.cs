@@ -126,8 +126,7 @@ public partial class FirmwareUpgradeDialogBle : FirmwareUpgradeDialog
         App.PLATFORM_SPECIFICS.SetScreenAlwaysOn(true);
         LayoutProgress.Reset();
         CarouselSlides.SelectedIndex = PANELID_UPGRADE;
-        var d = AppState.ConnectedDevice;
-        Updater.Configure(d, FirmwareFileData);
+        Updater.Configure(AppState.ConnectedDevice, FirmwareFileData);
         Updater.Start();
     }
 

@@ -90,7 +90,7 @@ internal class PowervalveMapOnlineEditorControl : PowervalveMapEditorControl
         }
 
 
-        if (SelectableMapsViewModel.SelectedMapItem! != null)
+        if (SelectableMapsViewModel.SelectedMapItem != null)
         {
             var mapId = SelectableMapsViewModel.SelectedMapItem.MapId;
             AppState.MainView?.ShowLoadingDialog();
@@ -246,8 +246,6 @@ internal class PowervalveMapOnlineEditorControl : PowervalveMapEditorControl
     private void SaveMap(bool thenLoad)
     {
         AppState.MainView?.ShowLoadingDialog();
-
-        var device = AppState.ConnectedDevice;
 
         // The whole map is sent as its RPM axis and aperture percentages, keyed by its id.
         var command = new CreatePowervalveMapCommandProcessor((uint)SelectedMap.Id, SelectedMap.RPM, SelectedMap.AperturePercent);

@@ -173,7 +173,6 @@ namespace TalmeLia.Views.Maps.Timing
                 foreach (var timingPointVM in FieldsViewModels) { timingPointVM.PropertyChanged -= FieldChanged; }
                 FieldsViewModels.Clear();
 
-                decimal fixedTimingValue = staticAngle;
                 decimal timingRangeOtherEnd = isPulse1Selected ? App.TIMINGMAP_TIMING_EDIT_MAX : App.TIMINGMAP_TIMING_EDIT_MIN;
                 // Each point is normalised against the static angle before its view model is
                 // built. Outside pulse-1 mode the static angle is the ceiling and
@@ -222,7 +221,7 @@ namespace TalmeLia.Views.Maps.Timing
                     }
 
                     var timingPointVM = new TimingPointViewModel(j + 1);
-                    timingPointVM.SetTimingRange(fixedTimingValue, timingRangeOtherEnd);
+                    timingPointVM.SetTimingRange(staticAngle, timingRangeOtherEnd);
                     timingPointVM.SetValue(SelectedMap.RPM[j], SelectedMap.TimingAngle[j]);
                     timingPointVM.PropertyChanged += FieldChanged;
                     FieldsViewModels.Add(timingPointVM);
@@ -381,8 +380,7 @@ namespace TalmeLia.Views.Maps.Timing
             MenuItemRevLimiter.Click += MenuItemRevLimiter_Click;
             items.Add(MenuItemRevLimiter);
 
-            var separator0 = new Separator();
-            items.Add(separator0);
+            items.Add(new Separator());
 
             MenuItemSave = new MenuItem
             {
