@@ -14,7 +14,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using static TalmeLia.Views.Maps.Timing.TimingMapEditorControl;
-using l = TalmeLia.l18n.Resources;
 using Math = System.Math;
 
 namespace TalmeLia.Views.Maps.Timing
@@ -126,7 +125,7 @@ namespace TalmeLia.Views.Maps.Timing
             // Kept in a field so the base editor can reach the save item.
             MenuItemSave = new MenuItem()
             {
-                Header = l.SaveMap,
+                Header = l18n.Resources.SaveMap,
                 Icon = new MaterialIcon() { Kind = MaterialIconKind.ContentSave }
             };
             MenuItemSave.Click += MenuItemSave_Click;
@@ -134,7 +133,7 @@ namespace TalmeLia.Views.Maps.Timing
 
             var MenuItemRestore = new MenuItem()
             {
-                Header = l.RestoreMap,
+                Header = l18n.Resources.RestoreMap,
                 Icon = new MaterialIcon() { Kind = MaterialIconKind.PencilOff }
             };
             MenuItemRestore.Click += MenuItemRestore_Click;
@@ -142,7 +141,7 @@ namespace TalmeLia.Views.Maps.Timing
 
             var MenuItemCopy = new MenuItem()
             {
-                Header = l.Copy,
+                Header = l18n.Resources.Copy,
                 Icon = new MaterialIcon() { Kind = MaterialIconKind.ContentCopy }
             };
             MenuItemCopy.Click += (a, b) =>
@@ -154,7 +153,7 @@ namespace TalmeLia.Views.Maps.Timing
             // Kept in a field so the submenu handler can enable or disable it.
             MenuItemPaste = new MenuItem()
             {
-                Header = l.Paste,
+                Header = l18n.Resources.Paste,
                 Icon = new MaterialIcon() { Kind = MaterialIconKind.ContentPaste }
             };
             MenuItemPaste.Click += (a, b) =>
@@ -165,7 +164,7 @@ namespace TalmeLia.Views.Maps.Timing
 
             var MenuItemDelete = new MenuItem()
             {
-                Header = l.DeleteMap,
+                Header = l18n.Resources.DeleteMap,
                 Icon = new MaterialIcon() { Kind = MaterialIconKind.Delete }
             };
             MenuItemDelete.Click += MenuItemDelete_Click;
@@ -190,7 +189,7 @@ namespace TalmeLia.Views.Maps.Timing
         {
             if ((await AppState.MainView.OpenDialog(new SparkLibrary.NET.Dialogs.Presets.MessageDialog(
                 AppState.MainView,
-                l.DoYouReallyWantToDeleteMap,
+                l18n.Resources.DoYouReallyWantToDeleteMap,
                 SparkLibrary.NET.Dialogs.Presets.MessageDialog.DialogIcon.QUESTION,
                 new[] { SparkLibrary.NET.Dialogs.Presets.MessageDialog.DialogButtonType.YES,
                     SparkLibrary.NET.Dialogs.Presets.MessageDialog.DialogButtonType.NO }), null)).Type == DialogResult.ResultType.YES)
@@ -215,12 +214,12 @@ namespace TalmeLia.Views.Maps.Timing
 
             panel.Children.Add(new TextBlock()
             {
-                Text = l.PleaseSelectAMapOrCreate,
+                Text = l18n.Resources.PleaseSelectAMapOrCreate,
                 HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Center
             });
             var buttonCreate = new Button()
             {
-                Content = l.CreateMap,
+                Content = l18n.Resources.CreateMap,
                 HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Center
             };
             buttonCreate.Click += ButtonCreate_Click;
@@ -245,7 +244,7 @@ namespace TalmeLia.Views.Maps.Timing
             // Cleared only after the database update, so a failing update leaves the map marked as
             // changed.
             SetChanged(false);
-            AppState.MainView.ShowSnackMessage(l.TheMapHasBeenSaved);
+            AppState.MainView.ShowSnackMessage(l18n.Resources.TheMapHasBeenSaved);
         }
 
         /// <summary>
@@ -276,7 +275,7 @@ namespace TalmeLia.Views.Maps.Timing
             public SelectableAddNewMapItem() : base(-1) { }
             public override string ToString()
             {
-                return l.AddNewMap + "...";
+                return l18n.Resources.AddNewMap + "...";
             }
         }
 
