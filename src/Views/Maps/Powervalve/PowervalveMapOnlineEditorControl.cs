@@ -97,10 +97,10 @@ internal class PowervalveMapOnlineEditorControl : PowervalveMapEditorControl
 
             // Map ids start at 1, so the selected item's id is sent as-is. Completion arrives off
             // the UI thread, which is why MapDownloaded posts its UI work to the dispatcher.
-            ShowPowervalveMapCommandProcessor p = new ShowPowervalveMapCommandProcessor((uint)mapId);
-            p.CommandProgressed += CommandProgressed;
-            p.CommandCompleted += MapDownloaded;
-            p.Start();
+            ShowPowervalveMapCommandProcessor command = new ShowPowervalveMapCommandProcessor((uint)mapId);
+            command.CommandProgressed += CommandProgressed;
+            command.CommandCompleted += MapDownloaded;
+            command.Start();
         }
     }
 
@@ -148,29 +148,29 @@ internal class PowervalveMapOnlineEditorControl : PowervalveMapEditorControl
         MenuItemSave.Click += MenuItemSave_Click;
         menuItems.Add(MenuItemSave);
 
-        var MenuItemSaveAndLoad = new MenuItem()
+        var menuItemSaveAndLoad = new MenuItem()
         {
             Header = l18n.Resources.SaveAndActivateMap,
             Icon = new MaterialIcon() { Kind = MaterialIconKind.ContentSaveSettings },
         };
-        MenuItemSaveAndLoad.Click += MenuItemSaveAndLoad_Click;
-        menuItems.Add(MenuItemSaveAndLoad);
+        menuItemSaveAndLoad.Click += MenuItemSaveAndLoad_Click;
+        menuItems.Add(menuItemSaveAndLoad);
 
-        var MenuItemRestore = new MenuItem()
+        var menuItemRestore = new MenuItem()
         {
             Header = l18n.Resources.RestoreMap,
             Icon = new MaterialIcon() { Kind = MaterialIconKind.LayersRemove },
         };
-        MenuItemRestore.Click += MenuItemRestore_Click;
-        menuItems.Add(MenuItemRestore);
+        menuItemRestore.Click += MenuItemRestore_Click;
+        menuItems.Add(menuItemRestore);
 
-        var MenuItemCopyMap = new MenuItem()
+        var menuItemCopyMap = new MenuItem()
         {
             Header = l18n.Resources.Copy,
             Icon = new MaterialIcon() { Kind = MaterialIconKind.ContentCopy },
         };
-        MenuItemCopyMap.Click += (a, b) => { CopyMap(); };
-        menuItems.Add(MenuItemCopyMap);
+        menuItemCopyMap.Click += (a, b) => { CopyMap(); };
+        menuItems.Add(menuItemCopyMap);
 
         MenuItemPaste = new MenuItem()
         {
@@ -180,13 +180,13 @@ internal class PowervalveMapOnlineEditorControl : PowervalveMapEditorControl
         MenuItemPaste.Click += (a, b) => { PasteMap(); };
         menuItems.Add(MenuItemPaste);
 
-        var MenuItemClear = new MenuItem()
+        var menuItemClear = new MenuItem()
         {
             Header = l18n.Resources.ClearMap,
             Icon = new MaterialIcon() { Kind = MaterialIconKind.NotificationClearAll },
         };
-        MenuItemClear.Click += MenuItemClear_Click;
-        menuItems.Add(MenuItemClear);
+        menuItemClear.Click += MenuItemClear_Click;
+        menuItems.Add(menuItemClear);
 
         return menuItems;
     }

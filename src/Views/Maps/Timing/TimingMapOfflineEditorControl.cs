@@ -131,24 +131,24 @@ namespace TalmeLia.Views.Maps.Timing
             MenuItemSave.Click += MenuItemSave_Click;
             items.Add(MenuItemSave);
 
-            var MenuItemRestore = new MenuItem()
+            var menuItemRestore = new MenuItem()
             {
                 Header = l18n.Resources.RestoreMap,
                 Icon = new MaterialIcon() { Kind = MaterialIconKind.PencilOff }
             };
-            MenuItemRestore.Click += MenuItemRestore_Click;
-            items.Add(MenuItemRestore);
+            menuItemRestore.Click += MenuItemRestore_Click;
+            items.Add(menuItemRestore);
 
-            var MenuItemCopy = new MenuItem()
+            var menuItemCopy = new MenuItem()
             {
                 Header = l18n.Resources.Copy,
                 Icon = new MaterialIcon() { Kind = MaterialIconKind.ContentCopy }
             };
-            MenuItemCopy.Click += (a, b) =>
+            menuItemCopy.Click += (a, b) =>
             {
                 CopyMap();
             };
-            items.Add(MenuItemCopy);
+            items.Add(menuItemCopy);
 
             // Kept in a field so the submenu handler can enable or disable it.
             MenuItemPaste = new MenuItem()
@@ -162,13 +162,13 @@ namespace TalmeLia.Views.Maps.Timing
             };
             items.Add(MenuItemPaste);
 
-            var MenuItemDelete = new MenuItem()
+            var menuItemDelete = new MenuItem()
             {
                 Header = l18n.Resources.DeleteMap,
                 Icon = new MaterialIcon() { Kind = MaterialIconKind.Delete }
             };
-            MenuItemDelete.Click += MenuItemDelete_Click;
-            items.Add(MenuItemDelete);
+            menuItemDelete.Click += MenuItemDelete_Click;
+            items.Add(menuItemDelete);
 
             return items;
         }
