@@ -149,9 +149,9 @@ namespace TalmeLia.Views
             {
                 var sensors = e.Result.Sensors;
                 TextSensorTps.Text = string.Format("{0} %", sensors.Tps.ToString(App.FLOAT_FORMAT_2));
-                TextThermocouple.Text = string.Format("{0} {1}", sensors.Thermocouple.ToString(App.FLOAT_FORMAT_2), "°C");
+                TextThermocouple.Text = string.Format("{0} {1}", sensors.Thermocouple.ToString(App.FLOAT_FORMAT_2), App.DEGREE_CELSIUS);
                 TextKnocks.Text = sensors.Knocks.ToString();
-                TextAirTemp.Text = string.Format("{0} {1}", sensors.AirTemperature.ToString(App.FLOAT_FORMAT_2), "°C");
+                TextAirTemp.Text = string.Format("{0} {1}", sensors.AirTemperature.ToString(App.FLOAT_FORMAT_2), App.DEGREE_CELSIUS);
                 TextAirPress.Text = string.Format("{0} mBar", sensors.AirPressure.ToString(App.FLOAT_FORMAT_2));
 
                 // Voltage is shown only for a battery-operated device not connected over USB;
