@@ -45,16 +45,16 @@ public partial class FirmwareRecoverDialog : FirmwareUpgradeDialog
         // The discoverer is created here, so GoToDetectDevice relies on OnOpened having run first.
         Discoverer = App.PLATFORM_SPECIFICS.GetUSBDeviceDiscoverer();
 
-        SparkDevice.SparkModelType[] SPARK_DEVICE_TYPES_RECOVER = SparkDevice.GetRecoverableModelTypes();
+        SparkDevice.SparkModelType[] recoverableModelTypes = SparkDevice.GetRecoverableModelTypes();
         ComboModelTypes.Items.Clear();
-        foreach (SparkDevice.SparkModelType x in SPARK_DEVICE_TYPES_RECOVER)
+        foreach (SparkDevice.SparkModelType x in recoverableModelTypes)
         {
             ComboModelTypes.Items.Add(new ModelTypesItem(x));
         }
-        uint[] SPARK_DEVICE_HWREVISIONS_RECOVER = SparkDevice.GetRecoverableHwRevisions();
+        uint[] recoverableHwRevisions = SparkDevice.GetRecoverableHwRevisions();
         
         // sort List<UInt32> descending (67, 34, 12)
-        var sortedListDescending = SPARK_DEVICE_HWREVISIONS_RECOVER.OrderDescending();
+        var sortedListDescending = recoverableHwRevisions.OrderDescending();
         ComboHardwareRevisions.Items.Clear();
         foreach (uint x in sortedListDescending)
         {
@@ -153,18 +153,18 @@ public partial class FirmwareRecoverDialog : FirmwareUpgradeDialog
         VersionChecker.NewVersionResult checkResult = await VersionChecker.CheckFirmwareVersionAsync(ModelType, FromVersion, HwRevision);
         
         // Encountered error?
-        bool abortUpdate = true;
+        bool canUpdate = true;
         if (checkResult.Error != null)
         {
             string friendlyMsg = checkResult.Error.Message;
             // A network failure gets a friendly hint. Any other error shows its own message as is.
             if (checkResult.Error is System.Net.Http.HttpRequestException) friendlyMsg = l18n.Resources.PleaseCheckYourInternetConnection;
             await OpenDialog(new MessageDialog(this, friendlyMsg, MessageDialog.DialogIcon.Error));
-            abortUpdate = false;
+            canUpdate = false;
         }
         
         // Determine update possible or not
-        if (abortUpdate)
+        if (canUpdate)
         {
             ToVersion        = checkResult.LatestVersionBuild;
             FirmwareFileData = await DownloadFromRepo(checkResult.LatestVersionLink);

@@ -14,7 +14,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using static TalmeLia.Views.Maps.Timing.TimingMapEditorControl;
-using l = TalmeLia.l18n.Resources;
 using Math = System.Math;
 
 namespace TalmeLia.Views.Maps.Timing
@@ -126,35 +125,35 @@ namespace TalmeLia.Views.Maps.Timing
             // Kept in a field so the base editor can reach the save item.
             MenuItemSave = new MenuItem()
             {
-                Header = l.SaveMap,
+                Header = l18n.Resources.SaveMap,
                 Icon = new MaterialIcon() { Kind = MaterialIconKind.ContentSave }
             };
             MenuItemSave.Click += MenuItemSave_Click;
             items.Add(MenuItemSave);
 
-            var MenuItemRestore = new MenuItem()
+            var menuItemRestore = new MenuItem()
             {
-                Header = l.RestoreMap,
+                Header = l18n.Resources.RestoreMap,
                 Icon = new MaterialIcon() { Kind = MaterialIconKind.PencilOff }
             };
-            MenuItemRestore.Click += MenuItemRestore_Click;
-            items.Add(MenuItemRestore);
+            menuItemRestore.Click += MenuItemRestore_Click;
+            items.Add(menuItemRestore);
 
-            var MenuItemCopy = new MenuItem()
+            var menuItemCopy = new MenuItem()
             {
-                Header = l.Copy,
+                Header = l18n.Resources.Copy,
                 Icon = new MaterialIcon() { Kind = MaterialIconKind.ContentCopy }
             };
-            MenuItemCopy.Click += (a, b) =>
+            menuItemCopy.Click += (a, b) =>
             {
                 CopyMap();
             };
-            items.Add(MenuItemCopy);
+            items.Add(menuItemCopy);
 
             // Kept in a field so the submenu handler can enable or disable it.
             MenuItemPaste = new MenuItem()
             {
-                Header = l.Paste,
+                Header = l18n.Resources.Paste,
                 Icon = new MaterialIcon() { Kind = MaterialIconKind.ContentPaste }
             };
             MenuItemPaste.Click += (a, b) =>
@@ -163,13 +162,13 @@ namespace TalmeLia.Views.Maps.Timing
             };
             items.Add(MenuItemPaste);
 
-            var MenuItemDelete = new MenuItem()
+            var menuItemDelete = new MenuItem()
             {
-                Header = l.DeleteMap,
+                Header = l18n.Resources.DeleteMap,
                 Icon = new MaterialIcon() { Kind = MaterialIconKind.Delete }
             };
-            MenuItemDelete.Click += MenuItemDelete_Click;
-            items.Add(MenuItemDelete);
+            menuItemDelete.Click += MenuItemDelete_Click;
+            items.Add(menuItemDelete);
 
             return items;
         }
@@ -190,7 +189,7 @@ namespace TalmeLia.Views.Maps.Timing
         {
             if ((await AppState.MainView.OpenDialog(new SparkLibrary.NET.Dialogs.Presets.MessageDialog(
                 AppState.MainView,
-                l.DoYouReallyWantToDeleteMap,
+                l18n.Resources.DoYouReallyWantToDeleteMap,
                 SparkLibrary.NET.Dialogs.Presets.MessageDialog.DialogIcon.QUESTION,
                 new[] { SparkLibrary.NET.Dialogs.Presets.MessageDialog.DialogButtonType.YES,
                     SparkLibrary.NET.Dialogs.Presets.MessageDialog.DialogButtonType.NO }), null)).Type == DialogResult.ResultType.YES)
@@ -207,25 +206,25 @@ namespace TalmeLia.Views.Maps.Timing
 
         protected override Avalonia.Controls.Control GetNoMapLayout()
         {
-            var grid = new StackPanel()
+            var panel = new StackPanel()
             {
                 Orientation = Avalonia.Layout.Orientation.Vertical,
                 Spacing = 20
             };
 
-            grid.Children.Add(new TextBlock()
+            panel.Children.Add(new TextBlock()
             {
-                Text = l.PleaseSelectAMapOrCreate,
+                Text = l18n.Resources.PleaseSelectAMapOrCreate,
                 HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Center
             });
-            var create = new Button()
+            var buttonCreate = new Button()
             {
-                Content = l.CreateMap,
+                Content = l18n.Resources.CreateMap,
                 HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Center
             };
-            create.Click += ButtonCreate_Click;
-            grid.Children.Add(create);
-            return grid;
+            buttonCreate.Click += ButtonCreate_Click;
+            panel.Children.Add(buttonCreate);
+            return panel;
         }
 
         private void ButtonCreate_Click(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
@@ -245,7 +244,7 @@ namespace TalmeLia.Views.Maps.Timing
             // Cleared only after the database update, so a failing update leaves the map marked as
             // changed.
             SetChanged(false);
-            AppState.MainView.ShowSnackMessage(l.TheMapHasBeenSaved);
+            AppState.MainView.ShowSnackMessage(l18n.Resources.TheMapHasBeenSaved);
         }
 
         /// <summary>
@@ -276,7 +275,7 @@ namespace TalmeLia.Views.Maps.Timing
             public SelectableAddNewMapItem() : base(-1) { }
             public override string ToString()
             {
-                return l.AddNewMap + "...";
+                return l18n.Resources.AddNewMap + "...";
             }
         }
 
