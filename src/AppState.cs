@@ -258,9 +258,9 @@ namespace TalmeLia
                 }
                 else
                 {
-                    if ((e.Message as PinLockMessage_PinChanged) is PinLockMessage_PinChanged m11)
+                    if (e.Message is PinLockMessage_PinChanged pinChangedMessage)
                     {
-                        Device.LockedFunctionsMask = m11.LockedFunctionsMask;
+                        Device.LockedFunctionsMask = pinChangedMessage.LockedFunctionsMask;
                     }
                 }
             }
@@ -268,30 +268,30 @@ namespace TalmeLia
             {
                 Device.HasPinSet = false;
             }
-            else if ((e.Message as DatamonitorInfoEngineStateMessage) is DatamonitorInfoEngineStateMessage m1)
+            else if (e.Message is DatamonitorInfoEngineStateMessage engineStateMessage)
             {
-                Device.State.CurrentEngineState = m1.State;
+                Device.State.CurrentEngineState = engineStateMessage.State;
             }
-            else if ((e.Message as DatamonitorInfoBatteryStateMessage) is DatamonitorInfoBatteryStateMessage m2)
+            else if (e.Message is DatamonitorInfoBatteryStateMessage batteryStateMessage)
             {
-                if (Device.State.CurrentBatteryState != m2.State)
+                if (Device.State.CurrentBatteryState != batteryStateMessage.State)
                 {
-                    Device.State.CurrentBatteryState = m2.State;
+                    Device.State.CurrentBatteryState = batteryStateMessage.State;
                 }
             }
-            else if ((e.Message as DatamonitorInfoRpmTimingMessage) is DatamonitorInfoRpmTimingMessage dmirtm)
+            else if (e.Message is DatamonitorInfoRpmTimingMessage rpmTimingMessage)
             {
                 // The chart is updated on the UI thread without waiting, so samples arriving from
                 // the link thread are queued in order rather than touching the view directly.
                 Dispatcher.UIThread.InvokeAsync(() => { 
-                    App.ENGINE_VIEWMODEL.AddData((uint)dmirtm.Rpm, dmirtm.TimingAngle); 
+                    App.ENGINE_VIEWMODEL.AddData((uint)rpmTimingMessage.Rpm, rpmTimingMessage.TimingAngle); 
                 });
             }
-            else if ((e.Message as DatamonitorInfoRevLimiterMessage) is DatamonitorInfoRevLimiterMessage m3)
+            else if (e.Message is DatamonitorInfoRevLimiterMessage revLimiterMessage)
             {
-                Device.State.RevLimiterState = m3.State;
+                Device.State.RevLimiterState = revLimiterMessage.State;
             }
-            else if ((e.Message as DatamonitorInfoInputSignalErrorMessage) is DatamonitorInfoInputSignalErrorMessage m4)
+            else if (e.Message is DatamonitorInfoInputSignalErrorMessage)
             {
                 // The counters are read, modified and written back whole, presumably because
                 // CurrentCounters is a value type or its setter signals the change. Incrementing
@@ -301,27 +301,27 @@ namespace TalmeLia
                 Counters.SignalErrors++;
                 Device.State.CurrentCounters = Counters;
             }
-            else if ((e.Message as DatamonitorInfoOutputTimeoutMessage) is DatamonitorInfoOutputTimeoutMessage m5)
+            else if (e.Message is DatamonitorInfoOutputTimeoutMessage)
             {
                 CountersStatistics Counters = Device.State.CurrentCounters;
                 Counters.OutputTimeout++;
                 Device.State.CurrentCounters = Counters;
             }
-            else if ((e.Message as DatamonitorInfoMapChangeMessage) is DatamonitorInfoMapChangeMessage m7)
+            else if (e.Message is DatamonitorInfoMapChangeMessage mapChangeMessage)
             {
                 // The new map id is stored first so that GetCurrentMap resolves the newly active
                 // map. The limiter is updated only if that map is found and is a TimingMap.
-                Device.State.CurrentMapIds[MapType.MAP_TIMING] = m7.MapId;
+                Device.State.CurrentMapIds[MapType.MAP_TIMING] = mapChangeMessage.MapId;
                 if (Device.State.GetCurrentMap(MapType.MAP_TIMING) is TimingMap map)
                 {
                     App.ENGINE_VIEWMODEL.SetLimiter(map.RpmLimit);
                 }
             }
-            else if ((e.Message as DatamonitorStateMessage) is DatamonitorStateMessage m8)
+            else if (e.Message is DatamonitorStateMessage datamonitorStateMessage)
             {
-                if (Device.State.CurrentDatamonitorState != m8.State)
+                if (Device.State.CurrentDatamonitorState != datamonitorStateMessage.State)
                 {
-                    Device.State.CurrentDatamonitorState = m8.State;
+                    Device.State.CurrentDatamonitorState = datamonitorStateMessage.State;
                 }
             }
             else if (e.Message is PinLockMessage_PinWrong ||
@@ -332,34 +332,34 @@ namespace TalmeLia
             {
                 // Handled by command processors
             }
-            else if ((e.Message as SensorBoxStatusMessage) is SensorBoxStatusMessage m9)
+            else if (e.Message is SensorBoxStatusMessage sensorBoxStatusMessage)
             {
-                Device.State.SensorBoxConnected = m9.Connected;
+                Device.State.SensorBoxConnected = sensorBoxStatusMessage.Connected;
                 
                 Device.State.CurrentSensors = new SensorsStatistics()
                 {
-                    BoardVin = m9.BoardVin,
-                    Tps = m9.Tps,
-                    DcCurrent = m9.DcCurrent,
-                    Thermocouple = m9.Thermocouple,
-                    AirTemperature = m9.AirTemperature,
-                    AirPressure = m9.AirPressure
+                    BoardVin = sensorBoxStatusMessage.BoardVin,
+                    Tps = sensorBoxStatusMessage.Tps,
+                    DcCurrent = sensorBoxStatusMessage.DcCurrent,
+                    Thermocouple = sensorBoxStatusMessage.Thermocouple,
+                    AirTemperature = sensorBoxStatusMessage.AirTemperature,
+                    AirPressure = sensorBoxStatusMessage.AirPressure
                 };
             }
-            else if ((e.Message as SensorsMessage) is SensorsMessage m10)
+            else if (e.Message is SensorsMessage sensorsMessage)
             {
                 // Legacy control units don't send sensor box messages, so derive the state here
                 Device.State.SensorBoxConnected = Device.ModelType == SparkDevice.SparkModelType.TALMELIA_ELRETO_LEGACY;
 
                 Device.State.CurrentSensors = new SensorsStatistics()
                 {
-                    BoardVin = m10.BoardVin,
-                    Tps = m10.Tps,
-                    DcCurrent = m10.DcCurrent,
-                    Thermocouple = m10.Thermocouple,
-                    Knocks = m10.Knocks,
-                    AirTemperature = m10.AirTemperature,
-                    AirPressure = m10.AirPressure
+                    BoardVin = sensorsMessage.BoardVin,
+                    Tps = sensorsMessage.Tps,
+                    DcCurrent = sensorsMessage.DcCurrent,
+                    Thermocouple = sensorsMessage.Thermocouple,
+                    Knocks = sensorsMessage.Knocks,
+                    AirTemperature = sensorsMessage.AirTemperature,
+                    AirPressure = sensorsMessage.AirPressure
                 };
             }
 
