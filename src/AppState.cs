@@ -209,15 +209,15 @@ namespace TalmeLia
                 engine.SetTimingRange(Device.State.StaticTimingAngle);
 
                 // A limiter of 0 is passed when no timing map is currently selected.
-                uint ll = 0;
-                var turnMap = Device.State.GetCurrentMap(MapType.MAP_TIMING);
-                if (turnMap != null)
+                uint rpmLimit = 0;
+                var timingMap = Device.State.GetCurrentMap(MapType.MAP_TIMING);
+                if (timingMap != null)
                 {
                     // This cast is not checked. A non-TimingMap under MAP_TIMING gives null, and
                     // reading RpmLimit then throws.
-                    ll = (turnMap as TimingMap).RpmLimit;
+                    rpmLimit = (timingMap as TimingMap).RpmLimit;
                 }
-                engine.SetLimiter(ll);
+                engine.SetLimiter(rpmLimit);
             }
         }
 
