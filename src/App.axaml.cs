@@ -34,14 +34,14 @@ public partial class App
         // Resource strings are pinned to en-US regardless of the system culture.
         l18n.Resources.Culture = new CultureInfo("en-US");
 
-        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime window) {
+        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop) {
 
-            window.MainWindow = new MainWindow { DataContext = new MainViewModel() };
+            desktop.MainWindow = new MainWindow { DataContext = new MainViewModel() };
 
             // We set the shutdown behavior here.
-            window.ShutdownMode = Avalonia.Controls.ShutdownMode.OnMainWindowClose;
+            desktop.ShutdownMode = Avalonia.Controls.ShutdownMode.OnMainWindowClose;
 
-            window.ShutdownRequested += Desktop_ShutdownRequested;
+            desktop.ShutdownRequested += Desktop_ShutdownRequested;
 
         } else if (ApplicationLifetime is IActivityApplicationLifetime lifetimeActivity) {
             
