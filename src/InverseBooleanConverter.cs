@@ -10,9 +10,8 @@ namespace TalmeLia
 	{
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			if (value is bool)
+			if (value is bool boolValue)
 			{
-				var boolValue = (bool)value;
 				return !boolValue;
 			}
 			return value;
@@ -20,9 +19,8 @@ namespace TalmeLia
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			if (value is bool)
+			if (value is bool boolValue)
 			{
-				var boolValue = (bool)value;
 				return !boolValue;
 			}
 			return value;
