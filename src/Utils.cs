@@ -110,8 +110,6 @@ namespace TalmeLia
 		/// </summary>
 		public static bool SerializeToFile(object o, string file)
 		{
-			FileStream fs = null;
-
 			try
 			{
 				File.WriteAllText(file, JsonSerializer.Serialize(o));
@@ -122,13 +120,6 @@ namespace TalmeLia
 				Console.WriteLine("Failed to serialize. Reason: " + ex.Message);
 				return false;
 			}
-			finally
-			{
-				if (fs != null)
-				{
-					fs.Close();
-				}
-			}
 		}
 
 		/// <summary>
@@ -137,8 +128,6 @@ namespace TalmeLia
 		/// </summary>
 		public static object DeserializeFromFile(string file, Type returnType)
 		{
-			FileStream fs = null;
-
 			try
 			{
 				return JsonSerializer.Deserialize(File.ReadAllText(file), returnType);
@@ -147,13 +136,6 @@ namespace TalmeLia
 			{
 				Console.WriteLine("Failed to deserialize. Reason: " + ex.Message);
 				return null;
-			}
-			finally
-			{
-				if (fs != null)
-				{
-					fs.Close();
-				}
 			}
 		}
 
