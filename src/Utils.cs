@@ -157,8 +157,8 @@ namespace TalmeLia
 			if (root is Window window)
 				children.AddRange(GetAllChildren(window.Content as Control, className));
 
-			else if (root is ContentControl && (root as ContentControl).Content is Control)
-				children.AddRange(GetAllChildren((root as ContentControl).Content as Control, className));
+			else if (root is ContentControl contentControl && contentControl.Content is Control content)
+				children.AddRange(GetAllChildren(content, className));
 
 			else if (root is Panel panel)
 			{
