@@ -166,10 +166,10 @@ namespace TalmeLia
 					children.AddRange(GetAllChildren(c, className));
 			}
 
-			else if (root is ListBox l)
+			else if (root is ListBox listBox)
 			{
-				if (l.ContextMenu is not null)
-					children.AddRange(GetAllChildren(l.ContextMenu, className));
+				if (listBox.ContextMenu is not null)
+					children.AddRange(GetAllChildren(listBox.ContextMenu, className));
 			}
 
 			else if (root is ContextMenu menu)
