@@ -269,18 +269,18 @@ public abstract class FirmwareUpdaterSAMD : FirmwareUpdaterBase
         }
 
         // ---------- send EOT ----------
-        var r2 = await SambaLink.SendDataAndWait(
+        var eotReply = await SambaLink.SendDataAndWait(
             new ClientMessage { Data = [EOT] },
             TimeSpan.FromSeconds(5),
             CancellationToken.None);
-        if (r2 == null || r2.Data[r2.Data.Length - 1] != ACK)
+        if (eotReply == null || eotReply.Data[eotReply.Data.Length - 1] != ACK)
             throw new Exception("XMODEM: EOT non confermato");
 
         // ---------- Set the SRAM buffer as source ----------
         debugStr += $"Write buffer Y{SRAM_BUFFER:X8},0#...\n\r";
         // The SRAM buffer is set as source first; the next Y command with a flash offset and
         // length copies it to flash.
-        var resp4 = await SambaLink.SendDataAndWait(
+        var setSourceReply = await SambaLink.SendDataAndWait(
             new ClientMessage
             {
                 Data = Encoding.ASCII.GetBytes($"Y{SRAM_BUFFER:X8},0#"),
@@ -288,12 +288,12 @@ public abstract class FirmwareUpdaterSAMD : FirmwareUpdaterBase
             TimeSpan.FromSeconds(5),
             CancellationToken.None);
 
-        if (resp4 == null) throw new Exception("Write Buffer (set src addr) failed");
-        debugStr += "Reply " + System.BitConverter.ToString(resp4.Data) + "\n\r";
+        if (setSourceReply == null) throw new Exception("Write Buffer (set src addr) failed");
+        debugStr += "Reply " + System.BitConverter.ToString(setSourceReply.Data) + "\n\r";
 
         // ---------- Execute WRITE_PAGES to write the buffer data to flash ----------
         debugStr += $"Write data Y{offset:X8},{padded:X}#" + "...\n\r";
-        var resp5 = await SambaLink.SendDataAndWait(
+        var writePagesReply = await SambaLink.SendDataAndWait(
             new ClientMessage
             {
                  Data = Encoding.ASCII.GetBytes($"Y{offset:X8},{padded:X}#"),
@@ -301,8 +301,8 @@ public abstract class FirmwareUpdaterSAMD : FirmwareUpdaterBase
             TimeSpan.FromSeconds(10),
             CancellationToken.None);
 
-        if (resp5 == null) throw new Exception("Write Data (SRAM→flash) failed");
-        debugStr += "Reply " + System.BitConverter.ToString(resp5.Data) + "\n\r";
+        if (writePagesReply == null) throw new Exception("Write Data (SRAM→flash) failed");
+        debugStr += "Reply " + System.BitConverter.ToString(writePagesReply.Data) + "\n\r";
 
         SambaLink.Params.MessageTerminator = SAMBA_MSG_REPLY;
     }
