@@ -124,9 +124,7 @@ public abstract class FirmwareUpdaterSAMD : FirmwareUpdaterBase
             // and non-hex text makes uint.Parse throw, which ends in the catch below.
             ushort receivedCRC = (ushort)(uint.Parse((idx > 1 ? str.Substring(1, idx - 1) : str.Substring(1)).Trim(), NumberStyles.HexNumber) & 0xFFFF);
 
-            var offst = (uint)PAGE_SIZE;
-            var length = (uint)(FirmwareData.Length - PAGE_SIZE);
-            ushort checkCRC = ComputeCRC(new ReadOnlySpan<byte>(FirmwareData, (int)offst, (int)length));
+            ushort checkCRC = ComputeCRC(new ReadOnlySpan<byte>(FirmwareData, PAGE_SIZE, FirmwareData.Length - PAGE_SIZE));
 
             if (receivedCRC != checkCRC)
                 throw new Exception("CRC validation failed: " + receivedCRC + " != " + checkCRC );
