@@ -19,9 +19,9 @@ namespace TalmeLia
         /// The _d properties expose the same limits as decimal, for numeric input controls that
         /// take decimal bounds.
         /// </summary>
-        public static readonly decimal STARTUP_REV_NUM_DEFAULT = (decimal)1;
+        public static readonly decimal STARTUP_REV_NUM_DEFAULT = 1;
 
-        public static readonly decimal IGNITION_DELAY_DEFAULT = (decimal)0;
+        public static readonly decimal IGNITION_DELAY_DEFAULT = 0;
         public static readonly decimal IGNITION_COIL_DWELL_DEFAULT = 1500;
 
         /// <summary>
@@ -59,8 +59,8 @@ namespace TalmeLia
         /// <summary>
         /// The beta coefficient has decimal limits only, with no integer form.
         /// </summary>
-        public static readonly decimal SENSOR_BETA_MIN = (decimal)100;
-        public static readonly decimal SENSOR_BETA_MAX = (decimal)10000;
+        public static readonly decimal SENSOR_BETA_MIN = 100;
+        public static readonly decimal SENSOR_BETA_MAX = 10000;
 
         public static readonly uint QUICKSHIFT_CUTOFF_DELAY_MIN = 10;        
         public static readonly uint QUICKSHIFT_CUTOFF_DELAY_STEP = 10;
@@ -91,9 +91,9 @@ namespace TalmeLia
         /// These are properties rather than fields, so each read returns a fresh value. They behave
         /// like constants for callers.
         /// </summary>
-        public static uint QUICKSHIFT_PIEZOSENSE_MIN { get { return (uint)1; } }
-        public static uint QUICKSHIFT_PIEZOSENSE_STEP { get { return (uint)1; } }
-        public static uint QUICKSHIFT_PIEZOSENSE_MAX { get { return (uint)10; } }
+        public static uint QUICKSHIFT_PIEZOSENSE_MIN { get { return 1; } }
+        public static uint QUICKSHIFT_PIEZOSENSE_STEP { get { return 1; } }
+        public static uint QUICKSHIFT_PIEZOSENSE_MAX { get { return 10; } }
         public static decimal QUICKSHIFT_PIEZOSENSE_MIN_d { get { return (decimal)QUICKSHIFT_PIEZOSENSE_MIN; } }
         public static decimal QUICKSHIFT_PIEZOSENSE_STEP_d { get { return (decimal)QUICKSHIFT_PIEZOSENSE_STEP; } }
         public static decimal QUICKSHIFT_PIEZOSENSE_MAX_d { get { return (decimal)QUICKSHIFT_PIEZOSENSE_MAX; } }
