@@ -101,9 +101,9 @@ public partial class PowervalveMapPlotViewModel : ObservableObject
                     // Values of 1000 or more are shown in thousands: 2000 gives "2k", 2500 gives
                     // "2.5k".
                     if (Math.Abs(value) >= 1000) {
-                        double num = value / 1000;
-                        string format = Math.Abs(num % 1) < 1e-9 ? "0" : "0.#";
-                        return num.ToString(format, CultureInfo.InvariantCulture) + "k";
+                        double thousands = value / 1000;
+                        string format = Math.Abs(thousands % 1) < 1e-9 ? "0" : "0.#";
+                        return thousands.ToString(format, CultureInfo.InvariantCulture) + "k";
                     } else {
                         // Below 1000 the value is rounded to a whole number, so 37.6 shows as
                         // "38".
