@@ -83,8 +83,7 @@ namespace TalmeLia.Models.State
             {
                 if (CurrentLogRecordState.IsRunning)
                 {
-                    var logRecordState = CurrentLogRecordState;
-                    return TimeSpan.FromMilliseconds(logRecordState.LatestRunDuration.TotalMilliseconds
+                    return TimeSpan.FromMilliseconds(CurrentLogRecordState.LatestRunDuration.TotalMilliseconds
                         + (DateTime.Now - CurrentLogRecordState.StateUpdateTime).TotalMilliseconds);
                 }
                 else
