@@ -42,11 +42,11 @@ namespace TalmeLia.Models.Maps
         /// </summary>
         public object? Clone()
         {
-            var rsp = new DeviceInjectorMap(Id, PointsCount);
-            rsp.RPM = (uint[])RPM.Clone();
-            rsp.TPS = (byte[])TPS.Clone();
-            rsp.InjectorWidth = (byte[])InjectorWidth.Clone();
-            return rsp;
+            var clone = new DeviceInjectorMap(Id, PointsCount);
+            clone.RPM = (uint[])RPM.Clone();
+            clone.TPS = (byte[])TPS.Clone();
+            clone.InjectorWidth = (byte[])InjectorWidth.Clone();
+            return clone;
         }
 
         /// <summary>

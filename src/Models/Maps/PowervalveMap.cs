@@ -86,12 +86,12 @@ namespace TalmeLia.Models.Maps
         /// </summary>
         public object Clone()
         {
-            var rsp = new PowervalveMap(PointsCount)
+            var clone = new PowervalveMap(PointsCount)
             {
                 RPM = RPM,
                 AperturePercent = AperturePercent,
             };
-            return rsp;
+            return clone;
         }
         #endregion
     }

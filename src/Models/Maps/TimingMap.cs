@@ -108,13 +108,13 @@ namespace TalmeLia.Models.Maps
         /// </summary>
         public object Clone()
         {
-            var rsp = new TimingMap(PointsCount, BaseTiming)
+            var clone = new TimingMap(PointsCount, BaseTiming)
             {
                 RPM = RPM,
                 TimingAngle = TimingAngle,
                 RpmLimit = RpmLimit,
             };
-            return rsp;
+            return clone;
         }
     }
 }
