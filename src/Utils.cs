@@ -110,8 +110,6 @@ namespace TalmeLia
 		/// </summary>
 		public static bool SerializeToFile(object o, string file)
 		{
-			FileStream fs = null;
-
 			try
 			{
 				File.WriteAllText(file, JsonSerializer.Serialize(o));
@@ -122,13 +120,6 @@ namespace TalmeLia
 				Console.WriteLine("Failed to serialize. Reason: " + ex.Message);
 				return false;
 			}
-			finally
-			{
-				if (fs != null)
-				{
-					fs.Close();
-				}
-			}
 		}
 
 		/// <summary>
@@ -137,8 +128,6 @@ namespace TalmeLia
 		/// </summary>
 		public static object DeserializeFromFile(string file, Type returnType)
 		{
-			FileStream fs = null;
-
 			try
 			{
 				return JsonSerializer.Deserialize(File.ReadAllText(file), returnType);
@@ -147,13 +136,6 @@ namespace TalmeLia
 			{
 				Console.WriteLine("Failed to deserialize. Reason: " + ex.Message);
 				return null;
-			}
-			finally
-			{
-				if (fs != null)
-				{
-					fs.Close();
-				}
 			}
 		}
 
@@ -175,8 +157,8 @@ namespace TalmeLia
 			if (root is Window window)
 				children.AddRange(GetAllChildren(window.Content as Control, className));
 
-			else if (root is ContentControl && (root as ContentControl).Content is Control)
-				children.AddRange(GetAllChildren((root as ContentControl).Content as Control, className));
+			else if (root is ContentControl contentControl && contentControl.Content is Control content)
+				children.AddRange(GetAllChildren(content, className));
 
 			else if (root is Panel panel)
 			{
@@ -184,10 +166,10 @@ namespace TalmeLia
 					children.AddRange(GetAllChildren(c, className));
 			}
 
-			else if (root is ListBox l)
+			else if (root is ListBox listBox)
 			{
-				if (l.ContextMenu is not null)
-					children.AddRange(GetAllChildren(l.ContextMenu, className));
+				if (listBox.ContextMenu is not null)
+					children.AddRange(GetAllChildren(listBox.ContextMenu, className));
 			}
 
 			else if (root is ContextMenu menu)
