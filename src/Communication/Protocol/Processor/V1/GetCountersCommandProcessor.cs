@@ -29,9 +29,8 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
 
         protected override void OnMessageReceived(SparkDevice dev, ServerMessage m)
         {
-            if (m is CountersMessage)
+            if (m is CountersMessage r)
             {
-                CountersMessage r = (CountersMessage)m;
                 CountersStatistics c = new CountersStatistics
                 {
                     StartupTimes = r.StartupTimes,

@@ -21,9 +21,8 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
 
         protected override void OnMessageReceived(SparkDevice dev, ConnectedDevice.NET.Communication.Protocol.ServerMessage m)
         {
-            if (m is MapSwitchStateMessage)
+            if (m is MapSwitchStateMessage state)
             {
-                MapSwitchStateMessage state = (MapSwitchStateMessage)m;
   
                 // All three fields come from the same reply, so the state never mixes an enabled
                 // flag with map ids from different answers.

@@ -67,9 +67,8 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                 SendResultAndComplete();
 
             }
-            else if (m is LoadMapMessage_Error)
+            else if (m is LoadMapMessage_Error msg)
             {
-                LoadMapMessage_Error msg = (LoadMapMessage_Error)m;
 
                 // The error path still records the map and makes it current, but does not flag it
                 // for refresh.

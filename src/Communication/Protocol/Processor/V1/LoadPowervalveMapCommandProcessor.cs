@@ -66,9 +66,8 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                 SendResultAndComplete();
 
             }
-            else if (m is LoadMapMessage_Error)
+            else if (m is LoadMapMessage_Error msg)
             {
-                LoadMapMessage_Error msg = (LoadMapMessage_Error)m;
 
                 // On error a placeholder is still stored and made current, without a refresh
                 // request.

@@ -72,9 +72,8 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                 SetRevLimiterCommandProcessor revCmd = new SetRevLimiterCommandProcessor((state.GetCurrentMap(MapType.MAP_TIMING) as TimingMap).RpmLimit > 0);
                 revCmd.Start();
             }
-            else if (m is LoadMapMessage_Error)
+            else if (m is LoadMapMessage_Error msg)
             {
-                LoadMapMessage_Error msg = (LoadMapMessage_Error)m;
 
                 // Even on error the id becomes current and a placeholder is stored. This
                 // placeholder has no refresh request, and no rev-limiter update follows.

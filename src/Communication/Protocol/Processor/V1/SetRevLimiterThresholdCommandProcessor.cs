@@ -27,9 +27,8 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
 
         protected override void OnMessageReceived(SparkDevice dev, ServerMessage m)
         {
-            if (m is RevLimiterChangeMessage_Request)
+            if (m is RevLimiterChangeMessage_Request request)
             {
-                RevLimiterChangeMessage_Request request = (RevLimiterChangeMessage_Request)m;
                 // The check runs only against the maximum the device reports, so the same
                 // threshold can be accepted by one unit and rejected by another.
                 if (threshold > request.Max)

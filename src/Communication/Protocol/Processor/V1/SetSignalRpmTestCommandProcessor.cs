@@ -57,9 +57,8 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
         protected override void OnMessageReceived(SparkDevice dev, ServerMessage m)
         {
             DeviceState ds = dev.State;
-            if (m is SignalRpmTestMessage_ThresholdRequest)
+            if (m is SignalRpmTestMessage_ThresholdRequest request)
             {
-                SignalRpmTestMessage_ThresholdRequest request = (SignalRpmTestMessage_ThresholdRequest)m;
 
                 // The threshold is signed, so both a negative value and one above the device
                 // maximum are rejected before anything is sent.
@@ -79,9 +78,8 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                 ds.SignalRpmTestState = Models.State.SignalRpmTestState.OFF;
                 SendResultAndComplete(null, null);
             }
-            else if (m is SignalRpmTestStateOnMessage)
+            else if (m is SignalRpmTestStateOnMessage stateOn)
             {
-                SignalRpmTestStateOnMessage stateOn = (SignalRpmTestStateOnMessage)m;
 
                 ds.SignalRpmTestState = Models.State.SignalRpmTestState.ON;
                 // The stored threshold is the RPM the device reports back, not the value

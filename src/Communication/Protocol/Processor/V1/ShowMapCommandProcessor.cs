@@ -75,9 +75,8 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                     new ShowMapMessage_MapId(ClientApi.MapIdToFullId(MapType.MAP_TIMING, mapId))
                 );
             }
-            else if (m is ShowMapMessage_TimingPoint)
+            else if (m is ShowMapMessage_TimingPoint point)
             {
-                ShowMapMessage_TimingPoint point = (ShowMapMessage_TimingPoint)m;
 
                 // Points are treated as 1-based: the map counts as complete when PointId equals
                 // the point count.
@@ -111,9 +110,8 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                 // 0.5.
                 SendProgress((double)point.PointId / mapPointsCount);
             }
-            else if (m is ShowMapMessage_TimingSettings)
+            else if (m is ShowMapMessage_TimingSettings settings)
             {
-                ShowMapMessage_TimingSettings settings = (ShowMapMessage_TimingSettings)m;
                 ConcurrentDictionary<uint, DeviceTimingMap> maps = ds.StoredTimingMaps;
 
                 // A settings message for a map that sent no points is treated as a protocol error.
@@ -131,9 +129,8 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                 SendResultAndComplete(result, null);
 
             }
-            else if (m is ShowMapMessage_Error)
+            else if (m is ShowMapMessage_Error error)
             {
-                ShowMapMessage_Error error = (ShowMapMessage_Error)m;
 
                 ConcurrentDictionary<uint, DeviceTimingMap> maps = ds.StoredTimingMaps;
                 // An error replaces any cached map with an empty one, so partly received points
@@ -185,9 +182,8 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                     new ShowMapMessage_MapId(ClientApi.MapIdToFullId(MapType.MAP_POWERVALVE, mapId))
                 );
             }
-            else if (m is ShowMapMessage_PowervalvePoint)
+            else if (m is ShowMapMessage_PowervalvePoint point)
             {
-                ShowMapMessage_PowervalvePoint point = (ShowMapMessage_PowervalvePoint)m;
 
                 uint mapPointsCount = dev.GetMapPointsCount(MapType.MAP_POWERVALVE);
 
@@ -224,9 +220,8 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                     SendResultAndComplete(result, null);
                 }
             }
-            else if (m is ShowMapMessage_Error)
+            else if (m is ShowMapMessage_Error error)
             {
-                ShowMapMessage_Error error = (ShowMapMessage_Error)m;
 
                 ConcurrentDictionary<uint, DevicePowervalveMap> maps = ds.StoredPowervalveMaps;
                 // Unlike the timing variant, an error keeps an existing cached map and creates an
