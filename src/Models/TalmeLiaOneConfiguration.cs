@@ -4,7 +4,7 @@ namespace TalmeLia.Models
 {
     /// <summary>
     /// TalmeLia 1 configuration. <br />
-    /// This SE one configuration corresponds to a subset of possibilities of the full configuration set of TalmeLia boxes.
+    /// This TalmeLia One configuration corresponds to a subset of possibilities of the full configuration set of TalmeLia boxes.
     /// </summary>
     public class TalmeLiaOneConfiguration : BaseSparkConfiguration, IEquatable<TalmeLiaOneConfiguration>
     {
@@ -96,7 +96,7 @@ namespace TalmeLia.Models
         }
 
         /// <summary>
-        /// SE One configuration equality. <br />
+        /// TalmeLia One configuration equality. <br />
         /// The pickup sensor threshold never intervenes in equality checks.
         /// </summary>
         public override bool Equals(object obj)
@@ -107,7 +107,7 @@ namespace TalmeLia.Models
         }
 
         /// <summary>
-        /// SE One configuration equality. <br />
+        /// TalmeLia One configuration equality. <br />
         /// The name is only compared when checkName is true.
         /// </summary>
         public bool Equals(object obj, bool checkName)
@@ -115,17 +115,17 @@ namespace TalmeLia.Models
             // A non-TalmeLiaOneConfiguration, including null, falls back to the base comparison,
             // so mixed-type equality is decided by BaseSparkConfiguration.
             if (!(obj is TalmeLiaOneConfiguration)) return base.Equals(obj);
-            TalmeLiaOneConfiguration seOne = obj as TalmeLiaOneConfiguration;
+            TalmeLiaOneConfiguration other = obj as TalmeLiaOneConfiguration;
             // After the type check above, this cast cannot yield null, so the false branch is not
             // reached.
-            if (seOne != null)
-                return (checkName ? Name == seOne.Name : true) && SignalPerTurn == seOne.SignalPerTurn && IgnitionType == seOne.IgnitionType &&
-                       Polarity == seOne.Polarity && Battery == seOne.Battery && PulseWidth == seOne.PulseWidth;
+            if (other != null)
+                return (checkName ? Name == other.Name : true) && SignalPerTurn == other.SignalPerTurn && IgnitionType == other.IgnitionType &&
+                       Polarity == other.Polarity && Battery == other.Battery && PulseWidth == other.PulseWidth;
             else return false;
         }
 
         /// <summary>
-        /// SE One configuration equality. <br />
+        /// TalmeLia One configuration equality. <br />
         /// The pickup sensor threshold never intervenes in equality checks.
         /// </summary>
         public bool Equals(TalmeLiaOneConfiguration other)

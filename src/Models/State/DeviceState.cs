@@ -31,7 +31,7 @@ namespace TalmeLia.Models.State
                 {
                     return _staticTimingAngle;
                 }
-                // otherwise trigger-base .. making a fake reponse based on what EVO would report in the timingmap
+                // otherwise trigger-base .. making a fake reponse based on what an elreTo unit would report in the timingmap
                 var cfg = CurrentConfiguration as ElreToConfiguration;
                // Integer math on the configuration's pulse counts. For example, 24+2 pulses gives
                // 360/26 = 13, and TDC 6 minus advance 2 gives 4, so the result is 52. The
@@ -206,10 +206,10 @@ namespace TalmeLia.Models.State
                 return false;
             }
 
-            if (CurrentConfiguration is ElreToConfiguration evoCfg)
+            if (CurrentConfiguration is ElreToConfiguration elreToCfg)
             {
-                // if declared as evo, has the config been loaded?
-                return evoCfg.Ignition != null;
+                // if declared as elreTo, has the config been loaded?
+                return elreToCfg.Ignition != null;
             }
 
             return true;
