@@ -7,8 +7,8 @@ namespace TalmeLia.Communication.Protocol.Messages.Client.V1 {
         /// <summary>
         /// Bare missing-pulse count within the V1 engine setup flow.
         /// </summary>
-        public SetEngineConfiguration_MissingPulses(uint p) : base() {
-            this.Data = Encoding.ASCII.GetBytes(p.ToString());
+        public SetEngineConfiguration_MissingPulses(uint missingPulses) : base() {
+            this.Data = Encoding.ASCII.GetBytes(missingPulses.ToString());
         }
 
     }

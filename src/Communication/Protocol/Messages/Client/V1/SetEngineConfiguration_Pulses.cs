@@ -7,8 +7,8 @@ namespace TalmeLia.Communication.Protocol.Messages.Client.V1 {
         /// <summary>
         /// Bare pulse count within the V1 engine setup flow.
         /// </summary>
-        public SetEngineConfiguration_Pulses(uint p) : base() {
-            this.Data = Encoding.ASCII.GetBytes(p.ToString());
+        public SetEngineConfiguration_Pulses(uint pulses) : base() {
+            this.Data = Encoding.ASCII.GetBytes(pulses.ToString());
         }
 
     }

@@ -6,8 +6,8 @@ namespace TalmeLia.Communication.Protocol.Messages.Client.V1 {
         /// <summary>
         /// Bare advance pulse count within the V1 engine setup flow.
         /// </summary>
-        public SetEngineConfiguration_SparkAdvancePulses(uint p) : base() {
-            this.Data = Encoding.ASCII.GetBytes(p.ToString());
+        public SetEngineConfiguration_SparkAdvancePulses(uint sparkAdvancePulses) : base() {
+            this.Data = Encoding.ASCII.GetBytes(sparkAdvancePulses.ToString());
         }
 
     }

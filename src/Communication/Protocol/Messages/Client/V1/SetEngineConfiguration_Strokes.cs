@@ -7,8 +7,8 @@ namespace TalmeLia.Communication.Protocol.Messages.Client.V1 {
         /// <summary>
         /// Bare stroke count within the V1 engine setup flow.
         /// </summary>
-        public SetEngineConfiguration_Strokes(uint s) : base() {
-            this.Data = Encoding.ASCII.GetBytes(s.ToString());
+        public SetEngineConfiguration_Strokes(uint strokes) : base() {
+            this.Data = Encoding.ASCII.GetBytes(strokes.ToString());
         }
 
     }

@@ -7,8 +7,8 @@ namespace TalmeLia.Communication.Protocol.Messages.Client.V1 {
         /// <summary>
         /// Bare TDC pulse count within the V1 engine setup flow.
         /// </summary>
-        public SetEngineConfiguration_TdcPulses(uint p) : base() {
-            this.Data = Encoding.ASCII.GetBytes(p.ToString());
+        public SetEngineConfiguration_TdcPulses(uint tdcPulses) : base() {
+            this.Data = Encoding.ASCII.GetBytes(tdcPulses.ToString());
         }
 
     }

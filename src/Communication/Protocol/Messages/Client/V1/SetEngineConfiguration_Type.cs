@@ -8,8 +8,8 @@ namespace TalmeLia.Communication.Protocol.Messages.Client.V1 {
         /// <summary>
         /// Sends the ignition id, not its name.
         /// </summary>
-        public SetEngineConfiguration_Type(EngineIgnition t) : base() {
-            this.Data = Encoding.ASCII.GetBytes(t.Id.ToString());
+        public SetEngineConfiguration_Type(EngineIgnition ignition) : base() {
+            this.Data = Encoding.ASCII.GetBytes(ignition.Id.ToString());
         }
 
     }

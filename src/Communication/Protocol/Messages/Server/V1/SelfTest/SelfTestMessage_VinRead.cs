@@ -14,7 +14,7 @@ namespace TalmeLia.Communication.Protocol.Messages.Server.V1.SelfTest
         /// <summary>
         /// Builds the step directly from a value and a flag, without parsing reply fields.
         /// </summary>
-        public SelfTestMessage_VinRead(float v, bool e) : base(v, e)
+        public SelfTestMessage_VinRead(float value, bool error) : base(value, error)
         {
 
         }
