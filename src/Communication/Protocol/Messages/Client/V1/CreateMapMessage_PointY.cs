@@ -5,10 +5,10 @@ namespace TalmeLia.Communication.Protocol.Messages.Client.V1 {
     public class CreateMapMessage_PointY : ClientMessage {
 
         /// <summary>
-        /// Bare advance text in two-decimal format for a point's Y value.
+        /// Bare Y value text in two-decimal format: a timing point's advance or a power valve point's aperture.
         /// </summary>
-        public CreateMapMessage_PointY(decimal adv) : base() {
-            this.Data = Encoding.ASCII.GetBytes(adv.ToString(App.FLOAT_FORMAT_2));
+        public CreateMapMessage_PointY(decimal value) : base() {
+            this.Data = Encoding.ASCII.GetBytes(value.ToString(App.FLOAT_FORMAT_2));
         }
 
     }
