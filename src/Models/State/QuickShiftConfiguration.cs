@@ -12,6 +12,6 @@ namespace TalmeLia.Models.State
         public uint PiezoSensitivity { get; set; } = 100;
         public uint CutOffDelay { get; set; } = Defines.QUICKSHIFT_CUTOFF_DELAY_MIN;
         public decimal TimingCtrlDelay { get; set; } = 20;
-        public uint TimingCtrlRestoreTime { get; set; } = 20;
+        public uint TimingCtrlRestoreTime { get; set; } = Defines.QUICKSHIFT_TIMINGCTRL_RESTORE_MIN;
     }
 }
