@@ -196,14 +196,14 @@ namespace TalmeLia.Communication.Protocol.Processor
             }
 
             // Message based handling
-            if (e.Message is PinLockMessage_PinRequest)
+            if (e.Message is PinLockMessage_PinRequest pinRequest)
             {
                 // Stop timer to wait user input indefinitely
                 if (USE_TIMER)
                 {
                     timeoutTimer?.Stop();
                 }
-                OnPinRequestMessage((PinLockMessage_PinRequest)e.Message);
+                OnPinRequestMessage(pinRequest);
             }
             else if (e.Message is PinLockMessage_PinWrong)
             {

@@ -30,11 +30,9 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
         {
             // Only LogRecordStateMessage finishes the command. Unrelated messages arriving
             // meanwhile are ignored.
-            if (m is LogRecordStateMessage)
+            if (m is LogRecordStateMessage logState)
             {
                 DeviceState state = dev.State;
-
-                LogRecordStateMessage logState = (LogRecordStateMessage)m;
 
                 result.State = logState.State;
                 // The state is written before SendResultAndComplete, so listeners reacting to

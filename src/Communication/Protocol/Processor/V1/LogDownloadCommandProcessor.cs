@@ -136,12 +136,11 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                     for (int i = 0; i < msg.Items.Count; i++)
                     {
                         LogDownloadMessage_Data item = msg.Items[i];
-                        if (item is LogDownloadMessage_MapLoaded)
+                        if (item is LogDownloadMessage_MapLoaded mapLoaded)
                         {
-                            lastMapId = ((LogDownloadMessage_MapLoaded)item).MapId;
-                        } else if (item is LogDownloadMessage_EngineInfo)
+                            lastMapId = mapLoaded.MapId;
+                        } else if (item is LogDownloadMessage_EngineInfo engInfo)
                         {
-                            LogDownloadMessage_EngineInfo engInfo = (LogDownloadMessage_EngineInfo)item;
                             // Record indexes are 1-based within the session: the first engine-info
                             // item is 1, the third is 3.
                             recordIndexes[idx] = idx + 1;

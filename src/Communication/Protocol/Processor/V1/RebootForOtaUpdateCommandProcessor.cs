@@ -47,10 +47,9 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
                         SendResultAndComplete();
                     }
                 });
-            } else  if (m is RebootForOtaUpdate_Error)
+            } else  if (m is RebootForOtaUpdate_Error msg)
             {
                 this.rebootOk = false;
-                RebootForOtaUpdate_Error msg = (RebootForOtaUpdate_Error)m;
 
                 // The device's error is passed on inside OtaUpgradeException.
                 SendResultAndComplete(exception: new OtaUpgradeException(msg.Error));

@@ -142,9 +142,9 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
 
                 App.ENGINE_VIEWMODEL.SetLimiter(rlsom.RPM);
             } 
-            else if (m is DatamonitorInfoEngineStateMessage)
+            else if (m is DatamonitorInfoEngineStateMessage diesm)
             {
-                state.CurrentEngineState = ((DatamonitorInfoEngineStateMessage)m).State;
+                state.CurrentEngineState = diesm.State;
             }
             else if (m is LogRecordStateMessage lrsm)
                 state.CurrentLogRecordState = lrsm.State;
