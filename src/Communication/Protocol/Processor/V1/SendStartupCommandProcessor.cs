@@ -17,7 +17,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
     /// </summary>
     public class SendStartupCommandProcessor : CommandProcessor<CommandResultData>
     {
-        private bool zReplied = false;
+        private bool replied = false;
         private bool waitingForPin = false;
 
 
@@ -27,7 +27,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
         /// </summary>
         protected override void Process()
         {
-            this.zReplied = false;
+            this.replied = false;
             this.waitingForPin = false;
 
             ClientApi.Send(new StartupMessage());
@@ -40,9 +40,9 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
         /// </summary>
         protected override void OnTimeout(object sender, System.Timers.ElapsedEventArgs e)
         {
-            if(zReplied == false)
+            if(replied == false)
             {
-                this.zReplied = true;
+                this.replied = true;
 
                 ClientApi.Send(new StartupMessage());
                 StartTimeoutTimer();
@@ -61,7 +61,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
             TalmeLia.Models.State.DeviceState state = device.State;
             // Any reply counts, so a later timeout fails the command or is ignored, and does not
             // resend.
-            this.zReplied = true;
+            this.replied = true;
 
             if (m is PinLockMessage_PinRequest)
                 waitingForPin = true;
