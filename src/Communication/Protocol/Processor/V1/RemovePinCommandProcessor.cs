@@ -20,9 +20,9 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
         /// The timeout is infinite because the command waits on the user to enter a PIN. The
         /// constructor assigns the handler directly instead of adding it.
         /// </summary>
-        public RemovePinCommandProcessor(EventHandler<EventArgs> pr) : base(COMMAND_TIMEOUT_INFINITE)
+        public RemovePinCommandProcessor(EventHandler<EventArgs> pinRequested) : base(COMMAND_TIMEOUT_INFINITE)
         {
-            this.PinRequested = pr;
+            this.PinRequested = pinRequested;
         }
 
         protected override void Process()
