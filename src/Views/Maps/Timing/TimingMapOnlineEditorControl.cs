@@ -160,9 +160,8 @@ namespace TalmeLia.Views.Maps.Timing
                 var staticAngle = device.State.StaticTimingAngle;
 
                 bool isPulse1Selected = false;
-                if (currentConfiguration is ElreToConfiguration)
+                if (currentConfiguration is ElreToConfiguration elreToConfig)
                 {
-                    var elreToConfig = currentConfiguration as ElreToConfiguration;
                     // Pulse-1 mode applies only to an elreTo configuration in four-stroke mode with
                     // exactly one pulse. Every other configuration, including one that is not
                     // elreTo, uses the normal limits.
