@@ -188,9 +188,9 @@ namespace TalmeLia.Views.Sensors
                 }
             }
 
-            public InputItem(SparkDevice.NtcInputType t)
+            public InputItem(SparkDevice.NtcInputType type)
             {
-                this.Type = t;
+                this.Type = type;
             }
 
             public override string ToString()

@@ -29,9 +29,9 @@ public partial class QuickShiftView : BaseView
 		public SparkDevice.QuickShiftSensorType Type;
 		public string DisplayName => TalmeLia.l18n.Resources.ResourceManager.GetString(Utils.GetEnumDescription(Type));
 
-		public TypeItem(SparkDevice.QuickShiftSensorType t)
+		public TypeItem(SparkDevice.QuickShiftSensorType type)
 		{
-			Type = t;
+			Type = type;
 		}
 
 		public override string ToString()
