@@ -418,7 +418,6 @@ namespace TalmeLia.Views.Datalogger
                     selectedData[item.Field] = points;
                     // The tooltip formatter reads the item's unit when it draws. A unit changed
                     // later by UpdateDcMotorUnit is used without rebuilding the series.
-                    var capturedItem = item;
                     series.Add(new LineSeries<ObservablePoint>
                     {
                         Name = item.DisplayName,
@@ -428,7 +427,7 @@ namespace TalmeLia.Views.Datalogger
                         LineSmoothness = 0,
                         Stroke = new SolidColorPaint(SKColor.Parse(item.ColorHex), 2f),
                         Fill = null,
-                        YToolTipLabelFormatter = point => $"{point.Coordinate.PrimaryValue:0.#}{capturedItem.UnitOfMeasure ?? ""}"
+                        YToolTipLabelFormatter = point => $"{point.Coordinate.PrimaryValue:0.#}{item.UnitOfMeasure ?? ""}"
                     });
                 }
             }

@@ -276,9 +276,7 @@ internal class PowervalveMapOfflineEditorControl : PowervalveMapEditorControl
     /// </summary>
     protected override void SaveMap()
     {
-        PowervalveMap editedMap = SelectedMap;
-
-        App.LOCAL_DB.UpdatePowervalveMap(editedMap.Id, editedMap.RPM, editedMap.AperturePercent);
+        App.LOCAL_DB.UpdatePowervalveMap(SelectedMap.Id, SelectedMap.RPM, SelectedMap.AperturePercent);
 
         AppState.MainView.ShowSnackMessage(l18n.Resources.TheMapHasBeenSaved);
         SetChanged(false);
