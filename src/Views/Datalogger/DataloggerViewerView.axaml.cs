@@ -190,8 +190,7 @@ namespace TalmeLia.Views.Datalogger
         {
             if (_selectableLogsViewModel!.SelectedLogItem != null)
             {
-                var logSession = App.LOCAL_DB!.GetLogSession(_selectableLogsViewModel.SelectedLogItem.Id);
-                CurrentLogSession = logSession;
+                CurrentLogSession = App.LOCAL_DB!.GetLogSession(_selectableLogsViewModel.SelectedLogItem.Id);
 
                 Settings.Default.LastDataloggerLogId = _selectableLogsViewModel.SelectedLogItem.Id;
                 Settings.Default.Save();

@@ -114,9 +114,7 @@ internal class PowervalveMapOfflineEditorControl : PowervalveMapEditorControl
         {
             // The id is kept in the settings, so this map reopens at the next start.
             long mapId = SelectableMapsViewModel.SelectedMapItem.MapId;
-            LocalPowervalveMap map = App.LOCAL_DB.GetStoredPowervalveMap(mapId);
-
-            SelectedMap = map;
+            SelectedMap = App.LOCAL_DB.GetStoredPowervalveMap(mapId);
 
             Settings.Default.LastOpenedLocalPowervalveMapId = mapId;
             Settings.Default.Save();

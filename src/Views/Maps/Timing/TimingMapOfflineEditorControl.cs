@@ -99,8 +99,7 @@ namespace TalmeLia.Views.Maps.Timing
             else if (SelectableMapsViewModel.SelectedMapItem != null)
             {
                 var mapId = SelectableMapsViewModel.SelectedMapItem.MapId;
-                var storedMap = App.LOCAL_DB.GetStoredTimingMap(mapId);
-                SelectedMap = storedMap;
+                SelectedMap = App.LOCAL_DB.GetStoredTimingMap(mapId);
 
                 // Remembered so the same map can be reopened on the next start; saved at once so a
                 // crash does not lose the choice.
