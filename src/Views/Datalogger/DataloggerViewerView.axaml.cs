@@ -190,8 +190,7 @@ namespace TalmeLia.Views.Datalogger
         {
             if (_selectableLogsViewModel!.SelectedLogItem != null)
             {
-                var logSession = App.LOCAL_DB!.GetLogSession(_selectableLogsViewModel.SelectedLogItem.Id);
-                CurrentLogSession = logSession;
+                CurrentLogSession = App.LOCAL_DB!.GetLogSession(_selectableLogsViewModel.SelectedLogItem.Id);
 
                 Settings.Default.LastDataloggerLogId = _selectableLogsViewModel.SelectedLogItem.Id;
                 Settings.Default.Save();
@@ -418,7 +417,6 @@ namespace TalmeLia.Views.Datalogger
                     selectedData[item.Field] = points;
                     // The tooltip formatter reads the item's unit when it draws. A unit changed
                     // later by UpdateDcMotorUnit is used without rebuilding the series.
-                    var capturedItem = item;
                     series.Add(new LineSeries<ObservablePoint>
                     {
                         Name = item.DisplayName,
@@ -428,7 +426,7 @@ namespace TalmeLia.Views.Datalogger
                         LineSmoothness = 0,
                         Stroke = new SolidColorPaint(SKColor.Parse(item.ColorHex), 2f),
                         Fill = null,
-                        YToolTipLabelFormatter = point => $"{point.Coordinate.PrimaryValue:0.#}{capturedItem.UnitOfMeasure ?? ""}"
+                        YToolTipLabelFormatter = point => $"{point.Coordinate.PrimaryValue:0.#}{item.UnitOfMeasure ?? ""}"
                     });
                 }
             }

@@ -114,9 +114,7 @@ internal class PowervalveMapOfflineEditorControl : PowervalveMapEditorControl
         {
             // The id is kept in the settings, so this map reopens at the next start.
             long mapId = SelectableMapsViewModel.SelectedMapItem.MapId;
-            LocalPowervalveMap map = App.LOCAL_DB.GetStoredPowervalveMap(mapId);
-
-            SelectedMap = map;
+            SelectedMap = App.LOCAL_DB.GetStoredPowervalveMap(mapId);
 
             Settings.Default.LastOpenedLocalPowervalveMapId = mapId;
             Settings.Default.Save();
@@ -276,9 +274,7 @@ internal class PowervalveMapOfflineEditorControl : PowervalveMapEditorControl
     /// </summary>
     protected override void SaveMap()
     {
-        PowervalveMap editedMap = SelectedMap;
-
-        App.LOCAL_DB.UpdatePowervalveMap(editedMap.Id, editedMap.RPM, editedMap.AperturePercent);
+        App.LOCAL_DB.UpdatePowervalveMap(SelectedMap.Id, SelectedMap.RPM, SelectedMap.AperturePercent);
 
         AppState.MainView.ShowSnackMessage(l18n.Resources.TheMapHasBeenSaved);
         SetChanged(false);
