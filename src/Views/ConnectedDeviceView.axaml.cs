@@ -282,12 +282,12 @@ namespace TalmeLia.Views
 
             if (result.Type == DialogResult.ResultType.OK)
             {
-                // The type check guards the casts against null or other result data.
-                if (result.Data is SetPinDialog.SetPinResult && (SetPinDialog.SetPinResult) result.Data == SetPinDialog.SetPinResult.PIN_SET)
+                // The constant patterns also reject null or other result data.
+                if (result.Data is SetPinDialog.SetPinResult.PIN_SET)
                 {
                     AppState.MainView.ShowSnackMessage(l18n.Resources.PinHasBeenSet);
                 }
-                else if (result.Data is SetPinDialog.SetPinResult && (SetPinDialog.SetPinResult)result.Data == SetPinDialog.SetPinResult.PIN_REMOVED)
+                else if (result.Data is SetPinDialog.SetPinResult.PIN_REMOVED)
                 {
                     AppState.MainView.ShowSnackMessage(l18n.Resources.PinHasBeenRemoved);
                 }

@@ -352,15 +352,14 @@ public partial class RealTimeView : BaseView
         // be raised from another thread.
         Dispatcher.UIThread.Post(() =>
         {
-            if (e.Message is DatamonitorInfoEngineStateMessage)
+            if (e.Message is DatamonitorInfoEngineStateMessage engineStateMessage)
             {
-                SetEngineState(((DatamonitorInfoEngineStateMessage)e.Message).State == EngineState.ON);
+                SetEngineState(engineStateMessage.State == EngineState.ON);
                 return;
             }
-            if (e.Message is DatamonitorInfoRpmTimingMessage)
+            if (e.Message is DatamonitorInfoRpmTimingMessage rpmTimingMessage)
             {
-                var messageRpm = (DatamonitorInfoRpmTimingMessage)e.Message;
-                SetRpmTimingState(messageRpm.Rpm, messageRpm.TimingAngle);
+                SetRpmTimingState(rpmTimingMessage.Rpm, rpmTimingMessage.TimingAngle);
                 return;
             }
             // Rev limiter and map change notices rebuild the whole info panel from the device
