@@ -118,10 +118,10 @@ public partial class SetPinDialog : DialogControl
 
     private class SetPinViewModel : ViewModelBase
     {
-        private string _validPinLength = string.Empty;
-        public string ValidPinLength
+        private string _pin = string.Empty;
+        public string Pin
         {
-            get => _validPinLength;
+            get => _pin;
             set
             {
                 // For example, "1234" passes, while "123" and "12a4" throw. The throw reports the
@@ -132,8 +132,8 @@ public partial class SetPinDialog : DialogControl
                     throw new DataValidationException(l18n.Resources.PinNotValid);
                 }
 
-                _validPinLength = value;
-                OnPropertyChanged(nameof(ValidPinLength));
+                _pin = value;
+                OnPropertyChanged(nameof(Pin));
             }
         }
     }
