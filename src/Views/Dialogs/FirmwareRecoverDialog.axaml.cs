@@ -260,9 +260,9 @@ public partial class FirmwareRecoverDialog : FirmwareUpgradeDialog
     {
         public uint Revision { get; set; }
 
-        public HardwareRevisionItem(uint r)
+        public HardwareRevisionItem(uint revision)
         {
-            Revision = r;
+            Revision = revision;
         }
 
         public string DisplayValue

@@ -38,7 +38,7 @@ public partial class FirmwareUpgradeDialogBle : FirmwareUpgradeDialog
     readonly int PANELID_UPGRADE = 2;
     readonly int PANELID_FWSOURCE;
 
-    public FirmwareUpgradeDialogBle(DialogHostControl parent, SparkDevice d) : base(parent, d)
+    public FirmwareUpgradeDialogBle(DialogHostControl parent, SparkDevice device) : base(parent, device)
     { 
         InitializeComponent();
     }

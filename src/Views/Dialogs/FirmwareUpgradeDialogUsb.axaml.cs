@@ -21,7 +21,7 @@ namespace TalmeLia.Views.Dialogs
         private readonly int PANELID_UPGRADE = 2;
 
 
-        public FirmwareUpgradeDialogUsb(DialogHostControl parent, SparkDevice d) : base(parent, d)
+        public FirmwareUpgradeDialogUsb(DialogHostControl parent, SparkDevice device) : base(parent, device)
         {
             InitializeComponent();
         }

@@ -21,7 +21,7 @@ public partial class MapQuickActionsDialog : DialogControl
 
     }
 
-    public MapQuickActionsDialog(DialogHostControl? parent, MapType t, uint mapId) : base(parent)
+    public MapQuickActionsDialog(DialogHostControl? parent, MapType mapType, uint mapId) : base(parent)
     {
         InitializeComponent();
 
@@ -36,7 +36,7 @@ public partial class MapQuickActionsDialog : DialogControl
             return;
         }
 
-        uint currentMapId = sparkDevice.State.CurrentMapIds[t];
+        uint currentMapId = sparkDevice.State.CurrentMapIds[mapType];
 
         TextMapId.Text = string.Format(l18n.Resources.MapId, MapId.ToString()).ToUpper();
         // Exactly one of Activate and Deactivate is shown. They share one Grid cell, so the active
