@@ -10,6 +10,7 @@ using ControlUnit.Usb;
 using TalmeLia.Communication.Protocol;
 using TalmeLia.Communication.Protocol.Messages.Client.V1;
 using TalmeLia.Communication.Protocol.Messages.Server.V1;
+using TalmeLia.Communication.Protocol.Processor;
 using TalmeLia.Communication.Protocol.Processor.V1;
 using TalmeLia.Models;
 using TalmeLia.Views;
@@ -39,6 +40,36 @@ public class SavedSettingsTests
             Assert.Equal(pwm, device.State.WaterPump.ActivationMode);
         }
         finally { await Link.Disconnect(); }
+    }
+
+    [AvaloniaFact]
+    public async Task KnockWindowAndLambdaComeBackAfterAReconnect()
+    {
+        var device = await ConnectDemo();
+        Task<CommandProcessor<CommandResultData>.CommandCompletedEventArgs> Save(uint window, bool lambda)
+        {
+            var state = device.State;
+            return Link.Run(new SetSensorsCommandProcessor(state.AirPressureSensor.Enabled, state.AirPressureSensor.BarmVoltConversion, state.AirPressureSensor.ScaleMin, state.AirPressureSensor.ScaleMax, state.AirPressureSensor.Offset,
+                state.KnockSensor.Enabled, state.KnockSensor.Sensitivity, window, state.EngineTemperatureSensor.Enabled, state.EngineTemperatureSensor.TMin, state.EngineTemperatureSensor.TMax,
+                state.EngineTemperatureSensor.RMin, state.EngineTemperatureSensor.RMax, state.EngineTemperatureSensor.Beta, state.EngineTemperatureSensor.T0, state.EngineTemperatureSensor.R0,
+                state.EngineTemperatureSensor.WarningThreshold, state.ThermocoupleSensor.Enabled, state.ThermocoupleSensor.WarningThreshold, lambda));
+        }
+        try
+        {
+            Assert.Null((await Save(45, true)).Error);
+            await Link.Disconnect();
+            device = await ConnectDemo();
+            var view = new KnockSensorConfigurationView();
+            view.OnEntered();
+            Assert.Equal(45, view.FindControl<NumericUpDown>("FieldWindow").Value);
+            Assert.True(device.State.LambdaSensor.Enabled);
+        }
+        finally
+        {
+            // The demo unit keeps its settings across links: give back its 10 ms and lambda off.
+            await Save(10, false);
+            await Link.Disconnect();
+        }
     }
 
     [AvaloniaFact]

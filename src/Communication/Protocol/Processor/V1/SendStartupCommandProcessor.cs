@@ -237,6 +237,7 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
 
                 state.KnockSensor.Enabled = sc.KnockEnabled;
                 state.KnockSensor.Sensitivity = sc.KnockSensitivity;
+                state.KnockSensor.TimeWindow = sc.KnockWindow;
 
                 state.EngineTemperatureSensor.Enabled = sc.TempEnabled;
                 state.EngineTemperatureSensor.TMin = sc.TMin;
@@ -252,6 +253,8 @@ namespace TalmeLia.Communication.Protocol.Processor.V1
 
                 state.ThermocoupleSensor.Enabled = sc.ThermoEnabled;
                 state.ThermocoupleSensor.WarningThreshold = sc.ThermoWarn;
+
+                state.LambdaSensor.Enabled = sc.LambdaEnabled;
             }
             else if (m is OutputsConfigurationMessage oc)
             {
